@@ -1,0 +1,311 @@
+using acad_bimtools;
+using acad_bimtools.Common;
+using MelroBex;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace TalriTor.Addon
+{
+    /// <summary>
+    /// Represents the main class of TalriTor AutoCAD addon.
+    /// </summary>
+    internal class AutoCADAddon : MelroBex.Addon
+    {
+        public event ExtractedFileHandler ProcessAcad;
+        private int credenatialsAttemptFromSettings = 0;
+        private AddonCommand catalogue;
+        private ProgressWindow progressWindow;
+        public IEnumerable<string> AdditionalFiles { get; set; }
+        private List<string> iExtractedFiles = new List<string>();
+    
+        public AutoCADAddon(string configFile) : base(false, false, 10,
+            new BTVersion
+            {
+                major = 2,
+                minor = 6,
+                build = 5473
+            }, configFile)
+        { }
+
+        public void OpenCatalogue(AddonCommand catalogue)
+        {
+            this.catalogue = catalogue;
+            ExecuteAddonCommand(catalogue);
+        }
+
+        public void Init(string brand)
+        {
+            IntPtr mainWindow = Process.GetCurrentProcess().MainWindowHandle;
+            string program = "autocad";
+
+
+       
+            program = "gscad";
+
+           
+
+            InitAddon(mainWindow, program, brand, null, true);
+            InitServer(24001, 100);
+        }
+
+        protected override MelroBex.Handlers.StatusHandler InitStatusHandler()
+        {
+            return new AddonStatusHandler();
+        }
+
+        protected override MelroBex.ProjectSettings CreateProjectSettings()
+        {
+            return ProjectSettingsCS.Instance;
+        }
+
+        private void FileCopy(string srcPath, string destPath)
+        {
+            using (var sourceStream = File.OpenRead(srcPath))
+            {
+                File.Delete(destPath);
+                using (var destinationStream = File.OpenWrite(destPath))
+                {
+                    sourceStream.CopyTo(destinationStream);
+
+                    sourceStream.Close();
+
+                    destinationStream.Flush(true);
+                }
+            }
+        }
+
+        protected virtual IEnumerable<string> GetExtractedFiles()
+        {
+            return iExtractedFiles;
+        }
+
+        protected virtual void PrepareExtractedFiles(string downloadedFilePath)
+        {
+            iExtractedFiles = new List<string>();
+            List<string> result = new List<string>();
+
+            foreach (string file in Directory.EnumerateFiles(downloadedFilePath, "*", SearchOption.AllDirectories).Select(Path.GetFileName))
+            {
+                try
+                {
+                    if (file.EndsWith(".pat"))
+                    {
+                        result.Add(Settings.Instance.FilesDir + file);
+                        FileCopy(Path.Combine(downloadedFilePath, file), Path.Combine(Settings.Instance.HatchDir, file));
+                    }
+                    else
+                    if (!file.EndsWith(".vfk"))
+                    {
+                        result.Add(Settings.Instance.FilesDir + file);
+                        FileCopy(Path.Combine(downloadedFilePath, file), Path.Combine(Settings.Instance.FilesDir, file));
+                    }
+                }
+                catch (Exception ex){ }
+            }
+
+
+            iExtractedFiles = result;
+
+        }
+
+        protected void RaiseEvent(ExtractedFileArg fileArgs)
+        {
+            try
+            {
+                App.syncCtrl.InvokeOnUiThreadIfRequired(() => { 
+                    if (ProcessAcad != null)
+                    {
+                        ProcessAcad(this, fileArgs);
+                    }
+                });
+            }
+            catch (System.Exception ex)
+            {
+                MessageBox.Show(ex.Message + "\n" + ex.InnerException?.Message);
+            }
+        }
+
+        private Point2D ParseTransformation(string transformFile)
+        {
+            string[] parseTransform = File.ReadAllText(transformFile).Split(',');
+            Point2D result;
+            if (parseTransform.Length == 2)
+            {
+                result = new Point2D();
+                try
+                {
+
+                    result.X = Double.Parse(parseTransform[0]);
+                    result.Y = Double.Parse(parseTransform[1]);
+
+                }
+                catch (Exception ex)
+                {
+
+                    result.X = Double.Parse(parseTransform[0].Replace('.', ','));
+                    result.Y = Double.Parse(parseTransform[1].Replace('.', ','));
+
+                }
+                return result;
+            }
+            else
+            {
+                Console.WriteLine("ParseTransformation - 6 parts");
+                return new Point2D { X = Double.Parse(parseTransform[4]), Y = Double.Parse(parseTransform[5])};
+            }
+        }
+
+        protected override void ProcessFilesOfDirectory(string aPath, StringCompletedCallback callback)
+        {
+            try
+            {
+                PreprocessDirectory(aPath);
+                PrepareExtractedFiles(aPath);
+                
+                if (catalogue == AddonCommand.Sandwiches)
+                {
+                    string file = GetExtractedFiles().Where(x => x.EndsWith(".xml")).FirstOrDefault();
+                    RaiseEvent(new ExtractedFileArg { AppToolType = AppToolType.Sandwich, DownloadFile = null, XmlFile = file });
+                }
+                else if (catalogue == AddonCommand.Cadastre)
+                {
+                   
+                    IEnumerable<string> svgFiles = GetExtractedFiles().Where(x => x.EndsWith(".svg"));//file
+                    IEnumerable<string> additionalFiles = GetExtractedFiles().Where(x => x.EndsWith(".png") || x.EndsWith(".jpg"));
+
+                    Dictionary<long, string> countSvg = new Dictionary<long, string>();
+                    foreach (string file in svgFiles)
+                    {
+                        FileInfo info = new FileInfo(file);
+                        long l = info.Length;
+                        KeyValuePair<long, string> countOfSvg = new KeyValuePair<long, string>(l, file);
+                        countSvg.Add(l, file);
+                    }
+                   
+
+                    int i = 0;
+                    bool updateZoom = false;
+                    foreach (var item in countSvg.OrderByDescending(key => key.Key))
+                    {
+                        updateZoom = ++i == countSvg.Count();
+                        if (item.Value != null)
+                        {
+                            string startName = item.Value.Substring(0, item.Value.Length - 4);
+                            startName = startName.Replace("_cropped", "");
+                            string w = "";
+                            
+                            string file = GetExtractedFiles().Where(x => x.Contains(startName) && x.Contains(".transform")).FirstOrDefault();
+                            Point2D parseTransform = new Point2D();
+                            if (file != null)
+                            {
+                                parseTransform = ParseTransformation(file);
+                                w = file.Substring(0, file.Length - ".transform".Length);
+                            }
+                            if(startName == w)
+                            {
+                                NameValueCollection nameValueParams = new NameValueCollection
+                                {
+                                    { "transformPoint", parseTransform.ToString() },
+                                };
+
+                                RaiseEvent(new ExtractedFileArg {
+                                    AppToolType = AppToolType.Cadastre,
+                                    DownloadFile = item.Value,
+                                    AdditionalFiles = additionalFiles,
+                                    TransformPoint = parseTransform,
+                                    UpdateZoom = updateZoom
+                                });
+                            }
+                            else
+                            {
+                                RaiseEvent(new ExtractedFileArg {
+                                    AppToolType = AppToolType.Cadastre,
+                                    DownloadFile = item.Value,
+                                    AdditionalFiles = additionalFiles,
+                                    TransformPoint = new Point2D(),
+                                    UpdateZoom = updateZoom
+                                 });
+                            }
+                            
+                        }
+                    }
+                }
+                else if (catalogue == AddonCommand.CADDetails)
+                {
+                    IEnumerable<string> files = GetExtractedFiles();
+
+                    string file = files.Where(x => x.EndsWith(".dwg")).FirstOrDefault();
+                    string xmlFile = files.Where(x => x.EndsWith(".xml")).FirstOrDefault();
+
+                    RaiseEvent(new ExtractedFileArg { AppToolType = AppToolType.Detail, DownloadFile = file, XmlFile = xmlFile, UpdateZoom = true });
+                }
+            }
+            catch (System.Exception ex)
+            {
+                callback.Completed(ex.Message, -5);
+                return;
+            }
+
+            callback.Completed(0);
+        }
+
+        protected override void GetCredentialsForRealm(string aResourceURI, bool aIsProxy, string aRealm, int aLastError, StringsCompletedCallback callback)
+        {
+            string proxyAddress = aResourceURI;
+
+            if (proxyAddress == acad_bimtools.Properties.Settings.Default.ProxyAddress
+                && !string.IsNullOrEmpty(acad_bimtools.Properties.Settings.Default.ProxyUsername)
+                && !string.IsNullOrEmpty(acad_bimtools.Properties.Settings.Default.ProxyPassword)
+                && credenatialsAttemptFromSettings == 0)
+            {
+                credenatialsAttemptFromSettings++;
+                callback.Completed(acad_bimtools.Properties.Settings.Default.ProxyUsername, acad_bimtools.Properties.Settings.Default.ProxyPassword, 0);
+                return;
+            }
+
+            Catalogues.Forms.ProxyLoginForm loginForm = new Catalogues.Forms.ProxyLoginForm(proxyAddress);
+            if (loginForm.ShowDialog() == DialogResult.OK)
+            {
+                if (loginForm.Rememeber)
+                {
+                    acad_bimtools.Properties.Settings.Default.ProxyAddress = proxyAddress;
+                    acad_bimtools.Properties.Settings.Default.ProxyUsername = loginForm.Username;
+                    acad_bimtools.Properties.Settings.Default.ProxyPassword = loginForm.Password;
+                    acad_bimtools.Properties.Settings.Default.Save();
+                }
+                callback.Completed(loginForm.Username, loginForm.Password, 0);
+            }
+            else
+            {
+                callback.Completed(-1);
+            }
+        }
+
+        protected override MelroBex.ProgressWindow CreateProgressWindow(IntPtr mainWindow)
+        {
+            progressWindow = new ProgressWindow();
+            return progressWindow;
+        }
+
+        public MelroBex.ProgressWindow GetProgressWindow()
+        {
+            return progressWindow;
+        }
+
+        protected override bool OnDoEvents()
+        {
+            Application.DoEvents();
+            return true;
+        }
+
+        public TalriTor.Common.ProgressForm GetProgressForm()
+        {
+            return progressWindow.ProgressForm;
+        }
+    }
+}

@@ -1,0 +1,223 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace NordaRia.EditorInput
+{
+    public abstract class PromptEditorOptions : PromptOptions
+{
+    private int mnInitGet;
+    internal unsafe PromptEditorOptions(char* promptString, int initGetFlags, char* pKeywords, object defVal) : base(promptString, pKeywords, defVal)
+    {
+      this.mnInitGet = initGetFlags;
+    }
+
+    internal unsafe PromptEditorOptions(char* promptString, int initGetFlags, char* pKeywords) : base(promptString, pKeywords)
+    {
+      this.mnInitGet = initGetFlags;
+    }
+
+    protected internal PromptEditorOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords)
+    {
+        this.mnInitGet = 1;
+    }
+
+
+    protected internal PromptEditorOptions(string message) : base(message)
+    {
+        this.mnInitGet = 1;
+    }
+
+    unsafe protected object ApplyDefaults(int* retcode, string stringResult, object value)
+    {
+      int num = *retcode;
+      object result;
+      if (num != 5000)
+      {
+        result = value;
+      }
+      else if (base.UseDefaultValue)
+      {
+        *retcode = 5100;
+        result = base.DefaultValueWorker;
+      }
+      else
+      {
+        if (base.HasDefaultKeyword)
+        {
+          string @default = base.Keywords.Default;
+          *retcode = -5005;
+        }
+        result = value;
+      }
+      return result;
+    }
+
+    unsafe protected void ApplyDefaults(int* retcode, string stringResult)
+    {
+      this.ApplyDefaults(retcode, stringResult, null);
+    }
+
+    protected virtual bool Only2d
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ((this.mnInitGet >> 6) & 1) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            if (value)
+            {
+                this.mnInitGet |= 0x40;
+            }
+            else
+            {
+                this.mnInitGet &= -65;
+            }
+        }
+    }
+
+    protected virtual bool AllowZero
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ((((this.mnInitGet >> 1) & 1) == 0) ? 1 : 0) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
+            if (num != 0)
+            {
+                this.mnInitGet |= 2;
+            }
+            else
+            {
+                this.mnInitGet &= -3;
+            }
+        }
+    }
+
+    protected virtual bool AllowNone
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return (((this.mnInitGet & 1) == 0) ? 1 : 0) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
+            if (num != 0)
+            {
+                this.mnInitGet |= 1;
+            }
+            else
+            {
+                this.mnInitGet &= -2;
+            }
+        }
+    }
+
+    protected virtual bool AllowNegative
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ((((this.mnInitGet >> 2) & 1) == 0) ? 1 : 0) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
+            if (num != 0)
+            {
+                this.mnInitGet |= 4;
+            }
+            else
+            {
+                this.mnInitGet &= -5;
+            }
+        }
+    }
+
+    protected virtual bool LimitsChecked
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ((((this.mnInitGet >> 3) & 1) == 0) ? 1 : 0) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
+            if (num != 0)
+            {
+                this.mnInitGet |= 8;
+            }
+            else
+            {
+                this.mnInitGet &= -9;
+            }
+        }
+    }
+
+    protected virtual bool UseDashedLine
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ((this.mnInitGet >> 5) & 1) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            if (value)
+            {
+                this.mnInitGet |= 0x20;
+            }
+            else
+            {
+                this.mnInitGet &= -33;
+            }
+        }
+    }
+
+    protected virtual bool AllowArbitraryInput
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        get
+        {
+            return ((this.mnInitGet >> 7) & 1) != 0;
+        }
+        [param: MarshalAs(UnmanagedType.U1)]
+        set
+        {
+            if (value)
+            {
+                this.mnInitGet |= 0x80;
+            }
+            else
+            {
+                this.mnInitGet &= -129;
+            }
+        }
+    }
+
+    private int InitGetFlags
+    {
+      get
+      {
+        return this.mnInitGet;
+      }
+      set
+      {
+        this.mnInitGet = value;
+      }
+    }
+}
+}
