@@ -76,7 +76,7 @@ namespace acad_bimtools
         {
             ProgressForm progform = null;
             Document doc = Application.DocumentManager.MdiActiveDocument; // open plan
-            Generator.IGenerator gen = null; // generator
+            Common.Generator.IGenerator gen = null; // generator
 
             try
             {
@@ -190,6 +190,7 @@ namespace acad_bimtools
         /// <summary>
         /// Inserts a room tag for a selected room polyline
         /// </summary>
+        [CommandMethod("BTROOMTAG", CommandFlags.Modal)]
         public void RoomInternal()
         {
             SetLocaleCulture();
@@ -207,7 +208,7 @@ namespace acad_bimtools
                 return;
             }
 
-            RoomManager rm = new RoomManager(MelroBex.Settings.Instance.BlocksDir + "popiska_mistnosti.dwg");
+            RoomManager rm = new RoomManager(Settings.Instance.BlocksDir + "popiska_mistnosti.dwg");
 
             try
             {
@@ -222,11 +223,12 @@ namespace acad_bimtools
         /// <summary>
         /// Creates a table of room tags
         /// </summary>
+        [CommandMethod("BTTABROOM", CommandFlags.Modal)]
         public void RoomTableInternal()
         {
             SetLocaleCulture();
 
-            RoomManager rm = new RoomManager(MelroBex.Settings.Instance.BlocksDir + "popiska_mistnosti.dwg");
+            RoomManager rm = new RoomManager(Settings.Instance.BlocksDir + "popiska_mistnosti.dwg");
             rm.CreateRoomTable(roomBlockName);
         }
 
