@@ -1,5 +1,6 @@
 using acad_bimtools;
 using acad_bimtools.Common;
+using acad_bimtools.Common.Controls;
 using MelroBex;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using NordaRia.ApplicationServices;
 using NordaRia.DatabaseServices;
 using NordaRia.Geometry;
 
-using TalriTor.CheckHKFND;
 
 using acad_bimtools;
 using MelroBex;
