@@ -18,6 +18,7 @@ using Table = NordaRia.DatabaseServices.Table;
 
 namespace acad_bimtools.Room
 {
+    using Settings = acad_bimtools.Properties.Settings;
     public class RoomManager
     { 
         static string appName = "BT_ROOM_APP";
