@@ -281,7 +281,7 @@ namespace acad_bimtools.Room
                         BlockTableRecord btr = bt[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForWrite) as BlockTableRecord;
                         try
                         {
-                            if (btr.ExtensionDictionary != ObjectId.Null)
+                            if (btr.ExtensionDictionary == ObjectId.Null)
                             {
                                 try
                                 {
