@@ -25,14 +25,17 @@ namespace acad_bimtools.Tests.Jobs
             Directory.CreateDirectory(Support);
             savedConfig = File.Exists(ConfigFile) ? File.ReadAllText(ConfigFile) : null;
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
-            File.WriteAllText(ConfigFile, config);
+            Config(config);
         }
+
+        internal void Config(string config) => File.WriteAllText(ConfigFile, config);
 
         internal string Path2(string name) => Path.Combine(Dir, name);
 
-        internal string Run(string input, string drawing = null, string extraArgs = "")
+        internal string Run(string input, string drawing = null, string extraArgs = "", string bin = null)
         {
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "NordaRiaHost.exe")}\" --plugin \"{Path.Combine(Bin, "acad_bimtools.dll")}\" --support \"{Support}\" --wait 3 {extraArgs} {(drawing == null ? "" : "\"" + drawing + "\"")}")
+            bin = bin ?? Bin;
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(bin, "NordaRiaHost.exe")}\" --plugin \"{Path.Combine(bin, "acad_bimtools.dll")}\" --support \"{Support}\" --wait 3 {extraArgs} {(drawing == null ? "" : "\"" + drawing + "\"")}")
             {
                 UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Dir,
             };
