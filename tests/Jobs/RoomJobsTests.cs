@@ -21,14 +21,16 @@ namespace acad_bimtools.Tests.Jobs
         {
             using (var host = new HostSession())
             {
-                string output = host.Run(Rooms + "BTROOMTAG\nE\nBTROOMTAG\n1B\n*Cancel*\nLIST\nQUIT\n");
+                string output = host.Run(Rooms + "BTROOMTAG\nE\nBTROOMTAG\n1B\n*Cancel*\n" +
+                    "PLINE\n0,0\n0,10\n10,10\n\nC\nBTROOMTAG\n3E\nWC\n1\n*Cancel*\nLIST\nQUIT\n");
 
                 Assert.Matches(@"1B\s+BlockReference .*CISLO_MISTNOSTI=2\.01\s+NAZEV_MISTNOSTI=Pokoj\s+PLOCHA_MISTNOSTI=12,00 m²\s+ID_KRIVKY=[0-9a-f-]{36}", output);
                 Assert.Matches(@"CISLO_MISTNOSTI=2\.02\s+NAZEV_MISTNOSTI=Kuchyne\s+PLOCHA_MISTNOSTI=50,00 m²", output);
                 Assert.Matches(@"CISLO_MISTNOSTI=3\.01\s+NAZEV_MISTNOSTI=Chodba\s+PLOCHA_MISTNOSTI=0,50 m²", output);
                 Assert.Contains("Křivka místnosti není uzavřená.", output);
                 Assert.Contains("Vybraný objekt není křivka.", output);
-                Assert.Equal(3, Regex.Matches(output, "BlockReference").Count);
+                Assert.Contains("Polyline 3E drawn.", output);
+                Assert.Equal(3, Regex.Matches(output, "BlockReference").Count); // the cancelled tag is rolled back
             }
         }
 
