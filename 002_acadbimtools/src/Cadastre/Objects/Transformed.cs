@@ -39,4 +39,22 @@ namespace acad_bimtools.Cadastre.Objects
             return m == null || !m.Success ? null : Point.ParseNumbers(m.Groups[1].Value);
         }
     }
+
+    /// <summary>
+    /// An element placed at x,y that names another by href or xlink:href.
+    /// </summary>
+    public abstract class Placed : Transformed
+    {
+        [XmlAttribute("href")]
+        public string Href { get; set; }
+
+        [XmlAttribute("href", Namespace = "http://www.w3.org/1999/xlink")]
+        public string XlinkHref { get; set; }
+
+        [XmlAttribute("x")]
+        public double X { get; set; }
+
+        [XmlAttribute("y")]
+        public double Y { get; set; }
+    }
 }
