@@ -1,6 +1,5 @@
 namespace acad_bimtools.Cadastre.Objects
 {
-
     /// <summary>
     /// A "use" element: a reference to the symbol "#id" (href or xlink:href) at x,y moved by its translate.
     /// </summary>
