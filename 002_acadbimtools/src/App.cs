@@ -164,13 +164,13 @@ namespace acad_bimtools {
                     byte[] newcontent = RemoveOldPartAliasesByte( fileBytes );
 
                     // string version of the file
-                    string fileString = kStartTag + System.Environment.NewLine;
+                    string fileString = kStartTag + "\r\n";
 
                     // Add all new aliases in string
                     fileString = AddNewAliases( fileString );
 
                     // Close the aliases section
-                    fileString += kEndTag + System.Environment.NewLine;
+                    fileString += kEndTag + "\r\n";
 
                     // String converted to byte
                     byte[] stringBytes = new System.Text.ASCIIEncoding().GetBytes( fileString );
@@ -264,7 +264,7 @@ namespace acad_bimtools {
 
         private string AddAlias( bool hascommand, string commandAlias, string commandOriginal ) {
             if ( hascommand ) {
-                return commandAlias + ",            *" + commandOriginal + System.Environment.NewLine;
+                return commandAlias + ",            *" + commandOriginal + "\r\n";
             }
             else {
                 return "";

@@ -24,17 +24,19 @@ namespace acad_bimtools.Tests.Jobs
                 Assert.DoesNotContain("Exception", cs);
                 Assert.False(Directory.Exists(Path.Combine(HostSession.Bin, "update")));
                 string aliases = File.ReadAllText(pgp);
-                Assert.Equal(7, Regex.Matches(aliases, @"^\w+,\s+\*BT\w+$", RegexOptions.Multiline).Count);
+                Assert.Equal(7, Regex.Matches(aliases, @"^\w+,\s+\*BT\w+\r?$", RegexOptions.Multiline).Count);
                 Assert.Contains("MISTNOST,            *BTROOMTAG", aliases);
+                host.Run("QUIT\n");
 
                 host.Config("lang=en\n");
                 string en = host.Run("QUIT\n", extraArgs: "--menu SOLVERIA_V2_CS");
                 Assert.Contains("Menu group SOLVERIA_V2_CS unloaded.", en);
                 Assert.Contains("Menu group SOLVERIA_V2_EN loaded.", en);
                 aliases = File.ReadAllText(pgp);
-                Assert.StartsWith("; aliases\r\nA,  *ARC", aliases);
+                Assert.StartsWith("; aliases\r\nA,  *ARC\r\n; SolveRia localized aliases", aliases);
+                Assert.DoesNotMatch("[^\r]\n", aliases);
                 Assert.Single(Regex.Matches(aliases, "SolveRia localized aliases  -- DO NOT EDIT").Cast<Match>());
-                Assert.Equal(3, Regex.Matches(aliases, @"^\w+,\s+\*BT\w+$", RegexOptions.Multiline).Count);
+                Assert.Equal(3, Regex.Matches(aliases, @"^\w+,\s+\*BT\w+\r?$", RegexOptions.Multiline).Count);
                 Assert.Contains("CADASTRE,            *BTCADASTRE", aliases);
             }
         }

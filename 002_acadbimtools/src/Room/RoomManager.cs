@@ -686,7 +686,7 @@ namespace acad_bimtools.Room
                         {
                             if (string.Equals(attRef.Tag, "CISLO_MISTNOSTI"))
                             {
-                                if (attRef.TextString.StartsWith(level))
+                                if (attRef.TextString.StartsWith(level + "."))
                                 {
                                     Match m = Regex.Match(attRef.TextString, @"\d{2}$");
                                     if (m.Success)
@@ -755,7 +755,7 @@ namespace acad_bimtools.Room
                             {
                                 using (AttributeReference attRef = tx.GetObject(attrId, OpenMode.ForRead) as AttributeReference)
                                 {
-                                    if (string.Equals(attRef.Tag, "CISLO_MISTNOSTI") && attRef.TextString.StartsWith(checkedLevel))
+                                    if (string.Equals(attRef.Tag, "CISLO_MISTNOSTI") && attRef.TextString.StartsWith(checkedLevel + "."))
                                     {
                                         allRefs.Add(id, attRef.TextString);
                                         break;
@@ -816,7 +816,6 @@ namespace acad_bimtools.Room
                     int currentColumn = 0;
 
                     {
-                        tb.InsertColumns(0, settings.Scale * 10, columns.Count + 3);
                         tb.Columns[0].Width = settings.Scale * 11;
                         tb.Columns[1].Width = settings.Scale * 11;
                         tb.Columns[2].Width = settings.Scale * 15;
