@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -30,6 +31,8 @@ namespace MelroBex
         private HttpListener iListener;
         private Form iWindow;
         private ChromiumWebBrowser iBrowser;
+        // credentials for this session by the address they are for (a server's or a proxy's), until refused
+        private readonly Dictionary<string, NetworkCredential> iCredentials = new Dictionary<string, NetworkCredential>();
 
         public int Port { get; private set; }
 
@@ -285,14 +288,14 @@ namespace MelroBex
         // null when the file was saved, else why not
         private string Fetch(Uri aUri, string aFile)
         {
-            NetworkCredential credential = null;
-            bool forProxy = false;
+            string server = aUri.GetLeftPart(UriPartial.Authority);
             for (int attempt = 0; ; attempt++)
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(aUri);
-                if (credential != null && forProxy && request.Proxy != null)
+                NetworkCredential credential;
+                if (request.Proxy != null && iCredentials.TryGetValue(request.Proxy.GetProxy(aUri).ToString(), out credential))
                     request.Proxy.Credentials = credential;
-                else if (credential != null)
+                if (iCredentials.TryGetValue(server, out credential))
                     request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credential.UserName + ":" + credential.Password));
                 long done = 0, total = -1;
                 Exception failure = null;
@@ -331,17 +334,20 @@ namespace MelroBex
                         return null;
                     HttpWebResponse response = (failure as WebException)?.Response as HttpWebResponse;
                     int code = response == null ? 0 : (int)response.StatusCode;
-                    if ((code != 401 && code != 407) || attempt >= iMaxAuthAttempts)
+                    if (code != 401 && code != 407)
                         return failure.Message;
-                    forProxy = code == 407;
+                    bool forProxy = code == 407;
                     string realm = Realm(response.Headers[forProxy ? "Proxy-Authenticate" : "WWW-Authenticate"]);
-                    string resource = forProxy && request.Proxy != null ? request.Proxy.GetProxy(aUri).ToString() : aUri.ToString();
+                    string resource = forProxy && request.Proxy != null ? request.Proxy.GetProxy(aUri).ToString() : server;
                     response.Close();
+                    iCredentials.Remove(resource);
+                    if (attempt >= iMaxAuthAttempts)
+                        return failure.Message;
                     StringsCompletedCallback answer = new StringsCompletedCallback();
                     GetCredentialsForRealm(resource, forProxy, realm, code, answer);
                     if (!answer.IsCompleted || answer.Error != 0 || answer.Values == null)
                         return LocalizationManager.GetString("ErrNoCredentials");
-                    credential = new NetworkCredential(answer.Values[0], answer.Values[1]);
+                    iCredentials[resource] = new NetworkCredential(answer.Values[0], answer.Values[1]);
                 }
                 finally
                 {

@@ -10,7 +10,8 @@ using Newtonsoft.Json.Linq;
 namespace Catalogue
 {
     // mono CatalogueServer.exe --port P --folder DIR [--user U --password W]
-    // GET /<tool>?port=N  page; the package chosen is the first file of DIR/<tool>/ (by name), for "settings" DIR/settings.json is what the user enters
+    // GET /<tool>?port=N  page; the package chosen is the first file of DIR/<tool>/ (by name), for "settings" DIR/settings.json is what the user enters;
+    //                     a reload (Cache-Control: max-age=0) only shows the page: the user chose when the page was opened
     // GET /files/<tool>/<file>  a package (Basic credentials when --user is given)
     internal static class Program
     {
@@ -50,7 +51,8 @@ namespace Catalogue
                 if (parts.Length == 3 && parts[0] == "files")
                     SendFile(aContext, Path.Combine(iFolder, parts[1], parts[2]));
                 else if (parts.Length == 1 && parts[0] != "" && aContext.Request.QueryString["port"] != null)
-                    Send(response, 200, "text/html", Page(parts[0], "http://127.0.0.1:" + int.Parse(aContext.Request.QueryString["port"]) + "/", aContext.Request.Url));
+                    Send(response, 200, "text/html", Page(parts[0], "http://127.0.0.1:" + int.Parse(aContext.Request.QueryString["port"]) + "/", aContext.Request.Url,
+                        aContext.Request.Headers["Cache-Control"] == "max-age=0"));
                 else
                     Send(response, 404, "text/plain", "not found");
             }
@@ -75,7 +77,7 @@ namespace Catalogue
         }
 
         // the page as the user leaves it: what the addon answered to each step
-        private static string Page(string aTool, string aAddon, Uri aPage)
+        private static string Page(string aTool, string aAddon, Uri aPage, bool aReload)
         {
             StringBuilder page = new StringBuilder("<html><body><h1>" + aTool + "</h1>\n");
             page.Append("<p>status: " + Call(aAddon + "status", null) + "</p>\n");
@@ -84,7 +86,7 @@ namespace Catalogue
                 JObject read = JObject.Parse(Call(aAddon + "settings", null));
                 page.Append("<p>read: " + read.ToString(Newtonsoft.Json.Formatting.None) + "</p>\n");
                 string entered = Path.Combine(iFolder, "settings.json");
-                if ((int)read["error"] == 0 && File.Exists(entered))
+                if ((int)read["error"] == 0 && File.Exists(entered) && !aReload)
                 {
                     JObject settings = (JObject)read["settings"];
                     settings.Merge(JObject.Parse(File.ReadAllText(entered)));
@@ -96,7 +98,7 @@ namespace Catalogue
             {
                 string dir = Path.Combine(iFolder, aTool);
                 string package = Directory.Exists(dir) ? Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault() : null;
-                if (package != null)
+                if (package != null && !aReload)
                 {
                     string url = new Uri(aPage, "/files/" + aTool + "/" + Uri.EscapeDataString(Path.GetFileName(package))).ToString();
                     page.Append("<p>package " + url + ": " + Call(aAddon + "download", new JObject { ["url"] = url }.ToString()) + "</p>\n");

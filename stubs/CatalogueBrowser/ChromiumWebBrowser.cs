@@ -21,7 +21,12 @@ namespace CefSharp.WinForms
             ScrollBars = ScrollBars.Both;
         }
 
-        public void Load(string aUrl)
+        public void Load(string aUrl) => Load(aUrl, null);
+
+        // a reload asks the server, not a cache, as a browser does
+        public void Reload() => Load(Address, "max-age=0");
+
+        private void Load(string aUrl, string aCacheControl)
         {
             Address = aUrl;
             int load = Interlocked.Increment(ref iLoads);
@@ -33,6 +38,8 @@ namespace CefSharp.WinForms
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(aUrl);
                     request.Timeout = 600000;
+                    if (aCacheControl != null)
+                        request.Headers[HttpRequestHeader.CacheControl] = aCacheControl;
                     using (WebResponse response = request.GetResponse())
                     using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                         page = reader.ReadToEnd();
@@ -45,7 +52,5 @@ namespace CefSharp.WinForms
                     try { BeginInvoke((Action)(() => Text = page)); } catch (InvalidOperationException) { }
             }) { IsBackground = true }.Start();
         }
-
-        public void Reload() => Load(Address);
     }
 }

@@ -185,6 +185,23 @@ namespace acad_bimtools.Tests.Jobs
         }
 
         [Fact]
+        public void AnotherDrawingOpenedReloadsThePageWithoutTheChoiceMadeOnIt()
+        {
+            using (var host = new HostSession())
+            {
+                host.StartCatalogue();
+                host.Package("cadastre", ("map.svg", Map));
+                string other = host.Path2("other.dwg");
+                SaveDrawing(other, (db, tr, space) => { });
+                string output = host.Talk($"BTCADASTRE\n?Zoom extents\nOPEN\n{other}\n!\n", null,
+                    HostSession.Until(() => Regex.Matches(host.CatalogueLog, @"GET /cadastre\?").Count == 2));
+
+                Assert.Equal(2, Regex.Matches(host.CatalogueLog, @"GET /cadastre\?").Count);
+                Assert.Single(Regex.Matches(output, "Katastrální mapa byla vložena."));
+            }
+        }
+
+        [Fact]
         public void SigningToolOpensItsCataloguePage()
         {
             using (var host = new HostSession())
@@ -254,7 +271,8 @@ namespace acad_bimtools.Tests.Jobs
                 host.StartCatalogue("--user jana --password tajne");
                 host.Package("cadastre", ("map.svg", Map));
                 string asked = host.Talk("BTCADASTRE\n" + login + "\ntxtUsername=jana;txtPassword=tajne;chbRemember=1;OK\n?Zoom extents\nQUIT\n");
-                string remembered = host.Talk("BTCADASTRE\n?Zoom extents\nQUIT\n");
+                string remembered = host.Talk("BTCADASTRE\n?Zoom extents\n!\nBTCADASTRE\n?Zoom extents\nQUIT\n", null,
+                    () => File.Move(Path.Combine(host.CatalogueDir, "cadastre", "cadastre.zip"), Path.Combine(host.CatalogueDir, "cadastre", "other.zip")));
                 string settings = Directory.GetFiles(host.Dir, "user.config", SearchOption.AllDirectories).Single();
                 Assert.Contains("<value>jana</value>", File.ReadAllText(settings));
                 Assert.Contains("<value>tajne</value>", File.ReadAllText(settings));
@@ -264,7 +282,7 @@ namespace acad_bimtools.Tests.Jobs
 
                 Assert.Contains("Katastrální mapa byla vložena.", asked);
                 Assert.Single(Regex.Matches(asked, "Dialog \"SolveRia Tools"));
-                Assert.Contains("Katastrální mapa byla vložena.", remembered);
+                Assert.Equal(2, Regex.Matches(remembered, "Katastrální mapa byla vložena.").Count);
                 Assert.DoesNotContain("Dialog \"", remembered);
                 Assert.Single(Regex.Matches(wrong, "Dialog \"SolveRia Tools"));
                 Assert.DoesNotContain("Katastrální mapa byla vložena.", wrong);
