@@ -121,15 +121,16 @@ namespace NordaRiaHost
         private static void SaveAs()
         {
             string path = AskPath("\nSave drawing as: ");
-            if (path != null && Save(Path.GetFullPath(path)))
-                Doc.Name = Path.GetFullPath(path);
+            if (path == null)
+                return;
+            Save(Path.GetFullPath(path));
+            Doc.Name = Path.GetFullPath(path);
         }
 
-        private static bool Save(string path)
+        private static void Save(string path)
         {
             Doc.Database.SaveAs(path, DwgVersion.Current);
             Doc.Editor.WriteMessage("\nSaved " + path + ".\n");
-            return true;
         }
 
         /// <summary>Zoom extents (what the plug-in queues); the stand-in shows the extents it would fill the window with.</summary>

@@ -21,7 +21,6 @@ namespace NordaRia.DatabaseServices
 
         public ObjectId Id => id;
         public ObjectId ObjectId => id;
-        public ObjectId OwnerId => ownerId;
         public Database Database => db;
         public Handle Handle => new Handle(handle);
         public bool IsErased => erased;

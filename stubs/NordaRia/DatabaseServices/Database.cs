@@ -133,19 +133,13 @@ namespace NordaRia.DatabaseServices
         internal void RaiseObjectModified(DBObject obj) => ObjectModified?.Invoke(this, new ObjectEventArgs(obj));
 
         public void ReadDwgFile(string fileName, FileShare fileSharing, bool allowCPConversion, string password) => DrawingFile.Read(this, fileName);
-        public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password) => DrawingFile.Read(this, fileName);
         public void SaveAs(string fileName, DwgVersion version) { DrawingFile.Write(this, fileName); Filename = fileName; }
 
         public void WblockCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, DuplicateRecordCloning cloning, bool deferTranslation) =>
-            DrawingFile.WblockClone(identifiers, this, id, mapping ?? new IdMapping(), cloning);
+            DrawingFile.WblockClone(identifiers, this, id, mapping ?? new IdMapping());
 
         /// <summary>Disposing never discards a drawing (a document's database lives on).</summary>
         public void Dispose() { }
-    }
-
-    public static class HostApplicationServices
-    {
-        public static Database WorkingDatabase { get; set; }
     }
 
     public class ObjectContext

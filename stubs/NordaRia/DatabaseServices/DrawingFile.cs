@@ -174,9 +174,9 @@ namespace NordaRia.DatabaseServices
         /// <summary>
         /// Copies the objects and all they refer to (entities of blocks, layers, styles, dictionaries...) into target,
         /// owning the top-level ones by ownerId. A record whose name exists in target is mapped to it (standard names,
-        /// Ignore), overwritten (Replace) or added under a new name (MangleName).
+        /// RegApps) or added under a new name (MangleName).
         /// </summary>
-        internal static void WblockClone(ObjectIdCollection ids, Database target, ObjectId ownerId, IdMapping mapping, DuplicateRecordCloning cloning)
+        internal static void WblockClone(ObjectIdCollection ids, Database target, ObjectId ownerId, IdMapping mapping)
         {
             var order = new List<DBObject>();
             var seen = new HashSet<ObjectId>();
@@ -191,16 +191,14 @@ namespace NordaRia.DatabaseServices
                     Typed(o, r => { if (!r.IsNull && r != o.ownerId) queue.Enqueue(r); });
             }
             var map = new Dictionary<long, ObjectId>();
-            var replace = new HashSet<DBObject>();
             foreach (var o in order)
             {
                 var table = o is SymbolTableRecord ? TableFor(target, o) : null;
                 var name = (o as SymbolTableRecord)?.name;
                 if (table != null && table.Has(name))
                 {
-                    if (keepNames.Contains(name, StringComparer.OrdinalIgnoreCase) || o is RegAppTableRecord || cloning == DuplicateRecordCloning.Ignore)
+                    if (keepNames.Contains(name, StringComparer.OrdinalIgnoreCase) || o is RegAppTableRecord)
                     { map[o.handle] = table[name]; continue; }
-                    if (cloning == DuplicateRecordCloning.Replace) { map[o.handle] = table[name]; replace.Add(o); continue; }
                 }
                 map[o.handle] = target.IdFor(target.nextHandle);
             }
@@ -213,16 +211,6 @@ namespace NordaRia.DatabaseServices
                 var copy = FromTyped(json, target, mapIn);
                 bool topLevel = !seen.Contains(o.ownerId);
                 var owner = topLevel ? ownerId : copy.ownerId;
-                if (replace.Contains(o))
-                {
-                    var existing = newId.Slot.Obj;
-                    target.TransactionManager.TopTransaction?.Track(existing);
-                    foreach (var e in (existing as BlockTableRecord)?.entities ?? new List<ObjectId>()) e.Slot?.Obj?.Erase();
-                    With(target, mapIn, null, () => { JsonConvert.PopulateObject(json, existing, settings); return 0; });
-                    existing.handle = newId.Slot.Handle;
-                    existing.ownerId = TableFor(target, existing)?.id ?? existing.ownerId;
-                    continue;
-                }
                 if (newId.Slot.Obj != null) continue;
                 target.Adopt(copy, newId, owner);
                 target.TransactionManager.TopTransaction?.Created(copy);

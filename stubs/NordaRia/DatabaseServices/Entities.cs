@@ -27,7 +27,6 @@ namespace NordaRia.DatabaseServices
 
         public int NumberOfVertices => vertices.Count;
         public bool Closed { get => closed; set => closed = value; }
-        public Vector3d Normal => Vector3d.ZAxis;
 
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth) =>
             vertices.Insert(index, new Vertex { Point = pt, Bulge = bulge, StartWidth = startWidth, EndWidth = endWidth });
@@ -35,10 +34,7 @@ namespace NordaRia.DatabaseServices
         public Point2d GetPoint2dAt(int index) => vertices[index].Point;
         public Point3d GetPoint3dAt(int index) => new Point3d(vertices[index].Point.X, vertices[index].Point.Y, elevation);
         public void SetPointAt(int index, Point2d pt) => vertices[index].Point = pt;
-        public double GetBulgeAt(int index) => vertices[index].Bulge;
         public void SetBulgeAt(int index, double bulge) => vertices[index].Bulge = bulge;
-        public Point3d StartPoint => GetPoint3dAt(0);
-        public Point3d EndPoint => closed ? StartPoint : GetPoint3dAt(vertices.Count - 1);
 
         /// <summary>Segments (start, end, bulge); the closing one only when closed.</summary>
         IEnumerable<(Point2d a, Point2d b, double bulge)> Segments(bool close)
@@ -67,14 +63,6 @@ namespace NordaRia.DatabaseServices
                 return Math.Abs(a);
             }
         }
-
-        public double Length => Segments(closed).Sum(s =>
-        {
-            double c = s.a.GetDistanceTo(s.b);
-            if (s.bulge == 0 || c == 0) return c;
-            double theta = 4 * Math.Atan(s.bulge);
-            return Math.Abs(c / (2 * Math.Sin(theta / 2)) * theta);
-        });
 
         public override Extents3d GeometricExtents
         {
@@ -131,7 +119,6 @@ namespace NordaRia.DatabaseServices
 
         public Point3d StartPoint { get => start; set => start = value; }
         public Point3d EndPoint { get => end; set => end = value; }
-        public double Length => start.DistanceTo(end);
         public override Extents3d GeometricExtents => Extents3d.Of(start, end);
         public override void TransformBy(Matrix3d m) { start = start.TransformBy(m); end = end.TransformBy(m); }
     }
@@ -145,7 +132,6 @@ namespace NordaRia.DatabaseServices
         public Point3d Center { get => center; set => center = value; }
         public double Radius { get => radius; set => radius = value; }
         public Vector3d Normal { get => normal; set => normal = value; }
-        public override double Area => Math.PI * radius * radius;
         public override Extents3d GeometricExtents =>
             Extents3d.Of(center - new Vector3d(radius, radius, 0), center + new Vector3d(radius, radius, 0));
         public override void TransformBy(Matrix3d m) { center = center.TransformBy(m); radius *= m.ScaleFactor; }
@@ -370,7 +356,7 @@ namespace NordaRia.DatabaseServices
             string path = sourceFileName.Replace('\\', Path.DirectorySeparatorChar);
             if (!Path.IsPathRooted(path))
             {
-                string dwg = (db ?? HostApplicationServices.WorkingDatabase)?.Filename;
+                string dwg = db?.Filename;
                 string dir = string.IsNullOrEmpty(dwg) ? Environment.CurrentDirectory : Path.GetDirectoryName(Path.GetFullPath(dwg));
                 path = Path.Combine(dir, path);
             }

@@ -26,7 +26,6 @@ namespace NordaRia.DatabaseServices
     public enum UpdateOption { ForceFullSourceUpdate = 0x10000 }
     public enum UnitsValue { Undefined = 0 }
     public enum AnnotativeStates { NotApplicable, True, False }
-    public enum DuplicateRecordCloning { Ignore = 1, Replace, MangleName }
+    public enum DuplicateRecordCloning { MangleName = 3 }
     public enum DwgVersion { Current }
-    public enum FileOpenMode { OpenForReadAndAllShare }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using NordaRia.Runtime;
 
 namespace NordaRia.DatabaseServices
 {
@@ -40,7 +39,6 @@ namespace NordaRia.DatabaseServices
         public bool IsErased => Slot?.Obj?.IsErased ?? false;
         public Handle Handle => new Handle(Slot?.Handle ?? 0);
         public Database Database => Slot?.Db;
-        public RXClass ObjectClass => RXClass.GetClass(Slot?.Obj?.GetType());
 
         public DBObject GetObject(OpenMode mode) => GetObject(mode, false);
 

@@ -54,13 +54,11 @@ namespace NordaRia.Internal
         }
 
         /// <summary>Queues text as input ahead of the typed lines; each space or newline is an Enter.</summary>
-        internal static void Queue(string text, bool first = false)
+        internal static void Queue(string text)
         {
             string[] items = text.Replace("\r", "").Split(' ', '\n');
             int count = items.Length > 1 && items[items.Length - 1].Length == 0 ? items.Length - 1 : items.Length;
-            for (int i = count - 1; first && i >= 0; i--)
-                QueueLine(items[i], true);
-            for (int i = 0; !first && i < count; i++)
+            for (int i = 0; i < count; i++)
                 QueueLine(items[i], false);
         }
 

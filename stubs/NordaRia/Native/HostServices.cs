@@ -8,11 +8,10 @@ namespace NordaRia.ApplicationServices
 {
 public sealed class UserConfigurationManager { }
 
-/// <summary>Loads the host's managed modules; Module1 starts and stops it with the host module.</summary>
+/// <summary>The host's loader of managed modules; Module1 starts and stops it with the host module, which does nothing here.</summary>
 internal static class DotNetLoader
 {
-	internal static bool IsInitialized { get; private set; }
-	internal static void Initialize() { IsInitialized = true; }
-	internal static void Terminate() { IsInitialized = false; }
+	internal static void Initialize() { }
+	internal static void Terminate() { }
 }
 }

@@ -1,12 +1,10 @@
-// Stands in for the CAD host's application object: the start, clean-up and customization-mode hooks Module1 calls.
+// Stands in for the CAD host's application object: the start, clean-up and customization-mode hooks Module1 calls (nothing to do here).
 namespace NordaRia.ApplicationServices
 {
 public partial class Application
 {
-	internal static bool IsInitialized { get; private set; }
-	internal static bool InCustomizationMode { get; private set; }
-	internal static void Initialize() { IsInitialized = true; }
-	internal static void CleanUp() { IsInitialized = false; }
-	internal static void OnCustomizationModeChange(bool entering) { InCustomizationMode = entering; }
+	internal static void Initialize() { }
+	internal static void CleanUp() { }
+	internal static void OnCustomizationModeChange(bool entering) { }
 }
 }
