@@ -179,6 +179,8 @@ namespace NordaRiaHost
                 return "  \"" + ((DBText)e).TextString + "\" at " + ((DBText)e).Position;
             if (e is Line)
                 return "  " + ((Line)e).StartPoint + " - " + ((Line)e).EndPoint;
+            if (e is Hatch)
+                return "  pattern " + ((Hatch)e).PatternName;
             Table tb = e as Table;
             if (tb != null)
                 return "  " + tb.Rows.Count + " x " + tb.Columns.Count + string.Concat(Enumerable.Range(0, tb.Rows.Count).Select(r =>

@@ -164,13 +164,14 @@ namespace acad_bimtools.Tests.Jobs
         }
 
         [Fact]
-        public void SandwichPackageIsPlacedAsABlockWithItsLayersAndHatch()
+        public void SandwichPackageIsPlacedAsABlockWithItsLayersAndHatches()
         {
             string data = Path.Combine(HostSession.Bin, "../../../data/sandwich");
             using (var host = new HostSession())
             {
                 host.StartCatalogue();
-                host.Package("sandwiches", ("sandwich.xml", File.ReadAllText(Path.Combine(data, "sandwich.xml"))), ("BT_EPS.pat", File.ReadAllText(Path.Combine(data, "BT_EPS.pat"))));
+                host.Package("sandwiches", ("sandwich.xml", File.ReadAllText(Path.Combine(data, "sandwich.xml"))), ("BT_EPS.pat", File.ReadAllText(Path.Combine(data, "BT_EPS.pat"))),
+                    ("BT_ZDIVO.pat", File.ReadAllText(Path.Combine(data, "BT_ZDIVO.pat"))));
                 string drawing = host.Path2("out.dwg");
                 string output = host.Talk($"BTSANDWICHES\n?Zadejte bod vložení\n1000,2000\nLIST\nSAVEAS {drawing}\nQUIT\n");
 
@@ -178,9 +179,9 @@ namespace acad_bimtools.Tests.Jobs
                     @"  VRSTVA_1=1\. Vnitřní omítka 15 mm  VRSTVA_2=2\. Zdivo 300 mm  VRSTVA_3=3\. Tepelná izolace EPS 160 mm\n", output);
                 Assert.NotEmpty(Directory.GetFiles(Path.Combine(host.Dir, "config"), "*BT_EPS.pat", SearchOption.AllDirectories));
                 JObject saved = host.Drawing(drawing);
-                var inBlock = Named(saved, "BlockTableRecord", "BT_Obvodová stěna ETICS_100")["entities"].Select(id => (string)ByHandle(saved, id)["$type"]).ToList();
-                Assert.Equal(3, inBlock.Count(t => t == "Polyline"));
-                Assert.InRange(inBlock.Count(t => t == "Line"), 10, 1000);
+                var inBlock = Named(saved, "BlockTableRecord", "BT_Obvodová stěna ETICS_100")["entities"].Select(id => ByHandle(saved, id)).ToList();
+                Assert.Equal(3, inBlock.Count(o => (string)o["$type"] == "Polyline"));
+                Assert.Equal(new[] { "BT_ZDIVO", "BT_EPS" }, inBlock.Where(o => (string)o["$type"] == "Hatch").Select(o => (string)o["patternName"]));
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's drawing database (not rebuilt): entities with their geometry (polylines, lines, circles, texts, blocks, images).
+// Stand-in for the CAD host's drawing database (not rebuilt): entities with their geometry (polylines, lines, circles, texts, blocks, images, hatches).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -391,5 +391,27 @@ namespace NordaRia.DatabaseServices
             u = u.TransformBy(m);
             v = v.TransformBy(m);
         }
+    }
+
+    /// <summary>A hatch of a pattern by name; the pattern's .pat file must be in the roamable Support folder or on the support path.</summary>
+    public class Hatch : Entity
+    {
+        internal string patternName = "";
+        internal double patternScale = 1;
+        internal List<ObjectId> loops = new List<ObjectId>();
+
+        public string PatternName => patternName;
+        public double PatternScale { get => patternScale; set => patternScale = value; }
+
+        public void SetHatchPattern(HatchPatternType patternType, string name)
+        {
+            string roamable = Path.Combine(ApplicationServices.Application.GetSystemVariable("ROAMABLEROOTPREFIX").ToString(), "Support");
+            string supportPath = ((GcadVbaLib.GcadApplication)ApplicationServices.Application.AcadApplication).Preferences.Files.SupportPath;
+            if (!(roamable + ";" + supportPath).Split(';').Any(dir => dir.Length > 0 && File.Exists(Path.Combine(dir, name + ".pat"))))
+                throw new ArgumentException("eInvalidInput: no hatch pattern " + name + " (" + name + ".pat is not on the support path)");
+            patternName = name;
+        }
+
+        public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection boundary) => loops.AddRange(boundary);
     }
 }

@@ -28,4 +28,6 @@ namespace NordaRia.DatabaseServices
     public enum AnnotativeStates { NotApplicable, True, False }
     public enum DuplicateRecordCloning { MangleName = 3 }
     public enum DwgVersion { Current }
+    public enum HatchPatternType { CustomDefined = 2 }
+    public enum HatchLoopTypes { Outermost = 16 }
 }
