@@ -3,20 +3,19 @@ using System.IO;
 
 namespace MelroBex
 {
-    // Reads the config.ini the Addon was made with: "key=value" lines; [sections], ';' and '#' lines are skipped.
+    // Reads the config.ini the Addon was made with: "key=value" lines.
     public class Config
     {
-        internal static string File;
+        internal static string iFile;
 
         public string GetProperty(string aName)
         {
-            if (string.IsNullOrEmpty(File) || !System.IO.File.Exists(File))
+            if (string.IsNullOrEmpty(iFile) || !File.Exists(iFile))
                 return "";
-            foreach (string line in System.IO.File.ReadAllLines(File))
+            foreach (string line in File.ReadAllLines(iFile))
             {
                 int eq = line.IndexOf('=');
-                string t = line.TrimStart();
-                if (eq < 0 || t.StartsWith(";") || t.StartsWith("#") || t.StartsWith("["))
+                if (eq < 0)
                     continue;
                 if (string.Equals(line.Substring(0, eq).Trim(), aName, StringComparison.OrdinalIgnoreCase))
                     return line.Substring(eq + 1).Trim();

@@ -12,15 +12,15 @@ namespace MelroBex
             public string iShortCode;
         }
 
-        internal static string Forced;
+        internal static string iForced;
         private static readonly Dictionary<string, Dictionary<string, string>> iTexts = new Dictionary<string, Dictionary<string, string>>();
 
-        // the language set by InitAddon, else "lang" of the given (or the Addon's) config, else cs
+        // the language set by InitAddon, else "lang" of the Addon's config, else cs
         public static Language GetLang(Config aConfig = null)
         {
-            string code = Forced;
+            string code = iForced;
             if (string.IsNullOrEmpty(code))
-                code = (aConfig ?? new Config()).GetProperty("lang");
+                code = new Config().GetProperty("lang");
             return new Language { iShortCode = string.IsNullOrEmpty(code) ? "cs" : code.ToLowerInvariant() };
         }
 

@@ -44,7 +44,7 @@ namespace Catalogue
         private static void Answer(HttpListenerContext aContext)
         {
             HttpListenerResponse response = aContext.Response;
-            string[] parts = aContext.Request.Url.AbsolutePath.Trim('/').Split('/').Select(p => Path.GetFileName(Uri.UnescapeDataString(p))).ToArray();
+            string[] parts = aContext.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
             Console.WriteLine(aContext.Request.HttpMethod + " " + aContext.Request.Url.PathAndQuery);
             try
             {
@@ -114,7 +114,10 @@ namespace Catalogue
             {
                 client.Encoding = Encoding.UTF8;
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
-                try { return aBody == null ? client.DownloadString(aUrl) : client.UploadString(aUrl, aBody); }
+                try
+                {
+                    return aBody == null ? client.DownloadString(aUrl) : client.UploadString(aUrl, aBody);
+                }
                 catch (WebException ex) when (ex.Response != null)
                 {
                     using (StreamReader reader = new StreamReader(ex.Response.GetResponseStream()))

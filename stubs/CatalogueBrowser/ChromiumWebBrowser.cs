@@ -49,7 +49,15 @@ namespace CefSharp.WinForms
                     page = aUrl + ": " + ex.Message;
                 }
                 if (load == iLoads && IsHandleCreated)
-                    try { BeginInvoke((Action)(() => Text = page)); } catch (InvalidOperationException) { }
+                {
+                    try
+                    {
+                        BeginInvoke((Action)(() => Text = page));
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                }
             }) { IsBackground = true }.Start();
         }
     }

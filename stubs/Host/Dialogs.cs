@@ -11,7 +11,7 @@ using NordaRia.Internal;
 namespace NordaRiaHost
 {
     /// <summary>
-    /// A modal dialog prints its controls and reads one line: "Name=value;...;Button", where Button is a button's
+    /// A modal dialog prints its visible controls and reads one line: "Name=value;...;Button", where Button is a button's
     /// name or text (or OK / Cancel); an empty line cancels.
     /// </summary>
     internal static class Dialogs
@@ -61,7 +61,7 @@ namespace NordaRiaHost
             FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             if (message != null)
                 text.Append(": " + message.GetValue(form));
-            foreach (Control c in All(form))
+            foreach (Control c in All(form).Where(c => c.Visible))
             {
                 if (c is Button)
                     text.Append("\n  [" + (c.Name.Length > 0 ? c.Name : c.Text) + "] " + c.Text);
@@ -85,7 +85,7 @@ namespace NordaRiaHost
 
         private static void SetValue(Form form, string name, string value)
         {
-            Control c = form.Controls.Find(name, true).FirstOrDefault();
+            Control c = form.Controls.Find(name, true).FirstOrDefault(f => f.Visible);
             bool on = value.Trim() == "1" || value.Trim().Equals("true", StringComparison.OrdinalIgnoreCase);
             if (c == null)
                 HostConsole.Write("No control " + name + ".\n");
@@ -103,7 +103,7 @@ namespace NordaRiaHost
 
         private static void Press(Form form, string name)
         {
-            Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Name == name || b.Text.Replace("&", "") == name);
+            Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Visible && (b.Name == name || b.Text.Replace("&", "") == name));
             if (button != null)
                 button.PerformClick();
             else if (name.Equals("OK", StringComparison.OrdinalIgnoreCase))

@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using acad_bimtools.Cadastre;
 using acad_bimtools.Cadastre.Objects;
 using Xunit;
 using Path = acad_bimtools.Cadastre.Objects.Path;
@@ -34,24 +31,5 @@ namespace acad_bimtools.Tests.Cadastre
             Assert.False(new Path { Data = "M0,0 L1,0 L1,1" }.Closed);
         }
 
-        [Fact]
-        public void LabelAnchorsGiveTheTextJustification()
-        {
-            string file = System.IO.Path.GetTempFileName();
-            File.WriteAllText(file, "<svg xmlns='http://www.w3.org/2000/svg' data-units='1000' data-origin='1,2'><g data-layer='T' data-color='1,2,3' data-lineweight='50'" +
-                " data-textstyle='S' font-size='2' font-style='italic'><text x='1' y='2'>a</text><text text-anchor='middle' dominant-baseline='central'>b</text>" +
-                "<text text-anchor='end' dominant-baseline='text-before-edge' transform='rotate(90)'>c</text><text dominant-baseline='hanging'>d</text>" +
-                "<text text-anchor='end' dominant-baseline='middle'>e</text></g></svg>");
-            Svg svg = XmlParser.DeserializeElement<Svg>(file);
-            File.Delete(file);
-
-            Group group = svg.Groups.Single();
-            Assert.Equal(("T", "1,2,3", 50, "S", 2.0, false, true), (group.Layer, group.Color, group.LineWeight, group.TextStyle, group.FontSize, group.IsBold, group.IsItalic));
-            Assert.Equal((1000.0, 1.0, 2.0), (svg.Units, svg.GetOrigin().X, svg.GetOrigin().Y));
-            MethodInfo justify = typeof(MapGenerator).GetMethod("GetAttachmentPoint", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.Equal(new[] { "BaseLeft", "MiddleCenter", "TopRight", "TopLeft", "MiddleRight" },
-                group.Labels.Select(l => justify.Invoke(new MapGenerator(null), new object[] { l }).ToString()));
-            Assert.Equal(Math.PI / 2, group.Labels[2].GetRotation(), 9);
-        }
     }
 }

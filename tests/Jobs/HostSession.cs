@@ -95,7 +95,13 @@ namespace acad_bimtools.Tests.Jobs
 
         private void StopCatalogue()
         {
-            try { catalogue?.Kill(); } catch (InvalidOperationException) { }
+            try
+            {
+                catalogue?.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
             catalogue?.WaitForExit(5000);
         }
 
@@ -175,7 +181,13 @@ namespace acad_bimtools.Tests.Jobs
                 File.Delete(ConfigFile);
             else
                 File.WriteAllText(ConfigFile, savedConfig);
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
+            try
+            {
+                Directory.Delete(Dir, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }

@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using NordaRia.Runtime;
 using Xunit;
 
 namespace acad_bimtools.Tests.Jobs
@@ -42,6 +45,26 @@ namespace acad_bimtools.Tests.Jobs
         }
 
         [Fact]
+        public void StopClosesTheCatalogueWindowAndTheAddonsPort()
+        {
+            using (new HostSession())
+            {
+                IExtensionApplication app = new App();
+                app.Initialize();
+                new MainCommands().ElectronicSignature();
+                Form window = System.Windows.Forms.Application.OpenForms.Cast<Form>().Single(f => f.Text == MelroBex.LocalizationManager.GetString("CatalogueTitle"));
+                string address = window.Controls.OfType<CefSharp.WinForms.ChromiumWebBrowser>().Single().Address;
+                string status = "http://127.0.0.1:" + Regex.Match(address, @"port=(\d+)").Groups[1].Value + "/status";
+                Assert.Contains("gscad", new WebClient().DownloadString(status));
+
+                app.Terminate();
+
+                Assert.True(window.IsDisposed);
+                Assert.Throws<WebException>(() => new WebClient().DownloadString(status));
+            }
+        }
+
+        [Fact]
         public void MissingMenuFileIsReported()
         {
             using (var host = new HostSession())
@@ -60,10 +83,12 @@ namespace acad_bimtools.Tests.Jobs
         {
             using (var host = new HostSession())
             {
-                host.Run("BTSETTINGS_LOCAL\ncbbScale=1:50;chbRoomName=0;btnSave\n\nQUIT\n");
+                host.Run("BTSETTINGS_LOCAL\ncbbWidthFactor=0,8;cbbFonts=DejaVu Serif;btnSave\n\nQUIT\n");
 
-                string output = host.Run("PLINE\n0,0\n1000,0\n1000,1000\n\nC\nBTROOMTAG\nC\nSklad\n1\n0,0\nLIST\nQUIT\n");
-                Assert.Matches(@"BlockReference .*BT_mistnost_popisek_50 .*CISLO_MISTNOSTI=1\.01", output);
+                string drawing = host.Path2("room.dwg");
+                host.Run("PLINE\n0,0\n1000,0\n1000,1000\n\nC\nBTROOMTAG\nC\nSklad\n1\n0,0\nSAVEAS " + drawing + "\nQUIT\n");
+                var style = CatalogueJobsTests.Named(host.Drawing(drawing), "TextStyleTableRecord", "BT_100");
+                Assert.Equal(("DejaVu Serif", 0.8), ((string)style["font"]["TypeFace"], (double)style["xScale"]));
             }
         }
     }

@@ -4,7 +4,7 @@ using NordaRia.EditorInput;
 using NordaRia.Windows;
 using Xunit;
 
-namespace Tests.NordaRia
+namespace acad_bimtools.Tests.NordaRia
 {
     public class PromptAndMenuTests
     {

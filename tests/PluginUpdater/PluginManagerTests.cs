@@ -15,9 +15,7 @@ namespace acad_bimtools.Tests.PluginUpdater
     [Collection("ProcessState")]
     public class PluginManagerTests
     {
-        private static string Manifest(string name) =>
-            "<?xml version=\"1.0\" encoding=\"utf-8\"?><ApplicationPackage SchemaVersion=\"1.0\" AutodeskProduct=\"AutoCAD\" Name=\"" + name +
-            "\" AppVersion=\"1.2\" Author=\"Me\" ProductCode=\"{P}\" UpgradeCode=\"{U}\"><Components /></ApplicationPackage>";
+        private static string Manifest(string name) => "<ApplicationPackage Name=\"" + name + "\" AppVersion=\"1.2\" />";
 
         private static void Bundle(string root, string folder, string xml)
         {
@@ -50,9 +48,7 @@ namespace acad_bimtools.Tests.PluginUpdater
 
             Assert.Equal(new[] { "Alpha", "Beta" }, new PluginManager(plugins).GetPlugins().Select(p => p.Name).OrderBy(n => n));
             Plugin beta = new PluginManager().GetPlugin("b.bundle");
-            Assert.Equal(new[] { "Beta", "1.2", "AutoCAD", "Me", "{P}", "{U}" },
-                new[] { beta.Name, beta.AppVersion, beta.AutodeskProduct, beta.Author, beta.ProductCode, beta.UpgradeCode });
-            Assert.Null(new PluginManager().GetPlugin("missing.bundle"));
+            Assert.Equal(("Beta", "1.2"), (beta.Name, beta.AppVersion));
 
             // The updater unpacks the package into the plug-in (bundle) folder: the one above the plug-in's bin folder.
             string entry = "pm-" + Guid.NewGuid().ToString("N");

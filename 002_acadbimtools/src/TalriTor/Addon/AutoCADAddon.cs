@@ -176,7 +176,9 @@ namespace TalriTor.Addon
                 else if (catalogue == AddonCommand.Cadastre)
                 {
                     foreach (string vfkFile in Directory.EnumerateFiles(aPath, "*.vfk", SearchOption.AllDirectories))
+                    {
                         RaiseEvent(new ExtractedFileArg { AppToolType = AppToolType.Vfk, DownloadFile = vfkFile, UpdateZoom = true });
+                    }
                    
                     IEnumerable<string> svgFiles = GetExtractedFiles().Where(x => x.EndsWith(".svg"));//file
                     IEnumerable<string> additionalFiles = GetExtractedFiles().Where(x => x.EndsWith(".png") || x.EndsWith(".jpg"));

@@ -6,7 +6,6 @@ using NordaRia.ApplicationServices;
 using NordaRia.DatabaseServices;
 using NordaRia.Geometry;
 
-
 using acad_bimtools;
 using MelroBex;
 using acad_bimtools.Common.Controls;
