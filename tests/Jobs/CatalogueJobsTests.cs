@@ -22,7 +22,8 @@ namespace acad_bimtools.Tests.Jobs
             "<g data-layer='BT_text_parcel' data-color='0,0,255' data-textstyle='BT_parcel' font-size='2' font-weight='bold'>" +
             "<text id='4711' x='105' y='205' font-size='2' text-anchor='end' dominant-baseline='hanging'>4711</text></g>" +
             "<g data-layer='BT_znacky' data-color='0,128,0'><symbol id='BT_strom'><circle cx='0' cy='0' r='1'/></symbol>" +
-            "<use href='#BT_strom' x='102' y='202'/><line x1='100' y1='200' x2='110' y2='210'/><image href='ortho.png' x='0' y='0'/></g></svg>";
+            "<use href='#BT_strom' x='102' y='202'/><symbol id='BT_kriz'><path d='M-1,-1 L1,1 M-1,1 L1,-1'/></symbol><use href='#BT_kriz' x='104' y='204'/>" +
+            "<line x1='100' y1='200' x2='110' y2='210'/><image href='ortho.png' x='0' y='0'/></g></svg>";
 
         private static byte[] Png()
         {
@@ -112,6 +113,9 @@ namespace acad_bimtools.Tests.Jobs
                 Assert.Equal(("TopRight", 15000.0, 25000.0, 2000.0, 4711L), ((string)label["justify"], (double)label["alignmentPoint"]["X"],
                     (double)label["alignmentPoint"]["Y"], (double)label["height"], Parcel(saved, label).Value));
                 Assert.Single(All(saved, "Circle"));
+                long cross = (long)Named(saved, "BlockTableRecord", "BT_kriz")["handle"];
+                Assert.Equal(new[] { "-1,-1 1,1", "-1,1 1,-1" }, All(saved, "Polyline").Where(p => (long)p["ownerId"] == cross)
+                    .Select(p => string.Join(" ", p["vertices"].Select(v => $"{v["Point"]["X"]},{v["Point"]["Y"]}"))));
                 Assert.Equal(4000, (double)All(saved, "RasterImage").Single()["u"]["X"]);
                 Assert.Null(Parcel(saved, All(saved, "Polyline").Last()));
             }

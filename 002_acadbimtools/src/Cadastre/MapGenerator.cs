@@ -277,7 +277,7 @@ namespace acad_bimtools.Cadastre
                                         CreateAndAddPolyline(group, subPath, clr, origin, mult, layerId, blk, tx, targetDoc, false);
                                     }
                                 }
-                                CreateAndAddPolyline(group, path, clr, origin, mult, layerId, blk, tx, targetDoc, false);
+                                else CreateAndAddPolyline(group, path, clr, origin, mult, layerId, blk, tx, targetDoc, false);
                             }
                         }
 

@@ -34,7 +34,6 @@ namespace NordaRia.Geometry
         public static Point3d Origin => new Point3d(0, 0, 0);
         public Point3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 1).Pt();
         public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
-        public double DistanceTo(Point3d p) => (p - this).Length;
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
