@@ -440,7 +440,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static ValueType GetLockHandle()
 	{
-		if (Module1.dyl != null)
+		if (Module1.dyl != 0L)
 		{
 			long value = Module1.dyl;
 			return (ValueType)GCHandle.FromIntPtr(new IntPtr((void*)value));

@@ -42,12 +42,13 @@ namespace NordaRia.EditorInput
       }
       else
       {
+        result = value;
         if (base.HasDefaultKeyword)
         {
           string @default = base.Keywords.Default;
           *retcode = -5005;
+          result = @default;
         }
-        result = value;
       }
       return result;
     }

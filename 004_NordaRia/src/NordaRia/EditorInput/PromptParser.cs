@@ -83,7 +83,7 @@ namespace NordaRia.EditorInput
     protected static string[] SplitByWhitespace(string text)
     {
       text = text.Trim();
-       return text.Split(' ', '\t', '\n', '\r');
+       return text.Split(new char[] { ' ', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
     }
 
     protected static string LastBracketedString(string text, sbyte startChar, sbyte endChar)
