@@ -94,7 +94,7 @@ namespace acad_bimtools
             App.addon.ProcessAcad += GeneratorHandler;
         }
 
-        public void GeneratorHandler(object sender, ExtractedFileArg e)
+        public static void GeneratorHandler(object sender, ExtractedFileArg e)
         {
             ProgressForm formProgress = null;
             Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -206,8 +206,8 @@ namespace acad_bimtools
             // set locale
             SetLocaleCulture();
 
-            SettingForm form = new SettingForm();
-            Application.ShowModalDialog(Application.MainWindow.Handle, new SettingForm());
+            using (SettingForm form = new SettingForm())
+                Application.ShowModalDialog(Application.MainWindow.Handle, form);
         }
         #endregion
 

@@ -69,10 +69,12 @@ namespace acad_bimtools
                 else if (attemptNr < 20)
                 {
                     // list of all possible fonts
-                    InstalledFontCollection fonts = new InstalledFontCollection();
-                    FontFamily[] families = fonts.Families;
-                    doc.Editor.WriteMessage("Could not create TextStyle " + fontName);
-                    return CreateTextStyle(doc, name, fontSize, families[attemptNr].Name, isBold, isItalic, scale, attemptNr + 1);
+                    using (InstalledFontCollection fonts = new InstalledFontCollection())
+                    {
+                        FontFamily[] families = fonts.Families;
+                        doc.Editor.WriteMessage("Could not create TextStyle " + fontName);
+                        return CreateTextStyle(doc, name, fontSize, families[attemptNr].Name, isBold, isItalic, scale, attemptNr + 1);
+                    }
                 }
                 else
                 {

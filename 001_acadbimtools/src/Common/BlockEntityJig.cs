@@ -71,6 +71,8 @@ namespace acad_bimtools.Common
             jp.UserInputControls = UserInputControls.NoZeroResponseAccepted;
 
             PromptPointResult ppr = prompts.AcquirePoint(jp);
+            if (ppr.Status != PromptStatus.OK)
+                return SamplerStatus.Cancel;
             // The inverse of ucs is applied so that Update's TransformBy(ucs) returns exactly the
             // acquired point.
             Point3d pntTmp = ppr.Value.TransformBy(ucs.Inverse());

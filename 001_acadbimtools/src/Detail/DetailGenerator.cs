@@ -183,10 +183,10 @@ namespace acad_bimtools.Detail
                                             {
                                                 // A failed copy is reported and skipped, so the
                                                 // block may lack some entities rather than the whole
-                                                // import failing.
-                                                Entity clonedEnt = ent.Clone() as Entity;
-                                                btrNew.AppendEntity(clonedEnt);
-                                                tx.AddNewlyCreatedDBObject(clonedEnt, true);
+                                                // import failing. The deep clone brings what the
+                                                // entity owns (attributes, vertices) along.
+                                                using (IdMapping mapping = new IdMapping())
+                                                    sourceDb.DeepCloneObjects(new ObjectIdCollection(new[] { oid }), blockToInsert, mapping, false);
                                             }
                                             catch (Exception ex)
                                             {

@@ -36,11 +36,11 @@ namespace acad_bimtools.PluginUpdater
             FileInfo fi = new FileInfo(Settings.Instance.UpdaterApp);
             if (fi.Extension == ".zip")
             {
-                p.StartInfo.Arguments = string.Format("{0} {1} {2}", zipFile, "ACAD", App.lang, GetPluginsDir());
+                p.StartInfo.Arguments = string.Format("\"{0}\" {1} {2} \"{3}\"", zipFile, "ACAD", App.lang, GetPluginsDir());
             }
             else if (fi.Extension == ".exe")
             {
-                p.StartInfo.Arguments = string.Format("{0} {1}", zipFile, "ACAD", App.lang);
+                p.StartInfo.Arguments = string.Format("\"{0}\" {1} {2}", zipFile, "ACAD", App.lang);
             }
             else throw new FileFormatException($"{LocalizationManager.GetString("STR_PROBLEM_WHILE_UPDATE", '\n')} (2)");
 
@@ -52,6 +52,8 @@ namespace acad_bimtools.PluginUpdater
             // The updater is only started, not awaited, so this returns while the update may still
             // be running.
             p.Start();
+            // The output is read (and dropped) so that the updater never blocks on a full pipe.
+            p.BeginOutputReadLine();
         }
 
         public IEnumerable<Plugin> GetPlugins()

@@ -72,6 +72,8 @@ namespace acad_bimtools.Room
             pr.BasePoint = Point3d.Origin; // indicativni body
             pr.UserInputControls = UserInputControls.NoZeroResponseAccepted; // Disables zero value input in dynamic input;
             PromptPointResult pres = prompts.AcquirePoint(pr);
+            if (pres.Status != PromptStatus.OK)
+                return SamplerStatus.Cancel;
 
             // test position according transformd point
             Point3d tmp = pres.Value.TransformBy(ucs.Inverse());
