@@ -16,7 +16,8 @@ namespace acad_bimtools.Cadastre
 
             if (vfkFile.Parameters != null)
             {
-                int.TryParse(vfkFile.Parameters["units"], out units);
+                if (!int.TryParse(vfkFile.Parameters["units"], out units))
+                    units = 1;
                 originAtCentre = vfkFile.Parameters["origin"] == "1";
             }
 
