@@ -173,8 +173,9 @@ namespace acad_bimtools
                     txt += kEndTag + Environment.NewLine;
                     System.Text.ASCIIEncoding utf8Conv = new System.Text.ASCIIEncoding();
                     var strBytes = utf8Conv.GetBytes(txt);
-                    var lastindex = newblocks.Length;
-                    Array.Resize(ref newblocks, newblocks.Length + strBytes.Length - 1);
+                    // the start tag's line feed takes the place of the file's last one, if it ends with one
+                    var lastindex = newblocks.Length > 0 && newblocks[newblocks.Length - 1] == '\n' ? newblocks.Length : newblocks.Length + 1;
+                    Array.Resize(ref newblocks, lastindex + strBytes.Length - 1);
                     Array.Copy(strBytes, 0, newblocks, lastindex - 1, strBytes.Length);
                     File.WriteAllBytes(pth, newblocks);
                 }
@@ -209,13 +210,16 @@ namespace acad_bimtools
             {
 
                 var startIdx = queryKStart.ElementAt(0);
+                // the byte before the start tag is dropped only when it is the '\r' of a CRLF: the end tag's line break stays
+                if (startIdx == 0 || fileBytes[startIdx - 1] != '\r')
+                    startIdx++;
                 var endIdx = queryKEnd.ElementAt(0);
 
                 Array.Copy((Array)fileBytes, 0, (Array)resultBytes, 0, startIdx - 1);
                 System.Text.ASCIIEncoding utf8Conv = new System.Text.ASCIIEncoding();
                 var blockNames = utf8Conv.GetString(resultBytes);
 
-                Array.Copy((Array)fileBytes, startIdx, (Array)resultBytes, startIdx - 1, fileBytes.Length - endIdx - patternkStartTag.Length);
+                Array.Copy((Array)fileBytes, endIdx + patternkStartTag.Length, (Array)resultBytes, startIdx - 1, fileBytes.Length - endIdx - patternkStartTag.Length);
                 Array.Resize(ref resultBytes, startIdx - 1 + fileBytes.Length - endIdx - patternkStartTag.Length);
                 return resultBytes;
             }

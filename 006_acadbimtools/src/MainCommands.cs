@@ -76,7 +76,7 @@ namespace acad_bimtools
 
         }
 
-        public void GeneratorHandler(object sender, ExtractedFileArg e)
+        public static void GeneratorHandler(object sender, ExtractedFileArg e)
         {
 
             ProgressForm pf = null;
@@ -194,8 +194,8 @@ namespace acad_bimtools
         public void SettingLocal()
         {
             SetLocaleCulture();
-            acad_bimtools.Setting.SettingForm sf = new acad_bimtools.Setting.SettingForm();
-            sf.ShowDialog();
+            using (acad_bimtools.Setting.SettingForm sf = new acad_bimtools.Setting.SettingForm())
+                sf.ShowDialog();
         }
 
         #region "Room"

@@ -85,11 +85,13 @@ namespace acad_bimtools.Setting
         {
             this.Fonts = new List<string>();
 
-            InstalledFontCollection installedFontCollection = new InstalledFontCollection();
-            FontFamily[] fontFamilies = installedFontCollection.Families;
-            for (int i = 0, c = fontFamilies.Length; i < c; i++)
+            using (InstalledFontCollection installedFontCollection = new InstalledFontCollection())
             {
-                this.Fonts.Add(fontFamilies[i].Name);
+                FontFamily[] fontFamilies = installedFontCollection.Families;
+                for (int i = 0, c = fontFamilies.Length; i < c; i++)
+                {
+                    this.Fonts.Add(fontFamilies[i].Name);
+                }
             }
         }
 
