@@ -175,9 +175,9 @@ namespace acad_bimtools {
                     // String converted to byte
                     byte[] stringBytes = new System.Text.ASCIIEncoding().GetBytes( fileString );
 
-                    // last rundown of the file
-                    int prepend = newcontent.Length;
-                    Array.Resize<byte>( ref newcontent, newcontent.Length + stringBytes.Length - 1 );
+                    // last rundown of the file: the start tag's line feed takes the place of the file's last one, if it ends with one
+                    int prepend = newcontent.Length > 0 && newcontent[newcontent.Length - 1] == '\n' ? newcontent.Length : newcontent.Length + 1;
+                    Array.Resize<byte>( ref newcontent, prepend + stringBytes.Length - 1 );
                     Array.Copy( stringBytes, 0, newcontent, prepend - 1, stringBytes.Length );
 
                     //write the file
@@ -187,8 +187,8 @@ namespace acad_bimtools {
 
                 }
             }
-            catch ( Exception ) {
-
+            catch ( Exception ex ) {
+                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( "\n" + pth + ": " + ex.Message + "\n" );
             }
         }
 
@@ -212,6 +212,10 @@ namespace acad_bimtools {
 
             if ( (startPos.Count() > 0) && (endPos.Count() > 0) ) {
                 var le = startPos.ElementAt( 0 );
+                // the byte before the start tag is dropped only when it is the '\r' of a CRLF: the end tag's CRLF stays
+                if ( le == 0 || fileBytes[le - 1] != '\r' ) {
+                    le++;
+                }
                 var rpos = endPos.ElementAt( 0 );
 
                 Array.Copy( fileBytes, 0, returnBytes, 0, le - 1 );
@@ -450,7 +454,7 @@ namespace acad_bimtools {
 
                 if ( !exists ) {
                     if ( !File.Exists( fileIcons ) ) {
-                        NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage( "\nSolveRia: CUIX not found at " + fileIcons + ". Make sure Resources are deployed (see ProgramData\\GStarCAD\\talritor\\Resources).\n" );
+                        NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( "\nSolveRia: CUIX not found at " + fileIcons + ". Make sure Resources are deployed (see ProgramData\\GStarCAD\\talritor\\Resources).\n" );
                         return;
                     }
                     bool ret = Application.LoadPartialMenu( fileIcons );
@@ -459,7 +463,7 @@ namespace acad_bimtools {
                 }
 
             } catch ( Exception ea ) {
-                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage( ea.StackTrace + "\n" + LocalizationManager.GetString( "ErrIconsNotLoaded", '\n' ) );
+                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( ea.StackTrace + "\n" + LocalizationManager.GetString( "ErrIconsNotLoaded", '\n' ) );
             }
         }
 

@@ -72,7 +72,7 @@ namespace acad_bimtools
         }
 
         // Call generator for insert 2D CAD symbols from given data
-        public void GeneratorHandler(object sender, ExtractedFileArg e)
+        public static void GeneratorHandler(object sender, ExtractedFileArg e)
         {
             ProgressForm progform = null;
             Document doc = Application.DocumentManager.MdiActiveDocument; // open plan
@@ -181,8 +181,8 @@ namespace acad_bimtools
         public void SettingLocal()
         {
             SetLocaleCulture();
-            SettingForm s = new SettingForm();
-            Application.ShowModalDialog(Application.MainWindow.Handle, s);
+            using (SettingForm s = new SettingForm())
+                Application.ShowModalDialog(Application.MainWindow.Handle, s);
         }
 
         private string roomBlockName = "BT_mistnost_popisek";

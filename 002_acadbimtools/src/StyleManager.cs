@@ -75,8 +75,9 @@ namespace acad_bimtools
                 {
                     var installedFonts = new List<string>();
 
-                    foreach (var ff in new InstalledFontCollection().Families)
-                        installedFonts.Add(ff.Name);
+                    using (var installedFontCollection = new InstalledFontCollection())
+                        foreach (var ff in installedFontCollection.Families)
+                            installedFonts.Add(ff.Name);
 
                     doc.Editor.WriteMessage("Could not create TextStyle " + fontName);
                     return CreateTextStyle(doc, name, fontSize, installedFonts[attemptNr],

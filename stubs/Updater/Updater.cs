@@ -5,13 +5,13 @@ using System.IO.Compression;
 
 static class Updater
 {
-    // Arguments as PluginManager.UpdatePlugin passes them: <package.zip> ACAD. The zip holds the bundle's
+    // Arguments as PluginManager.UpdatePlugin passes them: <package.zip> ACAD <lang>. The zip holds the bundle's
     // contents; the plug-in (bundle) folder is the one above this program's folder (<root>/<bin>/).
     static int Main(string[] args)
     {
         if (args.Length < 1 || !File.Exists(args[0]))
         {
-            Console.Error.WriteLine("usage: solveria-updater <package.zip> ACAD");
+            Console.Error.WriteLine("usage: solveria-updater <package.zip> ACAD <lang>");
             return 1;
         }
         // The host may start this program by a path with backslashes (Mono maps them with MONO_IOMAP=all).

@@ -22,7 +22,7 @@ namespace acad_bimtools.Tests.Detail
 
                 JObject saved = host.Drawing(drawing);
                 JObject block = CatalogueJobsTests.All(saved, "BlockTableRecord").Single(b => ((string)b["name"]).StartsWith("BT_"));
-                Assert.Equal((80.0, 10.0, 3), ((double)block["origin"]["X"], (double)block["origin"]["Y"], block["entities"].Count()));
+                Assert.Equal((80.0, 10.0, 4), ((double)block["origin"]["X"], (double)block["origin"]["Y"], block["entities"].Count()));
             }
         }
     }

@@ -69,7 +69,10 @@ namespace acad_bimtools.Tests.Jobs
             return id;
         }
 
-        /// <summary>A detail: layer Obrys (off) with a polyline and a line, lowest at X 80 and Y 45; layer Popis with a line lower still.</summary>
+        /// <summary>
+        /// A detail: layer Obrys (off) with a polyline, a line, lowest at X 80 and Y 45, and a reference with attribute CISLO=7;
+        /// layer Popis with a line lower still.
+        /// </summary>
         internal static void DetailDrawing(string path) => SaveDrawing(path, (db, tr, space) =>
         {
             var layers = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite);
@@ -80,6 +83,15 @@ namespace acad_bimtools.Tests.Jobs
             Add(tr, space, pl, outline);
             Add(tr, space, L(80, 60, 150, 70), outline);
             Add(tr, space, L(90, 10, 95, 12), note);
+            var mark = new BlockTableRecord { Name = "Znacka" };
+            ObjectId markId = ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite)).Add(mark);
+            tr.AddNewlyCreatedDBObject(mark, true);
+            mark.AppendEntity(L(0, 0, 1, 1));
+            var reference = new BlockReference(new Point3d(150, 80, 0), markId);
+            Add(tr, space, reference, outline);
+            var number = new AttributeReference { Tag = "CISLO", TextString = "7", Position = new Point3d(150, 80, 0) };
+            reference.AttributeCollection.AppendAttribute(number);
+            tr.AddNewlyCreatedDBObject(number, true);
         });
 
         [Fact]
@@ -89,12 +101,14 @@ namespace acad_bimtools.Tests.Jobs
             {
                 host.StartCatalogue();
                 host.Package("cadastre", ("map.svg", Map), ("map.transform", "10,20"), ("ortho.png", Png()),
-                    ("small.svg", "<svg xmlns='http://www.w3.org/2000/svg' data-units='1'><g data-layer='BT_budovy' data-color='9,9,9'><path d='M1,1 L2,1 L2,2'/></g></svg>"));
+                    ("small.svg", "<svg xmlns='http://www.w3.org/2000/svg' data-units='1'><g data-layer='BT_budovy' data-color='9,9,9'><path d='M1,1 L2,1 L2,2'/></g></svg>"),
+                    ("same.svg", "<svg xmlns='http://www.w3.org/2000/svg' data-units='1'><g data-layer='BT_stavby' data-color='9,9,9'><path d='M3,3 L4,3 L4,4'/></g></svg>"));
                 string drawing = host.Path2("map.dwg");
                 string output = host.Talk($"BTCADASTRE\n?Zoom extents\nLIST\nSAVEAS {drawing}\nQUIT\n");
 
                 Assert.Single(Regex.Matches(output, "Katastrální mapa byla vložena."));
                 Assert.Single(Regex.Matches(output, @"Zoom extents: \("));
+                Assert.Contains("Polyline  layer BT_stavby  3 vertices", output); // as large as small.svg
                 Assert.Matches(@"Polyline  layer BT_hranice_parcel  4 vertices, closed, area 139269908\.1\d*  10000,20000 20000,20000 20000,30000 10000,30000\n" +
                     @"(.*\n)*.*DBText  layer BT_text_parcel  ""4711"" at .*\n(.*\n)*.*Line  layer BT_znacky  \(10000,20000,0\) - \(20000,30000,0\)\n" +
                     @"(.*\n)*.*BlockReference  layer BT_znacky  BT_strom at \(12000,22000,0\)\n(.*\n)*.*Polyline  layer BT_budovy  3 vertices, area [\d.]+  1,1 2,1 2,2\n", output);
@@ -159,11 +173,13 @@ namespace acad_bimtools.Tests.Jobs
                 JObject saved = host.Drawing(drawing);
                 JObject block = Named(saved, "BlockTableRecord", placed.Groups[1].Value);
                 Assert.Equal((80.0, 45.0), ((double)block["origin"]["X"], (double)block["origin"]["Y"]));
-                Assert.Equal(new[] { "CADdetail_Obrys", "CADdetail_Obrys" }, block["entities"].Select(id => (string)ByHandle(saved, ByHandle(saved, id)["layerId"])["name"]));
+                Assert.Equal(new[] { "CADdetail_Obrys", "CADdetail_Obrys", "CADdetail_Obrys" }, block["entities"].Select(id => (string)ByHandle(saved, ByHandle(saved, id)["layerId"])["name"]));
+                JObject inner = All(saved, "BlockReference").Single(r => (long)r["ownerId"] == (long)block["handle"]);
+                Assert.Equal("7", (string)ByHandle(saved, inner["attributes"].Single())["textString"]);
                 Assert.False((bool)Named(saved, "LayerTableRecord", "CADdetail_Obrys")["isOff"]);
                 Assert.Empty(All(saved, "LayerTableRecord").Where(l => ((string)l["name"]).Contains("Popis")));
                 Assert.Contains("Soubor výkresu neexistuje.", output.Substring(output.LastIndexOf("Command: BTDETAILS")));
-                Assert.Single(All(saved, "BlockReference"));
+                Assert.Equal(2, All(saved, "BlockReference").Length);
             }
         }
 
@@ -190,7 +206,7 @@ namespace acad_bimtools.Tests.Jobs
         }
 
         [Fact]
-        public void AnotherDrawingOpenedReloadsThePageWithoutTheChoiceMadeOnIt()
+        public void AnotherDrawingOpenedReloadsThePageWithoutTheChoiceMadeOnItAndItsOwnChoiceIsDrawnOnce()
         {
             using (var host = new HostSession())
             {
@@ -198,11 +214,12 @@ namespace acad_bimtools.Tests.Jobs
                 host.Package("cadastre", ("map.svg", Map));
                 string other = host.Path2("other.dwg");
                 SaveDrawing(other, (db, tr, space) => { });
-                string output = host.Talk($"BTCADASTRE\n?Zoom extents\nOPEN\n{other}\n!\n", null,
+                string output = host.Talk($"BTCADASTRE\n?Zoom extents\nOPEN\n{other}\n!\nBTCADASTRE\n?Zoom extents\nQUIT\n", null,
                     HostSession.Until(() => Regex.Matches(host.CatalogueLog, @"GET /cadastre\?").Count == 2));
 
-                Assert.Equal(2, Regex.Matches(host.CatalogueLog, @"GET /cadastre\?").Count);
-                Assert.Single(Regex.Matches(output, "Katastrální mapa byla vložena."));
+                Assert.Equal(3, Regex.Matches(host.CatalogueLog, @"GET /cadastre\?").Count);
+                Assert.Equal(2, Regex.Matches(output, "Katastrální mapa byla vložena.").Count);
+                Assert.DoesNotContain("Chyba", output); // the first drawing's command generates no more
             }
         }
 

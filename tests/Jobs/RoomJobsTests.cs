@@ -22,7 +22,7 @@ namespace acad_bimtools.Tests.Jobs
             using (var host = new HostSession())
             {
                 string output = host.Run(Rooms + "BTROOMTAG\nE\nBTROOMTAG\n1B\n*Cancel*\n" +
-                    "PLINE\n0,0\n0,10\n10,10\n\nC\nBTROOMTAG\n3E\nWC\n1\n*Cancel*\nLIST\nQUIT\n");
+                    "PLINE\n0,0\n0,10\n10,10\n\nC\nBTROOMTAG\n3E\nWC\n1\n*Cancel*\nBTROOMTAG\nC\nSpiz\n1\n5000,1000\nLIST\nQUIT\n");
 
                 Assert.Matches(@"1B\s+BlockReference .*CISLO_MISTNOSTI=10\.01\s+NAZEV_MISTNOSTI=Pokoj\s+PLOCHA_MISTNOSTI=12,00 m²\s+ID_KRIVKY=[0-9a-f-]{36}", output);
                 Assert.Matches(@"CISLO_MISTNOSTI=1\.01\s+NAZEV_MISTNOSTI=Kuchyne\s+PLOCHA_MISTNOSTI=50,00 m²", output);
@@ -30,7 +30,8 @@ namespace acad_bimtools.Tests.Jobs
                 Assert.Contains("Křivka místnosti není uzavřená.", output);
                 Assert.Contains("Vybraný objekt není křivka.", output);
                 Assert.Contains("Polyline 3E drawn.", output);
-                Assert.Equal(3, Regex.Matches(output, "BlockReference").Count); // the cancelled tag is rolled back
+                Assert.Matches(@"CISLO_MISTNOSTI=1\.03\s+NAZEV_MISTNOSTI=Spiz\s+PLOCHA_MISTNOSTI=50,00 m²", output); // a second tag of C
+                Assert.Equal(4, Regex.Matches(output, "BlockReference").Count); // the cancelled tag is rolled back
             }
         }
 

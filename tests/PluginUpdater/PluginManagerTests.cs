@@ -52,7 +52,7 @@ namespace acad_bimtools.Tests.PluginUpdater
 
             // The updater unpacks the package into the plug-in (bundle) folder: the one above the plug-in's bin folder.
             string entry = "pm-" + Guid.NewGuid().ToString("N");
-            string zip = Path.Combine(plugins, "update.zip");
+            string zip = Path.Combine(plugins, "update package.zip");
             using (ZipArchive archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
             using (StreamWriter writer = new StreamWriter(archive.CreateEntry(entry + "/marker.txt").Open()))
                 writer.Write("updated");

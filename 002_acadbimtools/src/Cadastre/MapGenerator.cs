@@ -120,8 +120,8 @@ namespace acad_bimtools.Cadastre
                     PreprocessGroup(group, svgOrigin, multiply, targetDoc, ref elementCount, layerDefinitions, textStyleDefinitions, settings);
                 }
 
-                pf.SetMaximum(elementCount);
-                pf.Format = LocalizationManager.GetString("GenProgress", '\n');
+                pf?.SetMaximum(elementCount);
+                if (pf != null) pf.Format = LocalizationManager.GetString("GenProgress", '\n');
 
                 using (Transaction tx = targetDoc.Database.TransactionManager.StartTransaction())
                 {
@@ -184,7 +184,7 @@ namespace acad_bimtools.Cadastre
                     }
                 }
 
-                pf.Increment(1);
+                pf?.Increment(1);
             }
 
             foreach (var obj in group.Lines)
@@ -234,7 +234,7 @@ namespace acad_bimtools.Cadastre
                             {
                                 AddExtensionDict(tx, "parcel", txtId, long.Parse(obj.Id, CultureInfo.InvariantCulture));
                             }
-                            pf.Increment(1);
+                            pf?.Increment(1);
                         }
                     }
                 }
@@ -308,7 +308,7 @@ namespace acad_bimtools.Cadastre
                         }
                     }
                 }
-                pf.Increment(1);
+                pf?.Increment(1);
             }
 
             foreach (var use in group.Uses)
@@ -324,7 +324,7 @@ namespace acad_bimtools.Cadastre
                         tx.AddNewlyCreatedDBObject(blkRef, true);
                     }
                 }
-                pf.Increment(1);
+                pf?.Increment(1);
             }
         }
 
@@ -674,7 +674,7 @@ namespace acad_bimtools.Cadastre
             var scaleX = groupScale.X * imageScale.X;
             var scaleY = groupScale.Y * imageScale.Y;
             
-            using (Database db = NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database)
+            Database db = targetDoc.Database;
             {
                 using (Transaction tx = db.TransactionManager.StartTransaction())
                 {
@@ -713,6 +713,7 @@ namespace acad_bimtools.Cadastre
                             }
                             catch
                             {
+                                imgDef.Dispose();
                                 return false;
                             }
                         

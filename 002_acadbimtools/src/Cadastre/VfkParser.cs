@@ -15,8 +15,8 @@ namespace acad_bimtools.Cadastre
 
         /// <summary>
         /// Without Parameters, units stays 1 and the origin is not centred. A missing or
-        /// non-numeric "units" leaves units at 0, because TryParse writes 0 on failure. The origin
-        /// is centred only when "origin" is exactly "1".
+        /// non-numeric "units" also keeps units at 1. The origin is centred only when "origin" is
+        /// exactly "1".
         /// </summary>
         public bool CreateSvg(ExtractedFileArg vfkFile)
         {
@@ -26,7 +26,8 @@ namespace acad_bimtools.Cadastre
 
             if (vfkFile.Parameters != null)
             {
-                int.TryParse(vfkFile.Parameters["units"], out units);
+                if (!int.TryParse(vfkFile.Parameters["units"], out units))
+                    units = 1;
                 origin = vfkFile.Parameters["origin"] == "1";
             }
 

@@ -75,6 +75,10 @@ namespace acad_bimtools.Common
             jppo.UserInputControls = UserInputControls.NoZeroResponseAccepted;
 
             PromptPointResult ppr = prompts.AcquirePoint(jppo);
+            if (ppr.Status != PromptStatus.OK)
+            {
+                return SamplerStatus.Cancel;
+            }
             Point3d ptTmp = ppr.Value.TransformBy(ucs.Inverse());
 
             if (this.pos == ptTmp)

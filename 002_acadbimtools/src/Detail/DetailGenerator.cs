@@ -191,12 +191,11 @@ namespace acad_bimtools.Detail
 
                                     try
                                     {
-                                        // Appending and registering the clone gives it a place in
-                                        // the new block. If that fails, the error goes to the
-                                        // command line and the entity is skipped.
-                                        Entity clonedEntity = entity.Clone() as Entity;
-                                        annonBT.AppendEntity(clonedEntity);
-                                        transaction.AddNewlyCreatedDBObject(clonedEntity, true);
+                                        // A deep clone into the new block brings what the entity owns
+                                        // (attributes, vertices) along. If that fails, the error goes
+                                        // to the command line and the entity is skipped.
+                                        using (IdMapping idMap = new IdMapping())
+                                            clonedDatabase.DeepCloneObjects(new ObjectIdCollection(new[] { item }), blockId, idMap, false);
                                     }
                                     catch (System.Exception ex)
                                     {

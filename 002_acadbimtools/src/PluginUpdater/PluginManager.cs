@@ -48,11 +48,11 @@ namespace acad_bimtools.PluginUpdater
                 switch (updaterFileInfo.Extension)
                 {
                     case ".zip":
-                        process.StartInfo.Arguments = string.Format("{0} {1} {2}", zipFile, "ACAD", App.lang, GetPluginsDir());
+                        process.StartInfo.Arguments = string.Format("\"{0}\" {1} {2} \"{3}\"", zipFile, "ACAD", App.lang, GetPluginsDir());
                         break;
 
                     case ".exe":
-                        process.StartInfo.Arguments = string.Format("{0} {1}", zipFile, "ACAD", App.lang);
+                        process.StartInfo.Arguments = string.Format("\"{0}\" {1} {2}", zipFile, "ACAD", App.lang);
                         break;
 
                     default:
@@ -67,6 +67,8 @@ namespace acad_bimtools.PluginUpdater
             process.StartInfo.CreateNoWindow = true;
 
             process.Start();
+            // The output is read (and dropped) so that the updater never blocks on a full pipe.
+            process.BeginOutputReadLine();
         }
 
         /// <summary>

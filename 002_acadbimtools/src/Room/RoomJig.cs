@@ -76,7 +76,12 @@ namespace acad_bimtools.Room
                 = new JigPromptPointOptions("\n" + LocalizationManager.GetString("PromptInsertPoint"));
             opts.BasePoint = Point3d.Origin;
             opts.UserInputControls = UserInputControls.NoZeroResponseAccepted;
-            Point3d pt = prompts.AcquirePoint(opts).Value.TransformBy(ucs.Inverse());
+            PromptPointResult ppr = prompts.AcquirePoint(opts);
+            if (ppr.Status != PromptStatus.OK)
+            {
+                return SamplerStatus.Cancel;
+            }
+            Point3d pt = ppr.Value.TransformBy(ucs.Inverse());
             if (pos == pt)
             {
                 return SamplerStatus.NoChange;

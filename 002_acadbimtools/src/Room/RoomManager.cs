@@ -129,6 +129,7 @@ namespace acad_bimtools.Room
                 using (BlockTableRecord btr = tx.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord)
                 {
                     // register event handler
+                    doc.Database.ObjectModified -= ObjectModified;
                     doc.Database.ObjectModified += ObjectModified;
 
 
@@ -141,7 +142,7 @@ namespace acad_bimtools.Room
                     tx.AddNewlyCreatedDBObject(bref, true);
 
                     // Check the annotative state of the block table record
-                    if (btrBlock.Annotative == AnnotativeStates.NotApplicable)
+                    if (btrBlock.Annotative == AnnotativeStates.True)
                     {
                         ObjectContextCollection contextCollection = doc.Database.ObjectContextManager.GetContextCollection(annoScalesDict);
                         bref.AddContext(contextCollection.CurrentContext);
@@ -202,7 +203,7 @@ namespace acad_bimtools.Room
                                     if (attDef.Tag == "PLOCHA_MISTNOSTI")
                                     {
                                         CleanupDictionary(doc, tx);
-                                        mCurveIdToTextRefId.Add(poly.Id.OldIdPtr, attRef.Id.OldIdPtr);
+                                        mCurveIdToTextRefId[poly.Id.OldIdPtr] = attRef.Id.OldIdPtr;
                                         UpdateExtensionDictionary(doc, tx);
                                     }
 
@@ -271,6 +272,7 @@ namespace acad_bimtools.Room
 
         public static void ReloadExtensionDictionary(Document doc, Transaction tx)
         {
+            doc.Database.ObjectModified -= ObjectModified;
             doc.Database.ObjectModified += ObjectModified;
             try
             {

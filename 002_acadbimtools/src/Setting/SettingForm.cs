@@ -129,12 +129,14 @@ namespace acad_bimtools.Setting
         private void LoadFonts()
         {
             this.fonts = new System.Collections.Generic.List<string>();
-            InstalledFontCollection installedFontCollection = new InstalledFontCollection();
-            var fontFamilies = installedFontCollection.Families;
-            var count = fontFamilies.Length;
-            for (int j = 0; j < count; ++j)
+            using (InstalledFontCollection installedFontCollection = new InstalledFontCollection())
             {
-                fonts.Add(fontFamilies[j].Name);
+                var fontFamilies = installedFontCollection.Families;
+                var count = fontFamilies.Length;
+                for (int j = 0; j < count; ++j)
+                {
+                    fonts.Add(fontFamilies[j].Name);
+                }
             }
         }
         #endregion

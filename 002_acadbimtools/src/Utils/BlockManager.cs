@@ -56,7 +56,7 @@ namespace acad_bimtools.Utils
                     currentSpace.AppendEntity(br);
                     tx.AddNewlyCreatedDBObject(br, true);
 
-                    if (btr.Annotative == AnnotativeStates.False)
+                    if (btr.Annotative == AnnotativeStates.True)
                     {
                         var contextCollection = doc.Database.ObjectContextManager.GetContextCollection(annoScalesDict);
                         br.AddContext(contextCollection.CurrentContext);

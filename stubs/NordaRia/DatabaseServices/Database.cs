@@ -135,6 +135,13 @@ namespace NordaRia.DatabaseServices
         public void ReadDwgFile(string fileName, FileShare fileSharing, bool allowCPConversion, string password) => DrawingFile.Read(this, fileName);
         public void SaveAs(string fileName, DwgVersion version) { DrawingFile.Write(this, fileName); Filename = fileName; }
 
+        /// <summary>Deep clones of the entities, appended to the block owner (in this database).</summary>
+        public void DeepCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, bool deferTranslation)
+        {
+            foreach (ObjectId source in identifiers)
+                mapping.map[source] = ((BlockTableRecord)Open(id, OpenMode.ForWrite, false)).AppendEntity((Entity)DrawingFile.CloneObject(source.Slot.Obj, true));
+        }
+
         public void WblockCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, DuplicateRecordCloning cloning, bool deferTranslation) =>
             DrawingFile.WblockClone(identifiers, this, id, mapping ?? new IdMapping());
 

@@ -134,8 +134,11 @@ namespace NordaRia.DatabaseServices
         static DBObject FromTyped(string json, Database db, Func<long, ObjectId> map) =>
             With(db, map, null, () => JsonConvert.DeserializeObject<DBObject>(json, settings));
 
-        /// <summary>A copy of the object outside any database, with no owner, handle or extension dictionary.</summary>
-        internal static DBObject CloneObject(DBObject o)
+        /// <summary>
+        /// A copy of the object outside any database, with no owner, handle or extension dictionary; a deep one also
+        /// copies what the object owns (a reference's attributes), a shallow one leaves them out.
+        /// </summary>
+        internal static DBObject CloneObject(DBObject o, bool deep = false)
         {
             var ids = new Dictionary<long, ObjectId>();
             var c = FromTyped(Typed(o, id => ids[id.Handle.Value] = id), o.db, h => ids.TryGetValue(h, out var v) ? v : ObjectId.Null);
@@ -143,7 +146,7 @@ namespace NordaRia.DatabaseServices
             c.ownerId = c.extDictId = ObjectId.Null;
             if (c is BlockReference br)
             {
-                br.pending.AddRange(br.attributes.Select(a => a.Slot?.Obj).OfType<AttributeReference>().Where(a => !a.erased).Select(a => (AttributeReference)CloneObject(a)));
+                if (deep) br.pending.AddRange(br.attributes.Select(a => a.Slot?.Obj).OfType<AttributeReference>().Where(a => !a.erased).Select(a => (AttributeReference)CloneObject(a, true)));
                 br.attributes.Clear();
             }
             return c;

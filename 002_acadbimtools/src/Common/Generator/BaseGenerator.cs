@@ -1,6 +1,7 @@
 namespace acad_bimtools.Common.Generator
 {
     using TalriTor.Common;
+    using MelroBex;
     using NordaRia.ApplicationServices;
     using NordaRia.Colors;
     using NordaRia.DatabaseServices;

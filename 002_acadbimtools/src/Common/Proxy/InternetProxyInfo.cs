@@ -1,4 +1,5 @@
 using MelroBex;
+using System.Runtime.InteropServices;
 
 namespace acad_bimtools.Common.Proxy
 {
@@ -13,6 +14,8 @@ namespace acad_bimtools.Common.Proxy
         PreConfigWithNoAutoProxy = 4
     }
 
+    // The strings are read in the character set that ProxyConfig's CharSet.Auto call answered in.
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct InternetProxyInfo
     {
         public InternetOpenType AccessType;

@@ -90,20 +90,21 @@ namespace TalriTor.Addon
             iExtractedFiles = new List<string>();
             List<string> result = new List<string>();
 
-            foreach (string file in Directory.EnumerateFiles(downloadedFilePath, "*", SearchOption.AllDirectories).Select(Path.GetFileName))
+            foreach (string path in Directory.EnumerateFiles(downloadedFilePath, "*", SearchOption.AllDirectories))
             {
+                string file = Path.GetFileName(path);
                 try
                 {
                     if (file.EndsWith(".pat"))
                     {
-                        result.Add(Settings.Instance.FilesDir + file);
-                        FileCopy(Path.Combine(downloadedFilePath, file), Path.Combine(Settings.Instance.HatchDir, file));
+                        FileCopy(path, Path.Combine(Settings.Instance.HatchDir, file));
+                        result.Add(Settings.Instance.HatchDir + file);
                     }
                     else
                     if (!file.EndsWith(".vfk"))
                     {
+                        FileCopy(path, Path.Combine(Settings.Instance.FilesDir, file));
                         result.Add(Settings.Instance.FilesDir + file);
-                        FileCopy(Path.Combine(downloadedFilePath, file), Path.Combine(Settings.Instance.FilesDir, file));
                     }
                 }
                 catch (Exception ex){ }
@@ -183,13 +184,13 @@ namespace TalriTor.Addon
                     IEnumerable<string> svgFiles = GetExtractedFiles().Where(x => x.EndsWith(".svg"));//file
                     IEnumerable<string> additionalFiles = GetExtractedFiles().Where(x => x.EndsWith(".png") || x.EndsWith(".jpg"));
 
-                    Dictionary<long, string> countSvg = new Dictionary<long, string>();
+                    List<KeyValuePair<long, string>> countSvg = new List<KeyValuePair<long, string>>();
                     foreach (string file in svgFiles)
                     {
                         FileInfo info = new FileInfo(file);
                         long l = info.Length;
                         KeyValuePair<long, string> countOfSvg = new KeyValuePair<long, string>(l, file);
-                        countSvg.Add(l, file);
+                        countSvg.Add(countOfSvg);
                     }
                    
 

@@ -59,10 +59,15 @@ namespace TalriTor.Addon {
                             }   //end using t
                         }   //end using - unlock the doc
                     }
+                    else
+                    {   //no doc: the caller gets an error
+                        callback.Completed(-1);
+                    }
 
                 });
 
             } catch (System.Exception ex) {
+                callback.Completed(-1);
                 MessageBox.Show(ex.Message + "\n" + ex.InnerException?.Message);
             }
 
@@ -97,9 +102,14 @@ namespace TalriTor.Addon {
                     }   //end using - unlock the doc
                     callback.Completed(0);
                 }
+                else
+                {   //no doc: the settings are not saved, the caller gets an error
+                    callback.Completed(-1);
+                }
             });
 
             } catch (System.Exception ex) {
+                callback.Completed(-1);
                 MessageBox.Show(ex.Message + "\n" + ex.InnerException?.Message);
             }
         }
