@@ -22,10 +22,10 @@ namespace acad_bimtools.Setting
 
             // DPI scaling
             // see: https://stackoverflow.com/questions/6961915/detect-system-dpi-scaling-is-set-to-125
-            float dpiScale = 0;
+            float dpiY = 0;
             using (var graphics = this.CreateGraphics())
             {
-                dpiScale = graphics.DpiY;
+                dpiY = graphics.DpiY;
             }
 			// without DPI autoscaling, form size is using DPI 96 - Standard Resolution
 			// when using higher DPI, the form is scaled and looks wider and higher
@@ -33,7 +33,7 @@ namespace acad_bimtools.Setting
 			// so we need to manually resize the form based on DPI setting
 
 			this.gbRoom.Visible = false;
-            this.Height = (int)(220 * dpiScale / 100);
+            this.Height = (int)(220 * dpiY / 100);
 
             this.gbCommon.Text = LocalizationManager.GetString("generic");
             this.lblFont.Text = LocalizationManager.GetString("Font");
