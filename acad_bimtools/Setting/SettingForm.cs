@@ -106,9 +106,9 @@ namespace acad_bimtools.Setting
                 MessageBox.Show(LocalizationManager.GetString("MsgSettingsSaved"), LocalizationManager.GetString("STR_INFO"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 this.Close();
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                MessageBox.Show(x.Message, LocalizationManager.GetString("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, LocalizationManager.GetString("Error"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
