@@ -60,28 +60,28 @@ namespace acad_bimtools.Setting
         /// </summary>
         private void SettingForm_Load(object sender, EventArgs e)
         {
-            var s = Properties.Settings.Default;
+            var settings = Properties.Settings.Default;
             this.Icon = Properties.Resources.settings;
             this.Text = "SolveRia Tools | " + LocalizationManager.GetString("BtnSettingsLocal");
             this.cbbFonts.DataSource = this.fonts;
-            this.cbbFonts.SelectedItem = this.fonts.Where(x => x == s.Font).FirstOrDefault();
+            this.cbbFonts.SelectedItem = this.fonts.Where(x => x == settings.Font).FirstOrDefault();
             var arrScale = new string[]
             {
                 "1:50",
                 "1:100",
             };
             this.cbbScale.DataSource = arrScale;
-            this.cbbScale.SelectedItem = arrScale.Where(x => x.Contains(s.Scale.ToString())).FirstOrDefault();
+            this.cbbScale.SelectedItem = arrScale.Where(x => x.Contains(settings.Scale.ToString())).FirstOrDefault();
             var widthFactors = new double[] { 1.0, 0.9, 0.8, 0.7, 0.6 };
             this.cbbWidthFactor.DataSource = widthFactors;
-            this.cbbWidthFactor.SelectedItem = widthFactors.Where(x => x == s.WidthFactor).FirstOrDefault();
+            this.cbbWidthFactor.SelectedItem = widthFactors.Where(x => x == settings.WidthFactor).FirstOrDefault();
 
-            this.chbRoomName.Checked = s.RName;
-            this.chbRoomArea.Checked = s.RArea;
-            this.chbFloor.Checked = s.RFloor;
-            this.chbWall.Checked = s.RWall;
-            this.chbCeiling.Checked = s.RCeiling;
-            this.chbNote.Checked = s.RNote;
+            this.chbRoomName.Checked = settings.RName;
+            this.chbRoomArea.Checked = settings.RArea;
+            this.chbFloor.Checked = settings.RFloor;
+            this.chbWall.Checked = settings.RWall;
+            this.chbCeiling.Checked = settings.RCeiling;
+            this.chbNote.Checked = settings.RNote;
         }
 
         /// <summary>
@@ -89,19 +89,19 @@ namespace acad_bimtools.Setting
         /// </summary>
         private void btnSave_Click(object sender, EventArgs e)
         {
-            var s = Properties.Settings.Default;
+            var settings = Properties.Settings.Default;
             try
             {
-                s.Font = (string)this.cbbFonts.SelectedItem;
-                s.WidthFactor = Convert.ToDouble(this.cbbWidthFactor.SelectedItem, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                s.Scale = Convert.ToDouble(((string)this.cbbScale.SelectedItem).Replace("1:", string.Empty));
-                s.RName = this.chbRoomName.Checked;
-                s.RArea = this.chbRoomArea.Checked;
-                s.RFloor = this.chbFloor.Checked;
-                s.RWall = this.chbWall.Checked;
-                s.RCeiling = this.chbCeiling.Checked;
-                s.RNote = this.chbNote.Checked;
-                s.Save();
+                settings.Font = (string)this.cbbFonts.SelectedItem;
+                settings.WidthFactor = Convert.ToDouble(this.cbbWidthFactor.SelectedItem, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                settings.Scale = Convert.ToDouble(((string)this.cbbScale.SelectedItem).Replace("1:", string.Empty));
+                settings.RName = this.chbRoomName.Checked;
+                settings.RArea = this.chbRoomArea.Checked;
+                settings.RFloor = this.chbFloor.Checked;
+                settings.RWall = this.chbWall.Checked;
+                settings.RCeiling = this.chbCeiling.Checked;
+                settings.RNote = this.chbNote.Checked;
+                settings.Save();
 
                 MessageBox.Show(LocalizationManager.GetString("MsgSettingsSaved"), LocalizationManager.GetString("STR_INFO"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 this.Close();
