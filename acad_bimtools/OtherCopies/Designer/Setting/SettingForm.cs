@@ -17,11 +17,10 @@ namespace acad_bimtools.Setting
             InitializeComponent();
             LoadFonts();
 
-            float dpiX, dpiY;
+            float dpiY;
             Graphics graphics = CreateGraphics();
             try
             {
-                dpiX = graphics.DpiX;
                 dpiY = graphics.DpiY;
             }
             finally
