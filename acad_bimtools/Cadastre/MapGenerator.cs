@@ -36,7 +36,7 @@ namespace acad_bimtools.Cadastre
             {
                 using (Xrecord xRecord = new Xrecord())
                 {
-                    ((DBObject)extDict).UpgradeOpen();
+                    extDict.UpgradeOpen();
                     using (ResultBuffer dataRB = new ResultBuffer())
                     {
                         dataRB.Add(new TypedValue((int)DxfCode.Int64, value));
