@@ -187,9 +187,9 @@ namespace acad_bimtools.Cadastre
                 pf?.Increment(1);
             }
 
-            foreach (var obj in group.Lines)
+            foreach (var svgLine in group.Lines)
             {
-                using (var line = GetLine(obj, svgOrigin, multiply, layerId))
+                using (var line = GetLine(svgLine, svgOrigin, multiply, layerId))
                 {
                     modelSpace.AppendEntity(line);
                     tx.AddNewlyCreatedDBObject(line, true);
@@ -198,76 +198,76 @@ namespace acad_bimtools.Cadastre
 
             try
             {
-                foreach (var obj in group.Labels)
+                foreach (var label in group.Labels)
                 {
-                    if (!String.IsNullOrEmpty(obj.Text))
+                    if (!String.IsNullOrEmpty(label.Text))
                     {
                         var db = targetDoc.Database;
                         using (var txt = new DBText())
                         {
                             txt.SetDatabaseDefaults(db);
-                            txt.TextString = obj.Text;
+                            txt.TextString = label.Text;
                             if (textStyleId != ObjectId.Null)
                             {
                                 txt.TextStyleId = textStyleId;
                             }
 
-                            txt.Height = obj.FontSize * multiply;
+                            txt.Height = label.FontSize * multiply;
                             txt.WidthFactor = settings.WidthFactor;
                             txt.LayerId = layerId;
-                            txt.Position = new Point3d((obj.X - svgOrigin.X) * multiply,
-                                                       (obj.Y - svgOrigin.Y) * multiply,
+                            txt.Position = new Point3d((label.X - svgOrigin.X) * multiply,
+                                                       (label.Y - svgOrigin.Y) * multiply,
                                                        0);
-                            txt.Justify = GetAttachmentPoint(obj);
+                            txt.Justify = GetAttachmentPoint(label);
                             if (!txt.IsDefaultAlignment) // set alignment point only when text alignment is not set to Left/Base (default)
                             {
-                                txt.AlignmentPoint = new Point3d((obj.X - svgOrigin.X) * multiply,
-                                                                 (obj.Y - svgOrigin.Y) * multiply,
+                                txt.AlignmentPoint = new Point3d((label.X - svgOrigin.X) * multiply,
+                                                                 (label.Y - svgOrigin.Y) * multiply,
                                                                  0);
                             }
-                            txt.Rotation = obj.GetRotation();
+                            txt.Rotation = label.GetRotation();
                             txt.AdjustAlignment(db);
 
                             var txtId = modelSpace.AppendEntity(txt);
                             tx.AddNewlyCreatedDBObject(txt, true);
-                            if (hasParcelId && obj.Id != null)
+                            if (hasParcelId && label.Id != null)
                             {
-                                AddExtensionDict(tx, "parcel", txtId, long.Parse(obj.Id, CultureInfo.InvariantCulture));
+                                AddExtensionDict(tx, "parcel", txtId, long.Parse(label.Id, CultureInfo.InvariantCulture));
                             }
                             pf?.Increment(1);
                         }
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(ex2.StackTrace);
+                System.Console.WriteLine(ex.StackTrace);
             }
 
             var origin = new Objects.Point() { X = 0, Y = 0 };
             var mult = 1d;
-            foreach (var obj in group.Symbols)
+            foreach (var symbol in group.Symbols)
             {
                 ObjectId blkId = ObjectId.Null;
-                if (bt.Has(obj.Id))
+                if (bt.Has(symbol.Id))
                 {
-                    blkId = bt[obj.Id];
+                    blkId = bt[symbol.Id];
                 }
                 else // insert symbol definition into symbol table
                 {
                     using (BlockTableRecord blk = new BlockTableRecord())
                     {
-                        blk.Name = obj.Id;
-                        blk.Comments = obj.Description;
+                        blk.Name = symbol.Id;
+                        blk.Comments = symbol.Description;
                         blk.Units = UnitsValue.Undefined;
                         bt.UpgradeOpen();
                         bt.Add(blk);
                         tx.AddNewlyCreatedDBObject(blk, true);
 
                         // Add paths to the block definition
-                        if (obj.Paths != null)
+                        if (symbol.Paths != null)
                         {
-                            foreach (var path in obj.Paths)
+                            foreach (var path in symbol.Paths)
                             {
                                 var subPaths = path.GetSubPaths().ToList();
                                 if (subPaths.Count > 0) // path contains separated paths
@@ -282,9 +282,9 @@ namespace acad_bimtools.Cadastre
                         }
 
                         // Add circles to the block definition
-                        if (obj.Circles != null)
+                        if (symbol.Circles != null)
                         {
-                            foreach (var circle in obj.Circles)
+                            foreach (var circle in symbol.Circles)
                             {
                                 using (var ncircle = GetCircle(circle, origin, mult, layerId))
                                 {
@@ -295,9 +295,9 @@ namespace acad_bimtools.Cadastre
                         }
 
                         // Add lines to the block definition
-                        if (obj.Lines != null)
+                        if (symbol.Lines != null)
                         {
-                            foreach (var line in obj.Lines)
+                            foreach (var line in symbol.Lines)
                             {
                                 using (var nline = GetLine(line, origin, mult, layerId))
                                 {
