@@ -582,7 +582,7 @@ namespace acad_bimtools.Cadastre
                                 0);
         }
 
-        private async Task DeferredShowMessage(Document curDoc)
+        private async Task DeferredZoomExtents(Document curDoc)
         {
             try
             {
