@@ -23,8 +23,8 @@ namespace acad_bimtools.Cadastre
                 if (int.TryParse(unitStr, out int parsedUnits))
                     units = parsedUnits;
 
-                string atCentral = vfkFile.Parameters["origin"];
-                atCenter = atCentral == "1";
+                string originStr = vfkFile.Parameters["origin"];
+                atCenter = originStr == "1";
             }
 
             return CadastreTools_ParseVfk(vfkFileFullPath, units, atCenter);
