@@ -137,11 +137,11 @@ namespace acad_bimtools.Detail
                         layerIDs = new System.Collections.Generic.List<ObjectId>();
                         using (LayerTable layerTable = transaction.GetObject(clonedDatabase.LayerTableId, OpenMode.ForRead) as LayerTable)
                         {
-                            foreach (string item in detail.Layers)
+                            foreach (string layerName in detail.Layers)
                             {
-                                if (layerTable.Has(item))
+                                if (layerTable.Has(layerName))
                                 {
-                                    ObjectId layerId = layerTable[item];
+                                    ObjectId layerId = layerTable[layerName];
                                     layerIDs.Add(layerId);
                                 }
                             }
@@ -153,20 +153,20 @@ namespace acad_bimtools.Detail
                     {
                         // The block is built inside the source database so that cloning it later
                         // brings along the layers and styles its entities reference.
-                        using (BlockTableRecord annonBT = new BlockTableRecord())
+                        using (BlockTableRecord newBlock = new BlockTableRecord())
                         {
-                            annonBT.Name = blockName;
+                            newBlock.Name = blockName;
                             blkTbl.UpgradeOpen();
-                            blockId = blkTbl.Add(annonBT);
-                            transaction.AddNewlyCreatedDBObject(annonBT, true);
+                            blockId = blkTbl.Add(newBlock);
+                            transaction.AddNewlyCreatedDBObject(newBlock, true);
 
                             // The lowest X and Y over all kept entity extents become the block's
                             // base point. For example, extents starting at (120,45) and (80,60)
                             // give origin (80,45), so that corner lands on the picked point.
                             double minX = 1e16, minY = 1e16;
-                            foreach (ObjectId item in blkTblRec)
+                            foreach (ObjectId entityId in blkTblRec)
                             {
-                                using (Entity entity = item.GetObject(OpenMode.ForRead) as Entity)
+                                using (Entity entity = entityId.GetObject(OpenMode.ForRead) as Entity)
                                 {
                                     if (layerIDs != null && !layerIDs.Contains(entity.LayerId))
                                     {
@@ -195,7 +195,7 @@ namespace acad_bimtools.Detail
                                         // (attributes, vertices) along. If that fails, the error goes
                                         // to the command line and the entity is skipped.
                                         using (IdMapping idMap = new IdMapping())
-                                            clonedDatabase.DeepCloneObjects(new ObjectIdCollection(new[] { item }), blockId, idMap, false);
+                                            clonedDatabase.DeepCloneObjects(new ObjectIdCollection(new[] { entityId }), blockId, idMap, false);
                                     }
                                     catch (System.Exception ex)
                                     {
@@ -213,7 +213,7 @@ namespace acad_bimtools.Detail
                                 minY = 0;
                             }
 
-                            annonBT.Origin = new Point3d(minX, minY, 0);
+                            newBlock.Origin = new Point3d(minX, minY, 0);
                             ids.Add(blockId);
                         }
                     }
@@ -266,12 +266,12 @@ namespace acad_bimtools.Detail
                     {
                         if (block != null)
                         {
-                            InsertBlockJig ibj = new InsertBlockJig();
+                            InsertBlockJig jig = new InsertBlockJig();
 
                             Point3d position;
                             // Only a confirmed pick adds a reference. If the user cancels, the
                             // cloned block definition still remains in the drawing.
-                            if (ibj.DragMe(block.ObjectId, out position).Status == PromptStatus.OK)
+                            if (jig.DragMe(block.ObjectId, out position).Status == PromptStatus.OK)
                             {
                                 using (BlockTableRecord btr = (trans.GetObject(targetDoc.Database.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord))
                                 using (BlockReference br = new BlockReference(position, block.ObjectId))
