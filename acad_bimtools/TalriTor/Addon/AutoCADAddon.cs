@@ -134,23 +134,23 @@ namespace TalriTor.Addon
 
         private Point2D ParseTransformation(string transformFile)
         {
-            string[] parseTransform = File.ReadAllText(transformFile).Split(',');
+            string[] transformParts = File.ReadAllText(transformFile).Split(',');
             Point2D result;
-            if (parseTransform.Length == 2)
+            if (transformParts.Length == 2)
             {
                 result = new Point2D();
                 try
                 {
 
-                    result.X = Double.Parse(parseTransform[0]);
-                    result.Y = Double.Parse(parseTransform[1]);
+                    result.X = Double.Parse(transformParts[0]);
+                    result.Y = Double.Parse(transformParts[1]);
 
                 }
                 catch (Exception ex)
                 {
 
-                    result.X = Double.Parse(parseTransform[0].Replace('.', ','));
-                    result.Y = Double.Parse(parseTransform[1].Replace('.', ','));
+                    result.X = Double.Parse(transformParts[0].Replace('.', ','));
+                    result.Y = Double.Parse(transformParts[1].Replace('.', ','));
 
                 }
                 return result;
@@ -158,7 +158,7 @@ namespace TalriTor.Addon
             else
             {
                 Console.WriteLine("ParseTransformation - 6 parts");
-                return new Point2D { X = Double.Parse(parseTransform[4]), Y = Double.Parse(parseTransform[5])};
+                return new Point2D { X = Double.Parse(transformParts[4]), Y = Double.Parse(transformParts[5])};
             }
         }
 
