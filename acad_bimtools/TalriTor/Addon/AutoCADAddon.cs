@@ -184,46 +184,44 @@ namespace TalriTor.Addon
                     IEnumerable<string> svgFiles = GetExtractedFiles().Where(x => x.EndsWith(".svg"));//file
                     IEnumerable<string> additionalFiles = GetExtractedFiles().Where(x => x.EndsWith(".png") || x.EndsWith(".jpg"));
 
-                    List<KeyValuePair<long, string>> countSvg = new List<KeyValuePair<long, string>>();
+                    List<KeyValuePair<long, string>> svgFileSizes = new List<KeyValuePair<long, string>>();
                     foreach (string file in svgFiles)
                     {
                         FileInfo info = new FileInfo(file);
-                        long l = info.Length;
-                        KeyValuePair<long, string> countOfSvg = new KeyValuePair<long, string>(l, file);
-                        countSvg.Add(countOfSvg);
+                        svgFileSizes.Add(new KeyValuePair<long, string>(info.Length, file));
                     }
                    
 
                     int i = 0;
                     bool updateZoom = false;
-                    foreach (var item in countSvg.OrderByDescending(key => key.Key))
+                    foreach (var item in svgFileSizes.OrderByDescending(key => key.Key))
                     {
-                        updateZoom = ++i == countSvg.Count();
+                        updateZoom = ++i == svgFileSizes.Count();
                         if (item.Value != null)
                         {
                             string startName = item.Value.Substring(0, item.Value.Length - 4);
                             startName = startName.Replace("_cropped", "");
-                            string w = "";
+                            string transformName = "";
                             
                             string file = GetExtractedFiles().Where(x => x.Contains(startName) && x.Contains(".transform")).FirstOrDefault();
-                            Point2D parseTransform = new Point2D();
+                            Point2D transformPoint = new Point2D();
                             if (file != null)
                             {
-                                parseTransform = ParseTransformation(file);
-                                w = file.Substring(0, file.Length - ".transform".Length);
+                                transformPoint = ParseTransformation(file);
+                                transformName = file.Substring(0, file.Length - ".transform".Length);
                             }
-                            if(startName == w)
+                            if(startName == transformName)
                             {
                                 NameValueCollection nameValueParams = new NameValueCollection
                                 {
-                                    { "transformPoint", parseTransform.ToString() },
+                                    { "transformPoint", transformPoint.ToString() },
                                 };
 
                                 RaiseEvent(new ExtractedFileArg {
                                     AppToolType = AppToolType.Cadastre,
                                     DownloadFile = item.Value,
                                     AdditionalFiles = additionalFiles,
-                                    TransformPoint = parseTransform,
+                                    TransformPoint = transformPoint,
                                     UpdateZoom = updateZoom
                                 });
                             }
