@@ -133,8 +133,8 @@ namespace acad_bimtools {
         System.Text.Encoding GetEncoding( string pth ) {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
-            var ccc = Encoding.GetEncoding(1252, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
-            using ( System.IO.StreamReader sr = new System.IO.StreamReader( pth, ccc ) ) {
+            var encoding = Encoding.GetEncoding(1252, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+            using ( System.IO.StreamReader sr = new System.IO.StreamReader( pth, encoding ) ) {
                 // Read the first line of text
                 string line = sr.ReadLine();
 
@@ -142,17 +142,17 @@ namespace acad_bimtools {
                     //No changes;
                 }
                 else if ( line.Contains( "\\pca" ) ) {
-                    ccc = Encoding.GetEncoding(850, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+                    encoding = Encoding.GetEncoding(850, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                 }
                 else if ( line.Contains( "\\pc" ) ) {
-                    ccc = Encoding.GetEncoding(437, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+                    encoding = Encoding.GetEncoding(437, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                 }
                 else {
-                    ccc = Encoding.GetEncoding("ISO-8859-1", EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+                    encoding = Encoding.GetEncoding("ISO-8859-1", EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                 }
             }
 
-            return ccc;
+            return encoding;
         }
 
         private void ChangeAliasesInPGPFile( string pth ) {

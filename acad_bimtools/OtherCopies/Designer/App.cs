@@ -144,12 +144,12 @@ namespace acad_bimtools
             var encoding = Encoding.GetEncoding(1252, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
             using (var streader = new StreamReader(pth, encoding))
             {
-                var retval = streader.ReadLine();
-                if (!retval.Contains("cpg1252"))
+                var line = streader.ReadLine();
+                if (!line.Contains("cpg1252"))
                 {
-                    if (retval.Contains("\\pca"))
+                    if (line.Contains("\\pca"))
                         encoding = Encoding.GetEncoding(850, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
-                    else if (retval.Contains("\\pc"))
+                    else if (line.Contains("\\pc"))
                         encoding = Encoding.GetEncoding(437, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                     else
                         encoding = Encoding.GetEncoding("ISO-8859-1", EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
