@@ -205,24 +205,24 @@ namespace acad_bimtools {
             byte[] returnBytes = new byte[fileBytes.Length];
 
             //pattern string string to compare
-            byte[] startT = System.Text.Encoding.ASCII.GetBytes( kStartTag );
-            byte[] endET = System.Text.Encoding.ASCII.GetBytes( kEndTag );
-            var startPos = PatternAt( fileBytes, startT );
-            var endPos = PatternAt( fileBytes, endET );
+            byte[] startTagBytes = System.Text.Encoding.ASCII.GetBytes( kStartTag );
+            byte[] endTagBytes = System.Text.Encoding.ASCII.GetBytes( kEndTag );
+            var startPos = PatternAt( fileBytes, startTagBytes );
+            var endPos = PatternAt( fileBytes, endTagBytes );
 
             if ( (startPos.Count() > 0) && (endPos.Count() > 0) ) {
-                var le = startPos.ElementAt( 0 );
+                var startIdx = startPos.ElementAt( 0 );
                 // the byte before the start tag is dropped only when it is the '\r' of a CRLF: the end tag's CRLF stays
-                if ( le == 0 || fileBytes[le - 1] != '\r' ) {
-                    le++;
+                if ( startIdx == 0 || fileBytes[startIdx - 1] != '\r' ) {
+                    startIdx++;
                 }
-                var rpos = endPos.ElementAt( 0 );
+                var endIdx = endPos.ElementAt( 0 );
 
-                Array.Copy( fileBytes, 0, returnBytes, 0, le - 1 );
+                Array.Copy( fileBytes, 0, returnBytes, 0, startIdx - 1 );
                 var prefix = new System.Text.ASCIIEncoding().GetString( returnBytes );
 
-                Array.Copy( fileBytes, rpos + endET.Length, returnBytes, le - 1, fileBytes.Length - rpos - endET.Length );
-                Array.Resize<byte>( ref returnBytes, le - 1 + (fileBytes.Length - rpos - endET.Length) );
+                Array.Copy( fileBytes, endIdx + endTagBytes.Length, returnBytes, startIdx - 1, fileBytes.Length - endIdx - endTagBytes.Length );
+                Array.Resize<byte>( ref returnBytes, startIdx - 1 + (fileBytes.Length - endIdx - endTagBytes.Length) );
 
                 return returnBytes;
             }

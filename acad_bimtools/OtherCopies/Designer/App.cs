@@ -165,19 +165,19 @@ namespace acad_bimtools
             {
                 if (File.Exists(pth))
                 {
-                    var blocks = File.ReadAllBytes(pth);
-                    byte[] newblocks = RemoveOldPartAliasesByte(blocks);
+                    var fileBytes = File.ReadAllBytes(pth);
+                    byte[] newcontent = RemoveOldPartAliasesByte(fileBytes);
 
                     string txt = kStartTag + Environment.NewLine;
                     txt = AddNewAliases(txt);
                     txt += kEndTag + Environment.NewLine;
-                    System.Text.ASCIIEncoding utf8Conv = new System.Text.ASCIIEncoding();
-                    var strBytes = utf8Conv.GetBytes(txt);
+                    System.Text.ASCIIEncoding asciiConv = new System.Text.ASCIIEncoding();
+                    var strBytes = asciiConv.GetBytes(txt);
                     // the start tag's line feed takes the place of the file's last one, if it ends with one
-                    var lastindex = newblocks.Length > 0 && newblocks[newblocks.Length - 1] == '\n' ? newblocks.Length : newblocks.Length + 1;
-                    Array.Resize(ref newblocks, lastindex + strBytes.Length - 1);
-                    Array.Copy(strBytes, 0, newblocks, lastindex - 1, strBytes.Length);
-                    File.WriteAllBytes(pth, newblocks);
+                    var lastindex = newcontent.Length > 0 && newcontent[newcontent.Length - 1] == '\n' ? newcontent.Length : newcontent.Length + 1;
+                    Array.Resize(ref newcontent, lastindex + strBytes.Length - 1);
+                    Array.Copy(strBytes, 0, newcontent, lastindex - 1, strBytes.Length);
+                    File.WriteAllBytes(pth, newcontent);
                 }
             }
             catch (Exception)
@@ -200,11 +200,11 @@ namespace acad_bimtools
         {
             var resultBytes = new byte[fileBytes.Length];
 
-            var patternKEndTag = System.Text.Encoding.ASCII.GetBytes(kStartTag);
-            var patternkStartTag = System.Text.Encoding.ASCII.GetBytes(kEndTag);
+            var startTagBytes = System.Text.Encoding.ASCII.GetBytes(kStartTag);
+            var endTagBytes = System.Text.Encoding.ASCII.GetBytes(kEndTag);
 
-            var queryKStart = PatternAt(fileBytes, patternKEndTag);
-            var queryKEnd = PatternAt(fileBytes, patternkStartTag);
+            var queryKStart = PatternAt(fileBytes, startTagBytes);
+            var queryKEnd = PatternAt(fileBytes, endTagBytes);
 
             if (queryKStart.Count() > 0 && queryKEnd.Count() > 0)
             {
@@ -215,12 +215,12 @@ namespace acad_bimtools
                     startIdx++;
                 var endIdx = queryKEnd.ElementAt(0);
 
-                Array.Copy((Array)fileBytes, 0, (Array)resultBytes, 0, startIdx - 1);
-                System.Text.ASCIIEncoding utf8Conv = new System.Text.ASCIIEncoding();
-                var blockNames = utf8Conv.GetString(resultBytes);
+                Array.Copy(fileBytes, 0, resultBytes, 0, startIdx - 1);
+                System.Text.ASCIIEncoding asciiConv = new System.Text.ASCIIEncoding();
+                var prefix = asciiConv.GetString(resultBytes);
 
-                Array.Copy((Array)fileBytes, endIdx + patternkStartTag.Length, (Array)resultBytes, startIdx - 1, fileBytes.Length - endIdx - patternkStartTag.Length);
-                Array.Resize(ref resultBytes, startIdx - 1 + fileBytes.Length - endIdx - patternkStartTag.Length);
+                Array.Copy(fileBytes, endIdx + endTagBytes.Length, resultBytes, startIdx - 1, fileBytes.Length - endIdx - endTagBytes.Length);
+                Array.Resize(ref resultBytes, startIdx - 1 + fileBytes.Length - endIdx - endTagBytes.Length);
                 return resultBytes;
             }
             else
