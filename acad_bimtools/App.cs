@@ -286,9 +286,9 @@ namespace acad_bimtools {
 
                 try {
                     Type type = localized_dll.GetType( "acad_bimtools.MainCommands" );
-                    var tttt = type.GetMethod( "MyMethod", new Type[] { typeof( byte[] ), typeof( int ) } );
+                    var method = type.GetMethod( "MyMethod", new Type[] { typeof( byte[] ), typeof( int ) } );
 
-                    var it = (MainCommands)Activator.CreateInstance( type );
+                    var mainCommands = (MainCommands)Activator.CreateInstance( type );
 
                 } catch ( Exception ex ) {
                     NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage( ex.ToString() );
@@ -303,8 +303,8 @@ namespace acad_bimtools {
                         Room.RoomManager.ReloadExtensionDictionary( e.Document, tr );
                     }
 
-                } catch ( Exception erdd ) {
-                    System.Console.WriteLine( erdd.ToString() );
+                } catch ( Exception ex ) {
+                    System.Console.WriteLine( ex.ToString() );
                 }
             }
         }
@@ -457,13 +457,13 @@ namespace acad_bimtools {
                         NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( "\nSolveRia: CUIX not found at " + fileIcons + ". Make sure Resources are deployed (see ProgramData\\GStarCAD\\talritor\\Resources).\n" );
                         return;
                     }
-                    bool ret = Application.LoadPartialMenu( fileIcons );
-                    if ( ret )
+                    bool loaded = Application.LoadPartialMenu( fileIcons );
+                    if ( loaded )
                         app.Update();
                 }
 
-            } catch ( Exception ea ) {
-                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( ea.StackTrace + "\n" + LocalizationManager.GetString( "ErrIconsNotLoaded", '\n' ) );
+            } catch ( Exception ex ) {
+                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( ex.StackTrace + "\n" + LocalizationManager.GetString( "ErrIconsNotLoaded", '\n' ) );
             }
         }
 

@@ -436,9 +436,9 @@ namespace acad_bimtools
             try
             {
                 NordaRia.Interop.GcadPreferences pref = Gssoft.Gscad.ApplicationServices.Application.Preferences as NordaRia.Interop.GcadPreferences;
-                string test = pref.Display.TextWinTextColor.ToString();
-                Color c = Color.FromArgb(Convert.ToInt32(pref.Display.TextWinTextColor));
-                int av = ((c.R + c.G + c.B) / 3);
+                string colorText = pref.Display.TextWinTextColor.ToString();
+                Color textColor = Color.FromArgb(Convert.ToInt32(pref.Display.TextWinTextColor));
+                int avg = ((textColor.R + textColor.G + textColor.B) / 3);
                 var cuixName = string.Format("SOLVERIA_V2_{0}", lang).ToUpper();
                 string cuixPath = Settings.Instance.ResourcesDir + cuixName + ".cuix";
                 if (!File.Exists(cuixPath))
@@ -450,20 +450,20 @@ namespace acad_bimtools
                     }
                 }
                 NordaRia.Interop.GcadApplication acadApp = Gssoft.Gscad.ApplicationServices.Application.AcadApplication as NordaRia.Interop.GcadApplication;
-                var fs = acadApp.MenuGroups;
+                var groups = acadApp.MenuGroups;
                 bool isLoaded = false;
-                foreach (NordaRia.Interop.GcadMenuGroup mi in fs)
+                foreach (NordaRia.Interop.GcadMenuGroup grp in groups)
                 {
-                    if (mi != null)
+                    if (grp != null)
                     {
-                        string td = mi.Name;
-                        if ((mi.Name.StartsWith("SOLVERIA") || mi.Name == "BT_TOOLS") || (mi.Name == "BT_TOOLS"))
+                        string name = grp.Name;
+                        if ((grp.Name.StartsWith("SOLVERIA") || grp.Name == "BT_TOOLS") || (grp.Name == "BT_TOOLS"))
                         {
-                            if (mi.Name != cuixName)
+                            if (grp.Name != cuixName)
                             {
                                 try
                                 {
-                                    mi.Unload();
+                                    grp.Unload();
                                 }
                                 catch
                                 {
@@ -471,7 +471,7 @@ namespace acad_bimtools
                                 }
                             }
                         }
-                        if (td == cuixName.ToUpper())
+                        if (name == cuixName.ToUpper())
                         {
                             isLoaded = true;
                         }
@@ -485,8 +485,8 @@ namespace acad_bimtools
                         Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nSolveRia: CUIX not found at " + cuixPath + ". Make sure Resources are deployed (see ProgramData\\GStarCAD\\talritor\\Resources).\n");
                         return;
                     }
-                    var isLogged = Application.LoadPartialMenu(cuixPath);
-                    if (isLogged)
+                    var loaded = Application.LoadPartialMenu(cuixPath);
+                    if (loaded)
                     {
                         acadApp.Update();
                     }
