@@ -181,8 +181,8 @@ namespace acad_bimtools
         public void SettingLocal()
         {
             SetLocaleCulture();
-            using (SettingForm s = new SettingForm())
-                Application.ShowModalDialog(Application.MainWindow.Handle, s);
+            using (SettingForm form = new SettingForm())
+                Application.ShowModalDialog(Application.MainWindow.Handle, form);
         }
 
         private string roomBlockName = "BT_mistnost_popisek";

@@ -79,7 +79,7 @@ namespace acad_bimtools
         public static void GeneratorHandler(object sender, ExtractedFileArg e)
         {
 
-            ProgressForm pf = null;
+            ProgressForm progform = null;
             Gssoft.Gscad.ApplicationServices.Document doc = Gssoft.Gscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Common.Generator.IGenerator generator = null;
             try
@@ -89,18 +89,18 @@ namespace acad_bimtools
                     case AppToolType.Cadastre:
                         {
                             generator = new MapGenerator(e);
-                            pf = new ProgressForm(LocalizationManager.GetString("GenProgress"), 100, "SolveRia Tools");
+                            progform = new ProgressForm(LocalizationManager.GetString("GenProgress"), 100, "SolveRia Tools");
 
                         }
                         break;
                     case AppToolType.Vfk:
                         {
-                            VfkParser vp = new VfkParser();
-                            var ok = vp.CreateSvg(e);
+                            VfkParser vfk = new VfkParser();
+                            var ok = vfk.CreateSvg(e);
                             if (!ok)
                                 throw new FileNotFoundException("\n" + LocalizationManager.GetString("ErrCadastreDataNotGenerated"));//Chyba při generování dat z formátu .vfk, zvolte jiné geodetickým referenčním systémem
 
-                            pf = new ProgressForm(LocalizationManager.GetString("GenProgress"), 100, "SolveRia Tools");
+                            progform = new ProgressForm(LocalizationManager.GetString("GenProgress"), 100, "SolveRia Tools");
 
                             MapGenerator mg = new MapGenerator(e);
                             mg.SvgFromVfkFile = e.DownloadFile.Replace(".vfk", ".svg");
@@ -123,7 +123,7 @@ namespace acad_bimtools
 
                 using (doc.LockDocument())
                 {
-                    generator.Generate(doc, pf, e.TransformPoint);
+                    generator.Generate(doc, progform, e.TransformPoint);
                     if (e.UpdateZoom)
                         generator.ShowMessage(doc);
                 }
@@ -135,7 +135,7 @@ namespace acad_bimtools
             }
             finally
             {
-                pf?.CloseForm();
+                progform?.CloseForm();
                 try
                 {
                     if (e.DownloadFile != null && File.Exists(e.DownloadFile))
@@ -194,8 +194,8 @@ namespace acad_bimtools
         public void SettingLocal()
         {
             SetLocaleCulture();
-            using (acad_bimtools.Setting.SettingForm sf = new acad_bimtools.Setting.SettingForm())
-                sf.ShowDialog();
+            using (acad_bimtools.Setting.SettingForm form = new acad_bimtools.Setting.SettingForm())
+                form.ShowDialog();
         }
 
         #region "Room"
@@ -209,13 +209,13 @@ namespace acad_bimtools
             PromptEntityOptions optEntity = new PromptEntityOptions("\n" + LocalizationManager.GetString("PromptRoomCurve"));
             optEntity.SetRejectMessage("\n" + LocalizationManager.GetString("ErrRoomCurveNotSelected"));
             optEntity.AddAllowedClass(typeof(Polyline), true);
-            PromptEntityResult entObj = doc.Editor.GetEntity(optEntity);
-            if (entObj.Status != PromptStatus.OK)
+            PromptEntityResult per = doc.Editor.GetEntity(optEntity);
+            if (per.Status != PromptStatus.OK)
                 return;
             Room.RoomManager rm = new Room.RoomManager(Settings.Instance.BlocksDir + "popiska_mistnosti.dwg");
             try
             {
-                rm.InsertRoomTag(doc, entObj.ObjectId, roomBlockName);
+                rm.InsertRoomTag(doc, per.ObjectId, roomBlockName);
             }
             catch (Exception ex)
             {
