@@ -76,8 +76,8 @@ namespace acad_bimtools
                     var installedFonts = new List<string>();
 
                     using (var installedFontCollection = new InstalledFontCollection())
-                        foreach (var ff in installedFontCollection.Families)
-                            installedFonts.Add(ff.Name);
+                        foreach (var family in installedFontCollection.Families)
+                            installedFonts.Add(family.Name);
 
                     doc.Editor.WriteMessage("Could not create TextStyle " + fontName);
                     return CreateTextStyle(doc, name, fontSize, installedFonts[attemptNr],
