@@ -133,8 +133,8 @@ namespace acad_bimtools {
         System.Text.Encoding GetEncoding( string pth ) {
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
-            var ccc = Encoding.GetEncoding(1252, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
-            using ( System.IO.StreamReader sr = new System.IO.StreamReader( pth, ccc ) ) {
+            var encoding = Encoding.GetEncoding(1252, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+            using ( System.IO.StreamReader sr = new System.IO.StreamReader( pth, encoding ) ) {
                 // Read the first line of text
                 string line = sr.ReadLine();
 
@@ -142,17 +142,17 @@ namespace acad_bimtools {
                     //No changes;
                 }
                 else if ( line.Contains( "\\pca" ) ) {
-                    ccc = Encoding.GetEncoding(850, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+                    encoding = Encoding.GetEncoding(850, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                 }
                 else if ( line.Contains( "\\pc" ) ) {
-                    ccc = Encoding.GetEncoding(437, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+                    encoding = Encoding.GetEncoding(437, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                 }
                 else {
-                    ccc = Encoding.GetEncoding("ISO-8859-1", EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
+                    encoding = Encoding.GetEncoding("ISO-8859-1", EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                 }
             }
 
-            return ccc;
+            return encoding;
         }
 
         private void ChangeAliasesInPGPFile( string pth ) {
@@ -205,24 +205,24 @@ namespace acad_bimtools {
             byte[] returnBytes = new byte[fileBytes.Length];
 
             //pattern string string to compare
-            byte[] startT = System.Text.Encoding.ASCII.GetBytes( kStartTag );
-            byte[] endET = System.Text.Encoding.ASCII.GetBytes( kEndTag );
-            var startPos = PatternAt( fileBytes, startT );
-            var endPos = PatternAt( fileBytes, endET );
+            byte[] startTagBytes = System.Text.Encoding.ASCII.GetBytes( kStartTag );
+            byte[] endTagBytes = System.Text.Encoding.ASCII.GetBytes( kEndTag );
+            var startPos = PatternAt( fileBytes, startTagBytes );
+            var endPos = PatternAt( fileBytes, endTagBytes );
 
             if ( (startPos.Count() > 0) && (endPos.Count() > 0) ) {
-                var le = startPos.ElementAt( 0 );
+                var startIdx = startPos.ElementAt( 0 );
                 // the byte before the start tag is dropped only when it is the '\r' of a CRLF: the end tag's CRLF stays
-                if ( le == 0 || fileBytes[le - 1] != '\r' ) {
-                    le++;
+                if ( startIdx == 0 || fileBytes[startIdx - 1] != '\r' ) {
+                    startIdx++;
                 }
-                var rpos = endPos.ElementAt( 0 );
+                var endIdx = endPos.ElementAt( 0 );
 
-                Array.Copy( fileBytes, 0, returnBytes, 0, le - 1 );
+                Array.Copy( fileBytes, 0, returnBytes, 0, startIdx - 1 );
                 var prefix = new System.Text.ASCIIEncoding().GetString( returnBytes );
 
-                Array.Copy( fileBytes, rpos + endET.Length, returnBytes, le - 1, fileBytes.Length - rpos - endET.Length );
-                Array.Resize<byte>( ref returnBytes, le - 1 + (fileBytes.Length - rpos - endET.Length) );
+                Array.Copy( fileBytes, endIdx + endTagBytes.Length, returnBytes, startIdx - 1, fileBytes.Length - endIdx - endTagBytes.Length );
+                Array.Resize<byte>( ref returnBytes, startIdx - 1 + (fileBytes.Length - endIdx - endTagBytes.Length) );
 
                 return returnBytes;
             }
@@ -286,9 +286,9 @@ namespace acad_bimtools {
 
                 try {
                     Type type = localized_dll.GetType( "acad_bimtools.MainCommands" );
-                    var tttt = type.GetMethod( "MyMethod", new Type[] { typeof( byte[] ), typeof( int ) } );
+                    var method = type.GetMethod( "MyMethod", new Type[] { typeof( byte[] ), typeof( int ) } );
 
-                    var it = (MainCommands)Activator.CreateInstance( type );
+                    var mainCommands = (MainCommands)Activator.CreateInstance( type );
 
                 } catch ( Exception ex ) {
                     NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage( ex.ToString() );
@@ -303,8 +303,8 @@ namespace acad_bimtools {
                         Room.RoomManager.ReloadExtensionDictionary( e.Document, tr );
                     }
 
-                } catch ( Exception erdd ) {
-                    System.Console.WriteLine( erdd.ToString() );
+                } catch ( Exception ex ) {
+                    System.Console.WriteLine( ex.ToString() );
                 }
             }
         }
@@ -457,13 +457,13 @@ namespace acad_bimtools {
                         NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( "\nSolveRia: CUIX not found at " + fileIcons + ". Make sure Resources are deployed (see ProgramData\\GStarCAD\\talritor\\Resources).\n" );
                         return;
                     }
-                    bool ret = Application.LoadPartialMenu( fileIcons );
-                    if ( ret )
+                    bool loaded = Application.LoadPartialMenu( fileIcons );
+                    if ( loaded )
                         app.Update();
                 }
 
-            } catch ( Exception ea ) {
-                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( ea.StackTrace + "\n" + LocalizationManager.GetString( "ErrIconsNotLoaded", '\n' ) );
+            } catch ( Exception ex ) {
+                NordaRia.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage( ex.StackTrace + "\n" + LocalizationManager.GetString( "ErrIconsNotLoaded", '\n' ) );
             }
         }
 

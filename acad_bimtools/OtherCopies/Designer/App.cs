@@ -144,12 +144,12 @@ namespace acad_bimtools
             var encoding = Encoding.GetEncoding(1252, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
             using (var streader = new StreamReader(pth, encoding))
             {
-                var retval = streader.ReadLine();
-                if (!retval.Contains("cpg1252"))
+                var line = streader.ReadLine();
+                if (!line.Contains("cpg1252"))
                 {
-                    if (retval.Contains("\\pca"))
+                    if (line.Contains("\\pca"))
                         encoding = Encoding.GetEncoding(850, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
-                    else if (retval.Contains("\\pc"))
+                    else if (line.Contains("\\pc"))
                         encoding = Encoding.GetEncoding(437, EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
                     else
                         encoding = Encoding.GetEncoding("ISO-8859-1", EncoderFallback.ReplacementFallback, DecoderFallback.ReplacementFallback);
@@ -165,19 +165,19 @@ namespace acad_bimtools
             {
                 if (File.Exists(pth))
                 {
-                    var blocks = File.ReadAllBytes(pth);
-                    byte[] newblocks = RemoveOldPartAliasesByte(blocks);
+                    var fileBytes = File.ReadAllBytes(pth);
+                    byte[] newcontent = RemoveOldPartAliasesByte(fileBytes);
 
                     string txt = kStartTag + Environment.NewLine;
                     txt = AddNewAliases(txt);
                     txt += kEndTag + Environment.NewLine;
-                    System.Text.ASCIIEncoding utf8Conv = new System.Text.ASCIIEncoding();
-                    var strBytes = utf8Conv.GetBytes(txt);
+                    System.Text.ASCIIEncoding asciiConv = new System.Text.ASCIIEncoding();
+                    var strBytes = asciiConv.GetBytes(txt);
                     // the start tag's line feed takes the place of the file's last one, if it ends with one
-                    var lastindex = newblocks.Length > 0 && newblocks[newblocks.Length - 1] == '\n' ? newblocks.Length : newblocks.Length + 1;
-                    Array.Resize(ref newblocks, lastindex + strBytes.Length - 1);
-                    Array.Copy(strBytes, 0, newblocks, lastindex - 1, strBytes.Length);
-                    File.WriteAllBytes(pth, newblocks);
+                    var lastindex = newcontent.Length > 0 && newcontent[newcontent.Length - 1] == '\n' ? newcontent.Length : newcontent.Length + 1;
+                    Array.Resize(ref newcontent, lastindex + strBytes.Length - 1);
+                    Array.Copy(strBytes, 0, newcontent, lastindex - 1, strBytes.Length);
+                    File.WriteAllBytes(pth, newcontent);
                 }
             }
             catch (Exception)
@@ -200,11 +200,11 @@ namespace acad_bimtools
         {
             var resultBytes = new byte[fileBytes.Length];
 
-            var patternKEndTag = System.Text.Encoding.ASCII.GetBytes(kStartTag);
-            var patternkStartTag = System.Text.Encoding.ASCII.GetBytes(kEndTag);
+            var startTagBytes = System.Text.Encoding.ASCII.GetBytes(kStartTag);
+            var endTagBytes = System.Text.Encoding.ASCII.GetBytes(kEndTag);
 
-            var queryKStart = PatternAt(fileBytes, patternKEndTag);
-            var queryKEnd = PatternAt(fileBytes, patternkStartTag);
+            var queryKStart = PatternAt(fileBytes, startTagBytes);
+            var queryKEnd = PatternAt(fileBytes, endTagBytes);
 
             if (queryKStart.Count() > 0 && queryKEnd.Count() > 0)
             {
@@ -215,12 +215,12 @@ namespace acad_bimtools
                     startIdx++;
                 var endIdx = queryKEnd.ElementAt(0);
 
-                Array.Copy((Array)fileBytes, 0, (Array)resultBytes, 0, startIdx - 1);
-                System.Text.ASCIIEncoding utf8Conv = new System.Text.ASCIIEncoding();
-                var blockNames = utf8Conv.GetString(resultBytes);
+                Array.Copy(fileBytes, 0, resultBytes, 0, startIdx - 1);
+                System.Text.ASCIIEncoding asciiConv = new System.Text.ASCIIEncoding();
+                var prefix = asciiConv.GetString(resultBytes);
 
-                Array.Copy((Array)fileBytes, endIdx + patternkStartTag.Length, (Array)resultBytes, startIdx - 1, fileBytes.Length - endIdx - patternkStartTag.Length);
-                Array.Resize(ref resultBytes, startIdx - 1 + fileBytes.Length - endIdx - patternkStartTag.Length);
+                Array.Copy(fileBytes, endIdx + endTagBytes.Length, resultBytes, startIdx - 1, fileBytes.Length - endIdx - endTagBytes.Length);
+                Array.Resize(ref resultBytes, startIdx - 1 + fileBytes.Length - endIdx - endTagBytes.Length);
                 return resultBytes;
             }
             else
@@ -436,9 +436,9 @@ namespace acad_bimtools
             try
             {
                 NordaRia.Interop.GcadPreferences pref = Gssoft.Gscad.ApplicationServices.Application.Preferences as NordaRia.Interop.GcadPreferences;
-                string test = pref.Display.TextWinTextColor.ToString();
-                Color c = Color.FromArgb(Convert.ToInt32(pref.Display.TextWinTextColor));
-                int av = ((c.R + c.G + c.B) / 3);
+                string colorText = pref.Display.TextWinTextColor.ToString();
+                Color textColor = Color.FromArgb(Convert.ToInt32(pref.Display.TextWinTextColor));
+                int avg = ((textColor.R + textColor.G + textColor.B) / 3);
                 var cuixName = string.Format("SOLVERIA_V2_{0}", lang).ToUpper();
                 string cuixPath = Settings.Instance.ResourcesDir + cuixName + ".cuix";
                 if (!File.Exists(cuixPath))
@@ -450,20 +450,20 @@ namespace acad_bimtools
                     }
                 }
                 NordaRia.Interop.GcadApplication acadApp = Gssoft.Gscad.ApplicationServices.Application.AcadApplication as NordaRia.Interop.GcadApplication;
-                var fs = acadApp.MenuGroups;
+                var groups = acadApp.MenuGroups;
                 bool isLoaded = false;
-                foreach (NordaRia.Interop.GcadMenuGroup mi in fs)
+                foreach (NordaRia.Interop.GcadMenuGroup grp in groups)
                 {
-                    if (mi != null)
+                    if (grp != null)
                     {
-                        string td = mi.Name;
-                        if ((mi.Name.StartsWith("SOLVERIA") || mi.Name == "BT_TOOLS") || (mi.Name == "BT_TOOLS"))
+                        string name = grp.Name;
+                        if ((grp.Name.StartsWith("SOLVERIA") || grp.Name == "BT_TOOLS") || (grp.Name == "BT_TOOLS"))
                         {
-                            if (mi.Name != cuixName)
+                            if (grp.Name != cuixName)
                             {
                                 try
                                 {
-                                    mi.Unload();
+                                    grp.Unload();
                                 }
                                 catch
                                 {
@@ -471,7 +471,7 @@ namespace acad_bimtools
                                 }
                             }
                         }
-                        if (td == cuixName.ToUpper())
+                        if (name == cuixName.ToUpper())
                         {
                             isLoaded = true;
                         }
@@ -485,8 +485,8 @@ namespace acad_bimtools
                         Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nSolveRia: CUIX not found at " + cuixPath + ". Make sure Resources are deployed (see ProgramData\\GStarCAD\\talritor\\Resources).\n");
                         return;
                     }
-                    var isLogged = Application.LoadPartialMenu(cuixPath);
-                    if (isLogged)
+                    var loaded = Application.LoadPartialMenu(cuixPath);
+                    if (loaded)
                     {
                         acadApp.Update();
                     }
