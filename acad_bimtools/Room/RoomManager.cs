@@ -102,15 +102,15 @@ namespace acad_bimtools.Room
                     return;
                 }
 
-                PromptStringOptions pso2 = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptLevelNumber"));
-                pso2.UseDefaultValue = true;
-                pso2.DefaultValue = App.roomLevel;
-                PromptResult pr2 = doc.Editor.GetString(pso2);
-                if (pr2.Status != PromptStatus.OK)
+                PromptStringOptions levelOptions = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptLevelNumber"));
+                levelOptions.UseDefaultValue = true;
+                levelOptions.DefaultValue = App.roomLevel;
+                PromptResult levelResult = doc.Editor.GetString(levelOptions);
+                if (levelResult.Status != PromptStatus.OK)
                 {
                     return;
                 }
-                App.roomLevel = pr2.StringResult;
+                App.roomLevel = levelResult.StringResult;
 
                 StyleManager styleManager = new StyleManager();
                 ObjectId textStyleId = styleManager.CreateTextStyle(doc, $"BT_{settings.Scale}", settings.Scale * 3, settings.Font, false, false, settings.WidthFactor, 0);
@@ -118,10 +118,10 @@ namespace acad_bimtools.Room
                 ObjectId layerId = layerManager.CreateLayer(doc, "BT_" + LocalizationManager.GetString("RoomTagBlock"), Color.FromColorIndex(ColorMethod.ByLayer, 131), LineWeight.LineWeight015);
 
                 BlockTable bt = tx.GetObject(doc.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
-                ObjectId biid = GetRoomTagBlockId(blockName, bt, tx, layerId, textStyleId);
+                ObjectId blockId = GetRoomTagBlockId(blockName, bt, tx, layerId, textStyleId);
 
-                BlockTableRecord btrBlock = tx.GetObject(biid, OpenMode.ForRead) as BlockTableRecord;
-                int roomNumber = GetRoomNumber(pr2.StringResult, btrBlock, tx);
+                BlockTableRecord btrBlock = tx.GetObject(blockId, OpenMode.ForRead) as BlockTableRecord;
+                int roomNumber = GetRoomNumber(levelResult.StringResult, btrBlock, tx);
 
                 tx.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
 
@@ -180,18 +180,17 @@ namespace acad_bimtools.Room
                                     switch (attDef.Tag)
                                     {
                                         case "PLOCHA_MISTNOSTI":
-                                            double area2 = poly.Area / 1000000;
-                                            attRef.TextString = area2.ToString("N2") + " m²";
+                                            double area = poly.Area / 1000000;
+                                            attRef.TextString = area.ToString("N2") + " m²";
                                             break;
                                         case "NAZEV_MISTNOSTI":
                                             attRef.TextString = pr.StringResult;
                                             break;
                                         case "CISLO_MISTNOSTI":
-                                            attRef.TextString = pr2.StringResult + "." + $"{roomNumber:00}";
+                                            attRef.TextString = levelResult.StringResult + "." + $"{roomNumber:00}";
                                             break;
                                         case "ID_KRIVKY":
-                                            string nguids = AttachNewGUIDToPolyline(poly, tx);
-                                            attRef.TextString = nguids;
+                                            attRef.TextString = AttachNewGUIDToPolyline(poly, tx);
                                             break;
                                         default:
                                             attRef.TextString = attDef.TextString;
@@ -220,8 +219,7 @@ namespace acad_bimtools.Room
                     }
 
                     BlockEntityJig jig = new BlockEntityJig(doc.Editor.CurrentUserCoordinateSystem, tx, bref, refIdToDef);
-                    PromptStatus prr = jig.Run();
-                    if (prr != PromptStatus.OK)
+                    if (jig.Run() != PromptStatus.OK)
                     {
                         return;
                     }
