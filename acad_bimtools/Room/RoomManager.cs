@@ -254,9 +254,9 @@ namespace acad_bimtools.Room
                         }
 
                         ObjectId id = new ObjectId(attrPtr);
-                        AttributeReference dbText = tx.GetObject(id, OpenMode.ForWrite) as AttributeReference;
+                        AttributeReference areaAttRef = tx.GetObject(id, OpenMode.ForWrite) as AttributeReference;
                         double area = poly.Area / 1000000;
-                        dbText.TextString = area.ToString("N2") + " m²";
+                        areaAttRef.TextString = area.ToString("N2") + " m²";
                         tx.Commit();
                     }
                 }
@@ -384,15 +384,15 @@ namespace acad_bimtools.Room
                         Int64 key = Convert.ToInt64(pair[0]);
                         IntPtr iKey = getObjectForHandle(doc, key);
 
-                        string[] alist = pair[1].Split(',');
+                        string[] refHandles = pair[1].Split(',');
                         List<ObjectId> refs = new List<ObjectId>();
-                        foreach (string item2 in alist)
+                        foreach (string refHandle in refHandles)
                         {
                             try
                             {
-                                Int64 val = Convert.ToInt64(item2);
-                                IntPtr oVal = getObjectForHandle(doc, val);
-                                refs.Add(new ObjectId(oVal));
+                                Int64 val = Convert.ToInt64(refHandle);
+                                IntPtr refPtr = getObjectForHandle(doc, val);
+                                refs.Add(new ObjectId(refPtr));
                             }
                             catch (Exception ex)
                             {
@@ -417,9 +417,9 @@ namespace acad_bimtools.Room
 
         private static IntPtr getObjectForHandle(Document doc, long val)
         {
-            Handle h = new Handle(val);
-            ObjectId v = doc.Database.GetObjectId(false, h, 0);
-            return v.OldIdPtr;
+            Handle handle = new Handle(val);
+            ObjectId id = doc.Database.GetObjectId(false, handle, 0);
+            return id.OldIdPtr;
         }
 
         // Extension Dictionary to remember curve/text pairs
@@ -508,7 +508,7 @@ namespace acad_bimtools.Room
 
         private static void CleanupDictionary(Document doc, Transaction tx)
         {
-            List<IntPtr> rm = new List<IntPtr>();
+            List<IntPtr> staleCurveIds = new List<IntPtr>();
             foreach (KeyValuePair<IntPtr, IntPtr> item in mCurveIdToTextRefId)
             {
                 try
@@ -518,15 +518,15 @@ namespace acad_bimtools.Room
                 }
                 catch (Exception)
                 {
-                    rm.Add(item.Key);
+                    staleCurveIds.Add(item.Key);
                 }
             }
-            foreach (IntPtr item in rm)
+            foreach (IntPtr item in staleCurveIds)
             {
                 mCurveIdToTextRefId.Remove(item);
             }
 
-            List<ObjectId> tm = new List<ObjectId>();
+            List<ObjectId> staleTableIds = new List<ObjectId>();
             foreach (var item in mTables)
             {
                 try
@@ -539,10 +539,10 @@ namespace acad_bimtools.Room
                 }
                 catch (Exception)
                 {
-                    tm.Add(item.Key);
+                    staleTableIds.Add(item.Key);
                 }
             }
-            foreach (ObjectId item in tm)
+            foreach (ObjectId item in staleTableIds)
             {
                 mTables.Remove(item);
             }
@@ -665,11 +665,11 @@ namespace acad_bimtools.Room
         {
             string strKey = polyline.Id.OldIdPtr.ToString();
 
-            Field tema = new Field(
+            Field areaField = new Field(
                 string.Format("%<\\AcObjProp.16.2 Object(%<\\_ObjId {0}>%).Area \\f \"%lu2%pr2%ps[, m²]%ds44%ct8[1e-006]\">%", strKey));
-            tema.Evaluate();
+            areaField.Evaluate();
 
-            return tema;
+            return areaField;
         }
 
         private int GetRoomNumber(string level, BlockTableRecord block, Transaction tx)
@@ -775,10 +775,10 @@ namespace acad_bimtools.Room
                     return;
                 }
 
-                PromptPointResult pr2 = doc.Editor.GetPoint("\n" + LocalizationManager.GetString("PromptRoomTablePoint") + ": ");
-                if (pr2.Status == PromptStatus.OK)
+                PromptPointResult pointResult = doc.Editor.GetPoint("\n" + LocalizationManager.GetString("PromptRoomTablePoint") + ": ");
+                if (pointResult.Status == PromptStatus.OK)
                 {
-                    CreateRoomTableAtPoint(appName, settings, styleManager, layerManager, doc, tx, bt, sortedFilteredRefs, pr2);
+                    CreateRoomTableAtPoint(appName, settings, styleManager, layerManager, doc, tx, bt, sortedFilteredRefs, pointResult);
                 }
 
                 tx.Commit();
