@@ -294,13 +294,13 @@ namespace acad_bimtools.Room
                                     Console.WriteLine(e.ToString());
                                 }
                             }
-                            string str = "BT_ROOM_TAG_DICTIONARY";
-                            DBDictionary db = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
-                            if (db.Contains(str))
+                            string tagKey = "BT_ROOM_TAG_DICTIONARY";
+                            DBDictionary tagExtDict = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
+                            if (tagExtDict.Contains(tagKey))
                             {
-                                var sid = db.GetAt(str);
-                                var xr = tx.GetObject(sid, OpenMode.ForRead) as Xrecord;
-                                using (ResultBuffer resultBuffer = xr.Data)
+                                var tagRecordId = tagExtDict.GetAt(tagKey);
+                                var tagRecord = tx.GetObject(tagRecordId, OpenMode.ForRead) as Xrecord;
+                                using (ResultBuffer resultBuffer = tagRecord.Data)
                                 {
                                     TypedValue[] val = resultBuffer.AsArray();
                                     TypedValue tv = val[0];
@@ -310,14 +310,14 @@ namespace acad_bimtools.Room
                             }
 
                             {
-                                string str2 = "BT_ROOM_TABLE_DICTIONARY";
+                                string tableKey = "BT_ROOM_TABLE_DICTIONARY";
                                 {
-                                    DBDictionary db2 = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
-                                    if (db2.Contains(str2))
+                                    DBDictionary tableExtDict = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
+                                    if (tableExtDict.Contains(tableKey))
                                     {
-                                        var sid2 = db2.GetAt(str2);
-                                        var xr2 = tx.GetObject(sid2, OpenMode.ForRead) as Xrecord;
-                                        using (ResultBuffer resultBuffer2 = xr2.Data)
+                                        var tableRecordId = tableExtDict.GetAt(tableKey);
+                                        var tableRecord = tx.GetObject(tableRecordId, OpenMode.ForRead) as Xrecord;
+                                        using (ResultBuffer resultBuffer2 = tableRecord.Data)
                                         {
                                             TypedValue[] val = resultBuffer2.AsArray();
                                             TypedValue tv = val[0];
@@ -427,14 +427,14 @@ namespace acad_bimtools.Room
         {
             CleanupDictionary(doc, tx);
 
-            string systemFieldCodeOfAreas = "";
+            string curveTextHandles = "";
             foreach (KeyValuePair<IntPtr, IntPtr> item in mCurveIdToTextRefId)
             {
                 try
                 {
                     long curveID = getHandleForObject(doc, tx, item.Key);
                     long textID = getHandleForObject(doc, tx, item.Value);
-                    systemFieldCodeOfAreas = systemFieldCodeOfAreas + curveID.ToString() + ">" + textID.ToString() + ";";
+                    curveTextHandles = curveTextHandles + curveID.ToString() + ">" + textID.ToString() + ";";
                 }
                 catch (Exception ex)
                 {
@@ -442,19 +442,19 @@ namespace acad_bimtools.Room
                 }
             }
 
-            string systemFieldCodeOfValues = "";
+            string tableRefHandles = "";
             foreach (var item in mTables)
             {
                 try
                 {
                     long tbl = getHandleForObject(doc, tx, item.Key.OldIdPtr);
-                    systemFieldCodeOfValues = systemFieldCodeOfValues + tbl.ToString() + ">";
+                    tableRefHandles = tableRefHandles + tbl.ToString() + ">";
                     foreach (var objectId in item.Value.objIds)
                     {
                         long val = getHandleForObject(doc, tx, objectId.OldIdPtr);
-                        systemFieldCodeOfValues = systemFieldCodeOfValues + val.ToString() + ",";
+                        tableRefHandles = tableRefHandles + val.ToString() + ",";
                     }
-                    systemFieldCodeOfValues += ";";
+                    tableRefHandles += ";";
                 }
                 catch (Exception ex)
                 {
@@ -481,7 +481,7 @@ namespace acad_bimtools.Room
                         dbF.UpgradeOpen();
                         using (ResultBuffer rbF = new ResultBuffer())
                         {
-                            rbF.Add(new TypedValue((int)DxfCode.Text, systemFieldCodeOfAreas));
+                            rbF.Add(new TypedValue((int)DxfCode.Text, curveTextHandles));
                             xrF.Data = rbF;
                             dbF.SetAt(keyF, xrF);
                             tx.AddNewlyCreatedDBObject(xrF, true);
@@ -496,7 +496,7 @@ namespace acad_bimtools.Room
                         dbV.UpgradeOpen();
                         using (ResultBuffer rbV = new ResultBuffer())
                         {
-                            rbV.Add(new TypedValue((int)DxfCode.Text, systemFieldCodeOfValues));
+                            rbV.Add(new TypedValue((int)DxfCode.Text, tableRefHandles));
                             xrV.Data = rbV;
                             dbV.SetAt(keyV, xrV);
                             tx.AddNewlyCreatedDBObject(xrV, true);
@@ -574,31 +574,31 @@ namespace acad_bimtools.Room
                     btrId = bt.Add(btr);
                     tx.AddNewlyCreatedDBObject(btr, true);
 
-                    BlockAttribute b1 = new BlockAttribute();
-                    b1.Text = "000";
-                    b1.Tag = "CISLO_MISTNOSTI";
-                    b1.Prompt = LocalizationManager.GetString("RoomNumber");
-                    b1.TextHeight = settings.Scale * 4;
-                    b1.WidthFactor = settings.WidthFactor;
-                    blockManager.CreateAttribute(btr, new Point3d(0, 0, 0), b1, layerId, textStyleId);
+                    BlockAttribute numberAttr = new BlockAttribute();
+                    numberAttr.Text = "000";
+                    numberAttr.Tag = "CISLO_MISTNOSTI";
+                    numberAttr.Prompt = LocalizationManager.GetString("RoomNumber");
+                    numberAttr.TextHeight = settings.Scale * 4;
+                    numberAttr.WidthFactor = settings.WidthFactor;
+                    blockManager.CreateAttribute(btr, new Point3d(0, 0, 0), numberAttr, layerId, textStyleId);
 
-                    BlockAttribute b2 = new BlockAttribute();
-                    b2.Text = LocalizationManager.GetString("Room");
-                    b2.Tag = "NAZEV_MISTNOSTI";
-                    b2.Prompt = LocalizationManager.GetString("RoomName");
-                    b2.TextHeight = settings.Scale * 3;
-                    b2.WidthFactor = settings.WidthFactor;
-                    b2.IsHidden = !settings.RName;
-                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -6, 0), b2, layerId, textStyleId);
+                    BlockAttribute nameAttr = new BlockAttribute();
+                    nameAttr.Text = LocalizationManager.GetString("Room");
+                    nameAttr.Tag = "NAZEV_MISTNOSTI";
+                    nameAttr.Prompt = LocalizationManager.GetString("RoomName");
+                    nameAttr.TextHeight = settings.Scale * 3;
+                    nameAttr.WidthFactor = settings.WidthFactor;
+                    nameAttr.IsHidden = !settings.RName;
+                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -6, 0), nameAttr, layerId, textStyleId);
 
-                    BlockAttribute b3 = new BlockAttribute();
-                    b3.Text = "";
-                    b3.Tag = "PLOCHA_MISTNOSTI";
-                    b3.Prompt = LocalizationManager.GetString("RoomArea");
-                    b3.TextHeight = settings.Scale * 2;
-                    b3.WidthFactor = settings.WidthFactor;
-                    b3.IsHidden = !settings.RArea;
-                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -10.5, 0), b3, layerId, textStyleId);
+                    BlockAttribute areaAttr = new BlockAttribute();
+                    areaAttr.Text = "";
+                    areaAttr.Tag = "PLOCHA_MISTNOSTI";
+                    areaAttr.Prompt = LocalizationManager.GetString("RoomArea");
+                    areaAttr.TextHeight = settings.Scale * 2;
+                    areaAttr.WidthFactor = settings.WidthFactor;
+                    areaAttr.IsHidden = !settings.RArea;
+                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -10.5, 0), areaAttr, layerId, textStyleId);
 
 
                     List<BlockAttribute> battList = new List<BlockAttribute>();
