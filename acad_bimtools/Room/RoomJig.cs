@@ -40,7 +40,7 @@ namespace acad_bimtools.Room
                         = tx.GetObject(id, OpenMode.ForRead) as AttributeReference;
                     if (ar != null)
                     {
-                        string tag = ar.TextString;
+                        string text = ar.TextString;
                         Field field = null;
                         if (ar.HasFields)
                         {
@@ -62,7 +62,7 @@ namespace acad_bimtools.Room
                         }
                         else
                         {
-                            ar.TextString = tag;
+                            ar.TextString = text;
                         }
                     }
                 }
@@ -100,8 +100,7 @@ namespace acad_bimtools.Room
                 return PromptStatus.Error;
             }
 
-            PromptResult pr = doc.Editor.Drag(this);
-            return pr.Status;
+            return doc.Editor.Drag(this).Status;
         }
     }
 }

@@ -35,11 +35,10 @@ namespace acad_bimtools.Room
             {
                 foreach (ObjectId id in br.AttributeCollection)
                 {
-                    DBObject dbObj = tx.GetObject(id, OpenMode.ForRead);
-                    AttributeReference ar = dbObj as AttributeReference;
+                    AttributeReference ar = tx.GetObject(id, OpenMode.ForRead) as AttributeReference;
                     if (ar != null)
                     {
-                        string txt = ar.TextString;
+                        string text = ar.TextString;
                         Field field = null;
                         if (ar.HasFields)
                             field = tx.GetObject(ar.GetField(), OpenMode.ForRead) as Field;
@@ -59,7 +58,7 @@ namespace acad_bimtools.Room
                             ar.SetField(fieldNew);
                         }
                         else
-                            ar.TextString = txt;
+                            ar.TextString = text;
                     }
                 }
             }
@@ -68,19 +67,19 @@ namespace acad_bimtools.Room
 
         protected override SamplerStatus Sampler(JigPrompts prompts)
         {
-            JigPromptPointOptions pr = new JigPromptPointOptions("\n" + LocalizationManager.GetString("PromptInsertPoint", '\n'));
-            pr.BasePoint = Point3d.Origin; // indicativni body
-            pr.UserInputControls = UserInputControls.NoZeroResponseAccepted; // Disables zero value input in dynamic input;
-            PromptPointResult pres = prompts.AcquirePoint(pr);
-            if (pres.Status != PromptStatus.OK)
+            JigPromptPointOptions opts = new JigPromptPointOptions("\n" + LocalizationManager.GetString("PromptInsertPoint", '\n'));
+            opts.BasePoint = Point3d.Origin; // indicativni body
+            opts.UserInputControls = UserInputControls.NoZeroResponseAccepted; // Disables zero value input in dynamic input;
+            PromptPointResult ppr = prompts.AcquirePoint(opts);
+            if (ppr.Status != PromptStatus.OK)
                 return SamplerStatus.Cancel;
 
             // test position according transformd point
-            Point3d tmp = pres.Value.TransformBy(ucs.Inverse());
-            if (pos == tmp)
+            Point3d pt = ppr.Value.TransformBy(ucs.Inverse());
+            if (pos == pt)
                 return SamplerStatus.NoChange;
             else
-                pos = tmp;
+                pos = pt;
 
             return SamplerStatus.OK;
         }
