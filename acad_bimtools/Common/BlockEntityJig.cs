@@ -99,9 +99,7 @@ namespace acad_bimtools.Common
             if (doc == null)
                 return PromptStatus.Error;
 
-            PromptResult pr = doc.Editor.Drag(this);
-
-            return pr.Status;
+            return doc.Editor.Drag(this).Status;
         }
     }
 }

@@ -40,15 +40,12 @@ namespace acad_bimtools.Common
             {
                 foreach (ObjectId attId in br.AttributeCollection)
                 {
-                    DBObject obj = tx.GetObject(attId, OpenMode.ForRead);
-
-                    AttributeReference att = obj as AttributeReference;
+                    AttributeReference att = tx.GetObject(attId, OpenMode.ForRead) as AttributeReference;
                     if (att != null)
                     {
                         att.UpgradeOpen();
                         ObjectId id = atts[att.ObjectId];
-                        DBObject declObj = tx.GetObject(id, OpenMode.ForRead);
-                        AttributeDefinition attdef = (AttributeDefinition)declObj;
+                        AttributeDefinition attdef = (AttributeDefinition)tx.GetObject(id, OpenMode.ForRead);
                         attdef.UpgradeOpen();
 
                         // The reference's text is copied into the definition first, so
@@ -94,8 +91,7 @@ namespace acad_bimtools.Common
             if (doc == null)
                 return PromptStatus.Error;
 
-            PromptResult pr = doc.Editor.Drag(this);
-            return pr.Status;
+            return doc.Editor.Drag(this).Status;
         }
     }
 }
