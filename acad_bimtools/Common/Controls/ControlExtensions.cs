@@ -9,7 +9,7 @@ namespace acad_bimtools.Common.Controls
             // BeginInvoke queues the action on the UI thread and returns immediately. On the UI
             // thread itself, the action runs synchronously.
             if (control.InvokeRequired)
-                control.BeginInvoke((Delegate)action);
+                control.BeginInvoke(action);
             else
                 action();
         }

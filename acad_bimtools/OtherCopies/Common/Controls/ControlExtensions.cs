@@ -13,7 +13,7 @@ namespace acad_bimtools.Common.Controls
         {
             if (control.InvokeRequired)
             {
-                control.BeginInvoke((Delegate)action);
+                control.BeginInvoke(action);
             }
             else
             {
