@@ -22,14 +22,13 @@ namespace acad_bimtools.Common.Proxy
             // failure result is expected and ignored.
             InternetQueryOption(IntPtr.Zero, InternetOptionProxy, IntPtr.Zero, ref bufferLength);
 
-            IntPtr optionHandle = IntPtr.Zero;
+            IntPtr buffer = IntPtr.Zero;
             try
             {
-                optionHandle = Marshal.AllocHGlobal(bufferLength);
-                if (InternetQueryOption(IntPtr.Zero, InternetOptionProxy, optionHandle, ref bufferLength))
+                buffer = Marshal.AllocHGlobal(bufferLength);
+                if (InternetQueryOption(IntPtr.Zero, InternetOptionProxy, buffer, ref bufferLength))
                 {
-                    InternetProxyInfo proxyInfo = (InternetProxyInfo)Marshal.PtrToStructure(optionHandle, typeof(InternetProxyInfo));
-                    return proxyInfo;
+                    return (InternetProxyInfo)Marshal.PtrToStructure(buffer, typeof(InternetProxyInfo));
                 }
                 // SetLastError is set on the import, so this picks up the error code from the
                 // failed call.
@@ -39,9 +38,9 @@ namespace acad_bimtools.Common.Proxy
             {
                 // Freed in finally so the buffer is released on both the return and the throw
                 // path.
-                if (optionHandle != IntPtr.Zero)
+                if (buffer != IntPtr.Zero)
                 {
-                    Marshal.FreeHGlobal(optionHandle);
+                    Marshal.FreeHGlobal(buffer);
                 }
             }
         }
