@@ -28,18 +28,18 @@ namespace acad_bimtools.Common
         /// </summary>
         public void WriteData(Transaction tx, string name, ObjectId entId, DxfCode dxfCode, object value)
         {
-            using (DBObject blockReference = tx.GetObject(entId, OpenMode.ForRead))
+            using (DBObject dbObj = tx.GetObject(entId, OpenMode.ForRead))
             {
-                if (blockReference.ExtensionDictionary == ObjectId.Null)
+                if (dbObj.ExtensionDictionary == ObjectId.Null)
                 {
                     // The object was opened for read, so it must be upgraded to create the
                     // dictionary and is then returned to read.
-                    blockReference.UpgradeOpen();
-                    blockReference.CreateExtensionDictionary();
-                    blockReference.DowngradeOpen();
+                    dbObj.UpgradeOpen();
+                    dbObj.CreateExtensionDictionary();
+                    dbObj.DowngradeOpen();
                 }
 
-                using (DBDictionary extensionDictionary = tx.GetObject(blockReference.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
+                using (DBDictionary extensionDictionary = tx.GetObject(dbObj.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
                 {
                     if (extensionDictionary.Contains(name))
                     {
@@ -83,17 +83,17 @@ namespace acad_bimtools.Common
         {
             object result = null;
 
-            using (DBObject blockReference = tx.GetObject(entId, OpenMode.ForRead))
+            using (DBObject dbObj = tx.GetObject(entId, OpenMode.ForRead))
             {
-                if (blockReference.ExtensionDictionary != ObjectId.Null)
+                if (dbObj.ExtensionDictionary != ObjectId.Null)
                 {
-                    using (DBDictionary extensionDictionary = tx.GetObject(blockReference.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
+                    using (DBDictionary extensionDictionary = tx.GetObject(dbObj.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
                     {
                         if (extensionDictionary.Contains(name))
                         {
-                            ObjectId entIdVal = extensionDictionary.GetAt(name);
+                            ObjectId dictObjectId = extensionDictionary.GetAt(name);
 
-                            using (Xrecord xrec = tx.GetObject(entIdVal, OpenMode.ForRead) as Xrecord)
+                            using (Xrecord xrec = tx.GetObject(dictObjectId, OpenMode.ForRead) as Xrecord)
                             {
                                 foreach (TypedValue tv in xrec.Data)
                                 {
