@@ -28,32 +28,32 @@ namespace acad_bimtools.PluginUpdater
 
         public void UpdatePlugin(string zipFile)
         {
-            Process p = new Process();
-            p.StartInfo.FileName = Settings.Instance.UpdaterApp;
+            Process process = new Process();
+            process.StartInfo.FileName = Settings.Instance.UpdaterApp;
             // The updater path is checked for existence before its extension, so a missing updater
             // reports error (1) even when its extension would be rejected too.
-            if (!File.Exists(p.StartInfo.FileName)) throw new FileNotFoundException($"{LocalizationManager.GetString("STR_PROBLEM_WHILE_UPDATE", '\n')} (1)");
-            FileInfo fi = new FileInfo(Settings.Instance.UpdaterApp);
-            if (fi.Extension == ".zip")
+            if (!File.Exists(process.StartInfo.FileName)) throw new FileNotFoundException($"{LocalizationManager.GetString("STR_PROBLEM_WHILE_UPDATE", '\n')} (1)");
+            FileInfo updaterFileInfo = new FileInfo(Settings.Instance.UpdaterApp);
+            if (updaterFileInfo.Extension == ".zip")
             {
-                p.StartInfo.Arguments = string.Format("\"{0}\" {1} {2} \"{3}\"", zipFile, "ACAD", App.lang, GetPluginsDir());
+                process.StartInfo.Arguments = string.Format("\"{0}\" {1} {2} \"{3}\"", zipFile, "ACAD", App.lang, GetPluginsDir());
             }
-            else if (fi.Extension == ".exe")
+            else if (updaterFileInfo.Extension == ".exe")
             {
-                p.StartInfo.Arguments = string.Format("\"{0}\" {1} {2}", zipFile, "ACAD", App.lang);
+                process.StartInfo.Arguments = string.Format("\"{0}\" {1} {2}", zipFile, "ACAD", App.lang);
             }
             else throw new FileFormatException($"{LocalizationManager.GetString("STR_PROBLEM_WHILE_UPDATE", '\n')} (2)");
 
             // UseShellExecute must be false for output redirection and CreateNoWindow to take
             // effect.
-            p.StartInfo.RedirectStandardOutput = true;
-            p.StartInfo.UseShellExecute = false;
-            p.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
             // The updater is only started, not awaited, so this returns while the update may still
             // be running.
-            p.Start();
+            process.Start();
             // The output is read (and dropped) so that the updater never blocks on a full pipe.
-            p.BeginOutputReadLine();
+            process.BeginOutputReadLine();
         }
 
         public IEnumerable<Plugin> GetPlugins()
@@ -98,16 +98,16 @@ namespace acad_bimtools.PluginUpdater
         public Plugin GetPlugin(string bundleName)
         {
             Plugin plugin = null;
-            string path1 = Settings.Instance.PluginsProgramDir + bundleName + $"\\{PACKAGE_XML}";
-            string path2 = Settings.Instance.PluginsAppDir + bundleName + $"\\{PACKAGE_XML}";
+            string xmlPackageFileInProgramDir = Settings.Instance.PluginsProgramDir + bundleName + $"\\{PACKAGE_XML}";
+            string xmlPackageFileInAppDir = Settings.Instance.PluginsAppDir + bundleName + $"\\{PACKAGE_XML}";
 
-            if (File.Exists(path1))
+            if (File.Exists(xmlPackageFileInProgramDir))
             {
-                return GetPluginFromPackage(path1);
+                return GetPluginFromPackage(xmlPackageFileInProgramDir);
             }
-            else if (File.Exists(path2))
+            else if (File.Exists(xmlPackageFileInAppDir))
             {
-                return GetPluginFromPackage(path2);
+                return GetPluginFromPackage(xmlPackageFileInAppDir);
             }
 
             return plugin;
