@@ -66,7 +66,7 @@ namespace acad_bimtools.Utils
                         br.ScaleFactors = new Scale3d(br.UnitFactor);
                     }
 
-                    var idArrayAttRef = new Dictionary<ObjectId, ObjectId>();
+                    var refIdToDef = new Dictionary<ObjectId, ObjectId>();
 
                     if (btr.HasAttributeDefinitions)
                     {
@@ -83,14 +83,14 @@ namespace acad_bimtools.Utils
                                 {
                                     attRef.TextStyleId = textStyleId;
                                 }
-                                var idAtt = br.AttributeCollection.AppendAttribute(attRef);
+                                var attRefId = br.AttributeCollection.AppendAttribute(attRef);
                                 tx.AddNewlyCreatedDBObject(attRef, true);
-                                idArrayAttRef.Add(idAtt, attDef.ObjectId);
+                                refIdToDef.Add(attRefId, attDef.ObjectId);
                             }
                         }
                     }
 
-                    var jig = new Common.BlockEntityJig(doc.Editor.CurrentUserCoordinateSystem, tx, br, idArrayAttRef);
+                    var jig = new Common.BlockEntityJig(doc.Editor.CurrentUserCoordinateSystem, tx, br, refIdToDef);
 
                     if (jig.Run() != PromptStatus.OK)
                         return false;
