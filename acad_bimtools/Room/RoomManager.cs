@@ -92,12 +92,12 @@ namespace acad_bimtools.Room
                     throw new Exception("\n" + LocalizationManager.GetString("ErrRoomTagCurveNotClosed"));
                 }
 
-                PromptStringOptions pso = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptRoomNumber"));
-                pso.AllowSpaces = true;
-                pso.UseDefaultValue = true;
-                pso.DefaultValue = LocalizationManager.GetString("Room");
-                PromptResult pr = doc.Editor.GetString(pso);
-                if (pr.Status != PromptStatus.OK)
+                PromptStringOptions nameOptions = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptRoomNumber"));
+                nameOptions.AllowSpaces = true;
+                nameOptions.UseDefaultValue = true;
+                nameOptions.DefaultValue = LocalizationManager.GetString("Room");
+                PromptResult nameResult = doc.Editor.GetString(nameOptions);
+                if (nameResult.Status != PromptStatus.OK)
                 {
                     return;
                 }
@@ -184,7 +184,7 @@ namespace acad_bimtools.Room
                                             attRef.TextString = area.ToString("N2") + " m²";
                                             break;
                                         case "NAZEV_MISTNOSTI":
-                                            attRef.TextString = pr.StringResult;
+                                            attRef.TextString = nameResult.StringResult;
                                             break;
                                         case "CISLO_MISTNOSTI":
                                             attRef.TextString = levelResult.StringResult + "." + $"{roomNumber:00}";
@@ -247,9 +247,9 @@ namespace acad_bimtools.Room
                             foreach (var item in mTables)
                             {
                                 Table tb = tx.GetObject(item.Key, OpenMode.ForWrite) as Table;
-                                TableData table = mTables[item.Key];
+                                TableData tableData = mTables[item.Key];
                                 List<TableColumn> columns = GetTableColumns();
-                                FillRoomTableData(appName, doc, tx, table.objIds, tb, columns);
+                                FillRoomTableData(appName, doc, tx, tableData.objIds, tb, columns);
                             }
                         }
 
