@@ -92,25 +92,25 @@ namespace acad_bimtools.Room
                     throw new Exception("\n" + LocalizationManager.GetString("ErrRoomTagCurveNotClosed"));
                 }
 
-                PromptStringOptions pso = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptRoomNumber"));
-                pso.AllowSpaces = true;
-                pso.UseDefaultValue = true;
-                pso.DefaultValue = LocalizationManager.GetString("Room");
-                PromptResult pr = doc.Editor.GetString(pso);
-                if (pr.Status != PromptStatus.OK)
+                PromptStringOptions nameOptions = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptRoomNumber"));
+                nameOptions.AllowSpaces = true;
+                nameOptions.UseDefaultValue = true;
+                nameOptions.DefaultValue = LocalizationManager.GetString("Room");
+                PromptResult nameResult = doc.Editor.GetString(nameOptions);
+                if (nameResult.Status != PromptStatus.OK)
                 {
                     return;
                 }
 
-                PromptStringOptions pso2 = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptLevelNumber"));
-                pso2.UseDefaultValue = true;
-                pso2.DefaultValue = App.roomLevel;
-                PromptResult pr2 = doc.Editor.GetString(pso2);
-                if (pr2.Status != PromptStatus.OK)
+                PromptStringOptions levelOptions = new PromptStringOptions("\n" + LocalizationManager.GetString("PromptLevelNumber"));
+                levelOptions.UseDefaultValue = true;
+                levelOptions.DefaultValue = App.roomLevel;
+                PromptResult levelResult = doc.Editor.GetString(levelOptions);
+                if (levelResult.Status != PromptStatus.OK)
                 {
                     return;
                 }
-                App.roomLevel = pr2.StringResult;
+                App.roomLevel = levelResult.StringResult;
 
                 StyleManager styleManager = new StyleManager();
                 ObjectId textStyleId = styleManager.CreateTextStyle(doc, $"BT_{settings.Scale}", settings.Scale * 3, settings.Font, false, false, settings.WidthFactor, 0);
@@ -118,10 +118,10 @@ namespace acad_bimtools.Room
                 ObjectId layerId = layerManager.CreateLayer(doc, "BT_" + LocalizationManager.GetString("RoomTagBlock"), Color.FromColorIndex(ColorMethod.ByLayer, 131), LineWeight.LineWeight015);
 
                 BlockTable bt = tx.GetObject(doc.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
-                ObjectId biid = GetRoomTagBlockId(blockName, bt, tx, layerId, textStyleId);
+                ObjectId blockId = GetRoomTagBlockId(blockName, bt, tx, layerId, textStyleId);
 
-                BlockTableRecord btrBlock = tx.GetObject(biid, OpenMode.ForRead) as BlockTableRecord;
-                int roomNumber = GetRoomNumber(pr2.StringResult, btrBlock, tx);
+                BlockTableRecord btrBlock = tx.GetObject(blockId, OpenMode.ForRead) as BlockTableRecord;
+                int roomNumber = GetRoomNumber(levelResult.StringResult, btrBlock, tx);
 
                 tx.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
 
@@ -180,18 +180,17 @@ namespace acad_bimtools.Room
                                     switch (attDef.Tag)
                                     {
                                         case "PLOCHA_MISTNOSTI":
-                                            double area2 = poly.Area / 1000000;
-                                            attRef.TextString = area2.ToString("N2") + " m²";
+                                            double area = poly.Area / 1000000;
+                                            attRef.TextString = area.ToString("N2") + " m²";
                                             break;
                                         case "NAZEV_MISTNOSTI":
-                                            attRef.TextString = pr.StringResult;
+                                            attRef.TextString = nameResult.StringResult;
                                             break;
                                         case "CISLO_MISTNOSTI":
-                                            attRef.TextString = pr2.StringResult + "." + $"{roomNumber:00}";
+                                            attRef.TextString = levelResult.StringResult + "." + $"{roomNumber:00}";
                                             break;
                                         case "ID_KRIVKY":
-                                            string nguids = AttachNewGUIDToPolyline(poly, tx);
-                                            attRef.TextString = nguids;
+                                            attRef.TextString = AttachNewGUIDToPolyline(poly, tx);
                                             break;
                                         default:
                                             attRef.TextString = attDef.TextString;
@@ -220,8 +219,7 @@ namespace acad_bimtools.Room
                     }
 
                     BlockEntityJig jig = new BlockEntityJig(doc.Editor.CurrentUserCoordinateSystem, tx, bref, refIdToDef);
-                    PromptStatus prr = jig.Run();
-                    if (prr != PromptStatus.OK)
+                    if (jig.Run() != PromptStatus.OK)
                     {
                         return;
                     }
@@ -249,16 +247,16 @@ namespace acad_bimtools.Room
                             foreach (var item in mTables)
                             {
                                 Table tb = tx.GetObject(item.Key, OpenMode.ForWrite) as Table;
-                                TableData table = mTables[item.Key];
+                                TableData tableData = mTables[item.Key];
                                 List<TableColumn> columns = GetTableColumns();
-                                FillRoomTableData(appName, doc, tx, table.objIds, tb, columns);
+                                FillRoomTableData(appName, doc, tx, tableData.objIds, tb, columns);
                             }
                         }
 
                         ObjectId id = new ObjectId(attrPtr);
-                        AttributeReference dbText = tx.GetObject(id, OpenMode.ForWrite) as AttributeReference;
+                        AttributeReference areaAttRef = tx.GetObject(id, OpenMode.ForWrite) as AttributeReference;
                         double area = poly.Area / 1000000;
-                        dbText.TextString = area.ToString("N2") + " m²";
+                        areaAttRef.TextString = area.ToString("N2") + " m²";
                         tx.Commit();
                     }
                 }
@@ -296,13 +294,13 @@ namespace acad_bimtools.Room
                                     Console.WriteLine(e.ToString());
                                 }
                             }
-                            string str = "BT_ROOM_TAG_DICTIONARY";
-                            DBDictionary db = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
-                            if (db.Contains(str))
+                            string tagKey = "BT_ROOM_TAG_DICTIONARY";
+                            DBDictionary tagExtDict = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
+                            if (tagExtDict.Contains(tagKey))
                             {
-                                var sid = db.GetAt(str);
-                                var xr = tx.GetObject(sid, OpenMode.ForRead) as Xrecord;
-                                using (ResultBuffer resultBuffer = xr.Data)
+                                var tagRecordId = tagExtDict.GetAt(tagKey);
+                                var tagRecord = tx.GetObject(tagRecordId, OpenMode.ForRead) as Xrecord;
+                                using (ResultBuffer resultBuffer = tagRecord.Data)
                                 {
                                     TypedValue[] val = resultBuffer.AsArray();
                                     TypedValue tv = val[0];
@@ -312,14 +310,14 @@ namespace acad_bimtools.Room
                             }
 
                             {
-                                string str2 = "BT_ROOM_TABLE_DICTIONARY";
+                                string tableKey = "BT_ROOM_TABLE_DICTIONARY";
                                 {
-                                    DBDictionary db2 = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
-                                    if (db2.Contains(str2))
+                                    DBDictionary tableExtDict = (DBDictionary)tx.GetObject(btr.ExtensionDictionary, OpenMode.ForRead);
+                                    if (tableExtDict.Contains(tableKey))
                                     {
-                                        var sid2 = db2.GetAt(str2);
-                                        var xr2 = tx.GetObject(sid2, OpenMode.ForRead) as Xrecord;
-                                        using (ResultBuffer resultBuffer2 = xr2.Data)
+                                        var tableRecordId = tableExtDict.GetAt(tableKey);
+                                        var tableRecord = tx.GetObject(tableRecordId, OpenMode.ForRead) as Xrecord;
+                                        using (ResultBuffer resultBuffer2 = tableRecord.Data)
                                         {
                                             TypedValue[] val = resultBuffer2.AsArray();
                                             TypedValue tv = val[0];
@@ -386,15 +384,15 @@ namespace acad_bimtools.Room
                         Int64 key = Convert.ToInt64(pair[0]);
                         IntPtr iKey = getObjectForHandle(doc, key);
 
-                        string[] alist = pair[1].Split(',');
+                        string[] refHandles = pair[1].Split(',');
                         List<ObjectId> refs = new List<ObjectId>();
-                        foreach (string item2 in alist)
+                        foreach (string refHandle in refHandles)
                         {
                             try
                             {
-                                Int64 val = Convert.ToInt64(item2);
-                                IntPtr oVal = getObjectForHandle(doc, val);
-                                refs.Add(new ObjectId(oVal));
+                                Int64 val = Convert.ToInt64(refHandle);
+                                IntPtr refPtr = getObjectForHandle(doc, val);
+                                refs.Add(new ObjectId(refPtr));
                             }
                             catch (Exception ex)
                             {
@@ -419,9 +417,9 @@ namespace acad_bimtools.Room
 
         private static IntPtr getObjectForHandle(Document doc, long val)
         {
-            Handle h = new Handle(val);
-            ObjectId v = doc.Database.GetObjectId(false, h, 0);
-            return v.OldIdPtr;
+            Handle handle = new Handle(val);
+            ObjectId id = doc.Database.GetObjectId(false, handle, 0);
+            return id.OldIdPtr;
         }
 
         // Extension Dictionary to remember curve/text pairs
@@ -429,14 +427,14 @@ namespace acad_bimtools.Room
         {
             CleanupDictionary(doc, tx);
 
-            string systemFieldCodeOfAreas = "";
+            string curveTextHandles = "";
             foreach (KeyValuePair<IntPtr, IntPtr> item in mCurveIdToTextRefId)
             {
                 try
                 {
                     long curveID = getHandleForObject(doc, tx, item.Key);
                     long textID = getHandleForObject(doc, tx, item.Value);
-                    systemFieldCodeOfAreas = systemFieldCodeOfAreas + curveID.ToString() + ">" + textID.ToString() + ";";
+                    curveTextHandles = curveTextHandles + curveID.ToString() + ">" + textID.ToString() + ";";
                 }
                 catch (Exception ex)
                 {
@@ -444,19 +442,19 @@ namespace acad_bimtools.Room
                 }
             }
 
-            string systemFieldCodeOfValues = "";
+            string tableRefHandles = "";
             foreach (var item in mTables)
             {
                 try
                 {
                     long tbl = getHandleForObject(doc, tx, item.Key.OldIdPtr);
-                    systemFieldCodeOfValues = systemFieldCodeOfValues + tbl.ToString() + ">";
+                    tableRefHandles = tableRefHandles + tbl.ToString() + ">";
                     foreach (var objectId in item.Value.objIds)
                     {
                         long val = getHandleForObject(doc, tx, objectId.OldIdPtr);
-                        systemFieldCodeOfValues = systemFieldCodeOfValues + val.ToString() + ",";
+                        tableRefHandles = tableRefHandles + val.ToString() + ",";
                     }
-                    systemFieldCodeOfValues += ";";
+                    tableRefHandles += ";";
                 }
                 catch (Exception ex)
                 {
@@ -483,7 +481,7 @@ namespace acad_bimtools.Room
                         dbF.UpgradeOpen();
                         using (ResultBuffer rbF = new ResultBuffer())
                         {
-                            rbF.Add(new TypedValue((int)DxfCode.Text, systemFieldCodeOfAreas));
+                            rbF.Add(new TypedValue((int)DxfCode.Text, curveTextHandles));
                             xrF.Data = rbF;
                             dbF.SetAt(keyF, xrF);
                             tx.AddNewlyCreatedDBObject(xrF, true);
@@ -498,7 +496,7 @@ namespace acad_bimtools.Room
                         dbV.UpgradeOpen();
                         using (ResultBuffer rbV = new ResultBuffer())
                         {
-                            rbV.Add(new TypedValue((int)DxfCode.Text, systemFieldCodeOfValues));
+                            rbV.Add(new TypedValue((int)DxfCode.Text, tableRefHandles));
                             xrV.Data = rbV;
                             dbV.SetAt(keyV, xrV);
                             tx.AddNewlyCreatedDBObject(xrV, true);
@@ -510,7 +508,7 @@ namespace acad_bimtools.Room
 
         private static void CleanupDictionary(Document doc, Transaction tx)
         {
-            List<IntPtr> rm = new List<IntPtr>();
+            List<IntPtr> staleCurveIds = new List<IntPtr>();
             foreach (KeyValuePair<IntPtr, IntPtr> item in mCurveIdToTextRefId)
             {
                 try
@@ -520,15 +518,15 @@ namespace acad_bimtools.Room
                 }
                 catch (Exception)
                 {
-                    rm.Add(item.Key);
+                    staleCurveIds.Add(item.Key);
                 }
             }
-            foreach (IntPtr item in rm)
+            foreach (IntPtr item in staleCurveIds)
             {
                 mCurveIdToTextRefId.Remove(item);
             }
 
-            List<ObjectId> tm = new List<ObjectId>();
+            List<ObjectId> staleTableIds = new List<ObjectId>();
             foreach (var item in mTables)
             {
                 try
@@ -541,10 +539,10 @@ namespace acad_bimtools.Room
                 }
                 catch (Exception)
                 {
-                    tm.Add(item.Key);
+                    staleTableIds.Add(item.Key);
                 }
             }
-            foreach (ObjectId item in tm)
+            foreach (ObjectId item in staleTableIds)
             {
                 mTables.Remove(item);
             }
@@ -576,31 +574,31 @@ namespace acad_bimtools.Room
                     btrId = bt.Add(btr);
                     tx.AddNewlyCreatedDBObject(btr, true);
 
-                    BlockAttribute b1 = new BlockAttribute();
-                    b1.Text = "000";
-                    b1.Tag = "CISLO_MISTNOSTI";
-                    b1.Prompt = LocalizationManager.GetString("RoomNumber");
-                    b1.TextHeight = settings.Scale * 4;
-                    b1.WidthFactor = settings.WidthFactor;
-                    blockManager.CreateAttribute(btr, new Point3d(0, 0, 0), b1, layerId, textStyleId);
+                    BlockAttribute numberAttr = new BlockAttribute();
+                    numberAttr.Text = "000";
+                    numberAttr.Tag = "CISLO_MISTNOSTI";
+                    numberAttr.Prompt = LocalizationManager.GetString("RoomNumber");
+                    numberAttr.TextHeight = settings.Scale * 4;
+                    numberAttr.WidthFactor = settings.WidthFactor;
+                    blockManager.CreateAttribute(btr, new Point3d(0, 0, 0), numberAttr, layerId, textStyleId);
 
-                    BlockAttribute b2 = new BlockAttribute();
-                    b2.Text = LocalizationManager.GetString("Room");
-                    b2.Tag = "NAZEV_MISTNOSTI";
-                    b2.Prompt = LocalizationManager.GetString("RoomName");
-                    b2.TextHeight = settings.Scale * 3;
-                    b2.WidthFactor = settings.WidthFactor;
-                    b2.IsHidden = !settings.RName;
-                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -6, 0), b2, layerId, textStyleId);
+                    BlockAttribute nameAttr = new BlockAttribute();
+                    nameAttr.Text = LocalizationManager.GetString("Room");
+                    nameAttr.Tag = "NAZEV_MISTNOSTI";
+                    nameAttr.Prompt = LocalizationManager.GetString("RoomName");
+                    nameAttr.TextHeight = settings.Scale * 3;
+                    nameAttr.WidthFactor = settings.WidthFactor;
+                    nameAttr.IsHidden = !settings.RName;
+                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -6, 0), nameAttr, layerId, textStyleId);
 
-                    BlockAttribute b3 = new BlockAttribute();
-                    b3.Text = "";
-                    b3.Tag = "PLOCHA_MISTNOSTI";
-                    b3.Prompt = LocalizationManager.GetString("RoomArea");
-                    b3.TextHeight = settings.Scale * 2;
-                    b3.WidthFactor = settings.WidthFactor;
-                    b3.IsHidden = !settings.RArea;
-                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -10.5, 0), b3, layerId, textStyleId);
+                    BlockAttribute areaAttr = new BlockAttribute();
+                    areaAttr.Text = "";
+                    areaAttr.Tag = "PLOCHA_MISTNOSTI";
+                    areaAttr.Prompt = LocalizationManager.GetString("RoomArea");
+                    areaAttr.TextHeight = settings.Scale * 2;
+                    areaAttr.WidthFactor = settings.WidthFactor;
+                    areaAttr.IsHidden = !settings.RArea;
+                    blockManager.CreateAttribute(btr, new Point3d(0, settings.Scale * -10.5, 0), areaAttr, layerId, textStyleId);
 
 
                     List<BlockAttribute> battList = new List<BlockAttribute>();
@@ -667,11 +665,11 @@ namespace acad_bimtools.Room
         {
             string strKey = polyline.Id.OldIdPtr.ToString();
 
-            Field tema = new Field(
+            Field areaField = new Field(
                 string.Format("%<\\AcObjProp.16.2 Object(%<\\_ObjId {0}>%).Area \\f \"%lu2%pr2%ps[, m²]%ds44%ct8[1e-006]\">%", strKey));
-            tema.Evaluate();
+            areaField.Evaluate();
 
-            return tema;
+            return areaField;
         }
 
         private int GetRoomNumber(string level, BlockTableRecord block, Transaction tx)
@@ -777,10 +775,10 @@ namespace acad_bimtools.Room
                     return;
                 }
 
-                PromptPointResult pr2 = doc.Editor.GetPoint("\n" + LocalizationManager.GetString("PromptRoomTablePoint") + ": ");
-                if (pr2.Status == PromptStatus.OK)
+                PromptPointResult pointResult = doc.Editor.GetPoint("\n" + LocalizationManager.GetString("PromptRoomTablePoint") + ": ");
+                if (pointResult.Status == PromptStatus.OK)
                 {
-                    CreateRoomTableAtPoint(appName, settings, styleManager, layerManager, doc, tx, bt, sortedFilteredRefs, pr2);
+                    CreateRoomTableAtPoint(appName, settings, styleManager, layerManager, doc, tx, bt, sortedFilteredRefs, pointResult);
                 }
 
                 tx.Commit();
