@@ -9,7 +9,7 @@ using NordaRia.Internal;
 
 namespace NordaRia.ApplicationServices
 {
-    /// <summary>Not static: Module1 (004) holds the application object in a GC handle.</summary>
+    /// <summary>Not static: Module1 (NordaRia/) holds the application object in a GC handle.</summary>
     public sealed partial class Application
     {
         private Application()

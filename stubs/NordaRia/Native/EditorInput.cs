@@ -1,4 +1,4 @@
-// Stands in for the CAD host's prompt status and keyword list that the prompt options (004) build and format.
+// Stands in for the CAD host's prompt status and keyword list that the prompt options (NordaRia/) build and format.
 using System;
 using System.Collections;
 using System.Collections.Generic;
