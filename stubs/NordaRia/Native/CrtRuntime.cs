@@ -1,7 +1,7 @@
 // Stands in for the C++/CLI runtime (CRT implementation details) of the host's native side.
 using System;
 
-namespace d
+namespace CrtImplementationDetails
 {
 internal struct LanguageSupport { }
 internal enum Progress { NotStarted, Started, Finished }

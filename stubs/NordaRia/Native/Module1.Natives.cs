@@ -1,6 +1,6 @@
 // Stands in for the CAD host's native side (C++ runtime, Win32/OLE, host exports): declarations only, inferred from Module1's calls, and the native statics Module1 reads.
 using System.Runtime.InteropServices;
-using d;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {
@@ -94,7 +94,7 @@ internal partial class Module1
 	[DllImport(Host)] [return: MarshalAs(UnmanagedType.U1)] internal static unsafe extern bool gdq();
 	[DllImport(Host)] [return: MarshalAs(UnmanagedType.U1)] internal static unsafe extern bool gdr();
 	[DllImport(Host)] internal static unsafe extern void gdu();
-	[DllImport(Host)] internal static unsafe extern void gei(d.LanguageSupport* a0);
+	[DllImport(Host)] internal static unsafe extern void gei(CrtImplementationDetails.LanguageSupport* a0);
 	[DllImport(Host)] internal static unsafe extern void gel();
 	[DllImport(User)] internal static unsafe extern int GetClassNameW(HWND__* a0, char* a1, int a2);
 	[DllImport(Kernel)] internal static unsafe extern uint GetLastError();
