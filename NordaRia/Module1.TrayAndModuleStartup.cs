@@ -294,9 +294,9 @@ internal partial class Module1
 		// caller that brings dwh to zero also runs gel.
 		if (Module1.dwi != 0 && Interlocked.Exchange(ref Module1.dvz, 1) == 0)
 		{
-			bool flag = Interlocked.Decrement(ref Module1.dwh) == 0;
+			bool lastReference = Interlocked.Decrement(ref Module1.dwh) == 0;
 			Module1.RunAppExitCallback();
-			if (flag)
+			if (lastReference)
 			{
 				Module1.gel();
 			}
@@ -315,9 +315,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref Module1.dwh) == 0;
+			bool lastReference = Interlocked.Decrement(ref Module1.dwh) == 0;
 			Module1.RunAppExitCallback();
-			if (flag)
+			if (lastReference)
 			{
 				Module1.gel();
 			}
@@ -350,7 +350,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void InitializeLanguageSupport(LanguageSupport* support)
 	{
-		bool flag = false;
+		bool incremented = false;
 		// The increment and the flag are set inside an empty try's finally, so an asynchronous
 		// abort cannot separate them. The flag then tells the catch blocks whether Cleanup must
 		// undo the increment.
@@ -367,13 +367,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref Module1.dwh);
-				flag = true;
+				incremented = true;
 			}
 			Module1.gei(support);
 		}
 		catch (Exception ex)
 		{
-			if (flag)
+			if (incremented)
 			{
 				Module1.Cleanup(support, ex);
 			}
@@ -381,7 +381,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (incremented)
 			{
 				Module1.Cleanup(support, null);
 			}
@@ -440,9 +440,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static ValueType GetLockHandle()
 	{
-		if (Module1.dyl != 0L)
+		if (Module1.__lock_handle != 0L)
 		{
-			long value = Module1.dyl;
+			long value = Module1.__lock_handle;
 			return (ValueType)GCHandle.FromIntPtr(new IntPtr((void*)value));
 		}
 		return null;
@@ -452,7 +452,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static void SetLockObject(object value)
 	{
-		Module1.dyl = 0L;
+		Module1.__lock_handle = 0L;
 		Module1.gey(value);
 	}
 
@@ -466,7 +466,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// The first reference creates the lock object and resets the count. For example, two calls
-	/// leave dym at 2, and gfa runs only on the second RemoveLockRef.
+	/// leave __lock_ref_count at 2, and gfa runs only on the second RemoveLockRef.
 	/// </summary>
 	[DebuggerStepThrough]
 	[SecurityCritical]
@@ -475,17 +475,17 @@ internal partial class Module1
 		if (!Module1.IsLockCreated())
 		{
 			Module1.SetLockObject(new object());
-			Module1.dym = 0;
+			Module1.__lock_ref_count = 0;
 		}
-		Module1.dym++;
+		Module1.__lock_ref_count++;
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void RemoveLockRef()
 	{
-		Module1.dym--;
-		if (Module1.dym == 0)
+		Module1.__lock_ref_count--;
+		if (Module1.__lock_ref_count == 0)
 		{
 			Module1.gfa();
 		}
@@ -561,16 +561,15 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (Module1.InitializeLock() == flag)
+		if (Module1.InitializeLock())
 		{
-			// 256 bytes hold 32 eight-byte entries, which is why dyk is 32. Start and end being
+			// 256 bytes hold 32 eight-byte entries, which is why __exit_list_size is 32. Start and end being
 			// equal marks the list as empty, and the start pointer is kept encoded.
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
-			Module1.dyj = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());
-			Module1.dyn = Module1.dyj;
-			Module1.dyk = 32UL;
+			Module1.__onexitbegin_m = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());
+			Module1.__onexitend_m = Module1.__onexitbegin_m;
+			Module1.__exit_list_size = 32UL;
 			result = 1;
 		}
 		return result;
@@ -584,8 +583,7 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (Module1.InitializeLock() == flag)
+		if (Module1.InitializeLock())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1.EncodePointer(intPtr.ToPointer());

@@ -9,11 +9,11 @@ internal partial class Module1
 	internal static uint __scrt_native_dllmain_reason;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 	internal static bool dwe, dwg, dwj, dwk, dwm;
-	internal static int dvz, dwh, dwi, dym;
+	internal static int dvz, dwh, dwi, __lock_ref_count;
 	internal static Progress dwb, dwd, dwl, dwn;
-	internal static long dyl;
-	internal static ulong dyk, __exit_list_size_app_domain;
-	internal static unsafe delegate*<void>* dyj, dyn, __onexitbegin_app_domain, __onexitend_app_domain;
+	internal static long __lock_handle;
+	internal static ulong __exit_list_size, __exit_list_size_app_domain;
+	internal static unsafe delegate*<void>* __onexitbegin_m, __onexitend_m, __onexitbegin_app_domain, __onexitend_app_domain;
 	internal static unsafe GcRxModule* cii;
 
 	[DllImport(Crt)] internal static unsafe extern void __ehvec_dtor(void* ptr, ulong size, ulong count, delegate*<void*, void> destructor);
