@@ -15,13 +15,13 @@ namespace NordaRia.Windows
 		public unsafe static Vector GetDeviceIndependentScale(IntPtr hWnd)
 		{
 			Vector result = new Vector(1.0, 1.0);
-			HWND__* windowDC = (HWND__*)hWnd.ToPointer();
-			HDC__* dc = Module1.GetWindowDC(windowDC);
+			HWND__* window = (HWND__*)hWnd.ToPointer();
+			HDC__* dc = Module1.GetWindowDC(window);
 			if (dc != null)
 			{
-				result.X = (double)Module1.GetDeviceCaps(dc, 88) / 96.0;
-				result.Y = (double)Module1.GetDeviceCaps(dc, 90) / 96.0;
-				Module1.ReleaseDC(windowDC, dc);
+				result.X = Module1.GetDeviceCaps(dc, 88) / 96.0;
+				result.Y = Module1.GetDeviceCaps(dc, 90) / 96.0;
+				Module1.ReleaseDC(window, dc);
 			}
 			return result;
 		}
@@ -32,8 +32,7 @@ namespace NordaRia.Windows
 		/// </summary>
 		internal unsafe virtual CWnd* GetWnd()
 		{
-			IntPtr unmanagedObject = base.UnmanagedObject;
-			return (CWnd*)unmanagedObject.ToPointer();
+			return (CWnd*)base.UnmanagedObject.ToPointer();
 		}
 
 		/// <summary>
@@ -47,10 +46,10 @@ namespace NordaRia.Windows
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Focus()
 		{
-			CWnd* a = this.GetWnd();
-			Module1.gip(a);
+			CWnd* wnd = this.GetWnd();
+			Module1.SetFocus(wnd);
 			// True only if focus ends on this window's CWnd after the call.
-			return (IntPtr)Module1.grl(Module1.GetFocus()) == (IntPtr)a;
+			return Module1.FromHandle(Module1.GetFocus()) == wnd;
 		}
 
 		public unsafe virtual System.Windows.Size DeviceIndependentSize
@@ -61,9 +60,9 @@ namespace NordaRia.Windows
 				Vector deviceIndependentScale = Window.GetDeviceIndependentScale(IntPtr.Zero);
 				// The value is cut to an integer before scaling and the product is cut again. For
 				// example, a width of 100.7 at scale 1.25 gives 125.
-				int y = (int)(deviceIndependentScale.Y * (double)((int)value.Height));
-				int x = (int)(deviceIndependentScale.X * (double)((int)value.Width));
-				Module1.grk(this.GetWnd(), 0L, 0, 0, x, y, 22U);
+				int y = (int)(deviceIndependentScale.Y * (int)value.Height);
+				int x = (int)(deviceIndependentScale.X * (int)value.Width);
+				Module1.SetWindowPos(this.GetWnd(), 0L, 0, 0, x, y, 22U);
 			}
 		}
 
@@ -74,9 +73,9 @@ namespace NordaRia.Windows
 				// Coordinates are truncated the same way as in DeviceIndependentSize before
 				// scaling.
 				Vector deviceIndependentScale = Window.GetDeviceIndependentScale(IntPtr.Zero);
-				int y = (int)(deviceIndependentScale.Y * (double)((int)value.Y));
-				int x = (int)(deviceIndependentScale.X * (double)((int)value.X));
-				Module1.grk(this.GetWnd(), 0L, x, y, 0, 0, 21U);
+				int y = (int)(deviceIndependentScale.Y * (int)value.Y);
+				int x = (int)(deviceIndependentScale.X * (int)value.X);
+				Module1.SetWindowPos(this.GetWnd(), 0L, x, y, 0, 0, 21U);
 			}
 		}
 
@@ -87,7 +86,7 @@ namespace NordaRia.Windows
 		{
 			set
 			{
-				Module1.grk(this.GetWnd(), 0L, value.X, value.Y, 0, 0, 5U);
+				Module1.SetWindowPos(this.GetWnd(), 0L, value.X, value.Y, 0, 0, 5U);
 			}
 		}
 
@@ -96,7 +95,7 @@ namespace NordaRia.Windows
 			set
 			{
 				CWnd* wnd = this.GetWnd();
-				Module1.grk(wnd, 0L, 0, 0, value.Width, value.Height, 6U);
+				Module1.SetWindowPos(wnd, 0L, 0, 0, value.Width, value.Height, 6U);
 			}
 		}
 
@@ -105,7 +104,7 @@ namespace NordaRia.Windows
 			[param: MarshalAs(UnmanagedType.U1)]
 			set
 			{
-				Module1.gsl(this.GetWnd(), value ? 5 : 0);
+				Module1.ShowWindow(this.GetWnd(), value ? 5 : 0);
 			}
 		}
 
@@ -115,17 +114,17 @@ namespace NordaRia.Windows
 			{
 				if (value == Window.State.Minimized)
 				{
-					Module1.gsl(this.GetWnd(), 6);
+					Module1.ShowWindow(this.GetWnd(), 6);
 					return;
 				}
 				if (value == Window.State.Maximized)
 				{
-					Module1.gsl(this.GetWnd(), 3);
+					Module1.ShowWindow(this.GetWnd(), 3);
 					return;
 				}
 				// Any value other than Minimized or Maximized, including undefined ones, takes
 				// this branch.
-				Module1.gsl(this.GetWnd(), 9);
+				Module1.ShowWindow(this.GetWnd(), 9);
 			}
 		}
 

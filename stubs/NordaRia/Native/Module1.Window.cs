@@ -61,7 +61,7 @@ internal partial class Module1
 	}
 
 	/// <summary>CWnd::SetFocus: focuses the window and returns the one that had the focus.</summary>
-	internal static unsafe CWnd* gip(CWnd* wnd)
+	internal static unsafe CWnd* SetFocus(CWnd* wnd)
 	{
 		CWnd* previous = (CWnd*)GetFocus();
 		OnControl((IntPtr)wnd, c => c.Focus());
@@ -69,13 +69,13 @@ internal partial class Module1
 	}
 
 	/// <summary>CWnd::FromHandle: the window object for a handle, null when the handle names no window.</summary>
-	internal static unsafe CWnd* grl(HWND__* hWnd)
+	internal static unsafe CWnd* FromHandle(HWND__* hWnd)
 	{
 		return hWnd != null && Control.FromHandle((IntPtr)hWnd) != null ? (CWnd*)hWnd : null;
 	}
 
 	/// <summary>CWnd::SetWindowPos: flag 1 keeps the size, flag 2 keeps the position; z-order is not changed.</summary>
-	internal static unsafe int grk(CWnd* wnd, long insertAfter, int x, int y, int cx, int cy, uint flags)
+	internal static unsafe int SetWindowPos(CWnd* wnd, long insertAfter, int x, int y, int cx, int cy, uint flags)
 	{
 		return OnControl((IntPtr)wnd, c =>
 		{
@@ -86,7 +86,7 @@ internal partial class Module1
 	}
 
 	/// <summary>CWnd::ShowWindow: 0 hides, other commands show; on a form 3 maximizes, 6 minimizes, 9 restores (the form's state, its visibility unchanged). Returns whether it was visible.</summary>
-	internal static unsafe int gsl(CWnd* wnd, int cmdShow)
+	internal static unsafe int ShowWindow(CWnd* wnd, int cmdShow)
 	{
 		return OnControl((IntPtr)wnd, c =>
 		{
