@@ -66,18 +66,18 @@ namespace NordaRia.Windows
 		}
 
 		/// <summary>
-		/// gsm runs only when disposing is true. A call with false releases nothing.
+		/// ReleaseImplementation runs only when disposing is true. A call with false releases nothing.
 		/// </summary>
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			if (disposing)
 			{
-				this.gsm();
+				this.ReleaseImplementation();
 			}
 		}
 
 		/// <summary>
-		/// SuppressFinalize follows the release, so a throw from gsm leaves finalization
+		/// SuppressFinalize follows the release, so a throw from ReleaseImplementation leaves finalization
 		/// registered.
 		/// </summary>
 		public void Dispose()

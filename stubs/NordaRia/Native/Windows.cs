@@ -23,7 +23,7 @@ public partial class Window
 public partial class ContextMenuExtension
 {
 	/// <summary>Drops the native menu implementation (none is attached in the stand-in).</summary>
-	private unsafe void gsm()
+	private unsafe void ReleaseImplementation()
 	{
 		m_imp = null;
 	}
