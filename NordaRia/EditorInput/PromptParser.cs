@@ -17,46 +17,46 @@ namespace NordaRia.EditorInput
       char[] seps = new char[]{' '};
       promptAndKeywords = promptAndKeywords.Trim(seps);
       globalKeywords = globalKeywords.Trim();
-      int num = promptAndKeywords.LastIndexOf('[');
-      if (num > 0)
+      int bracketIndex = promptAndKeywords.LastIndexOf('[');
+      if (bracketIndex > 0)
       {
-        this.mPrompt = promptAndKeywords.Substring(0, num).Trim(seps);
+        this.mPrompt = promptAndKeywords.Substring(0, bracketIndex).Trim(seps);
       }
       else
       {
         this.mPrompt = "";
       }
-      string input = EditorInput.PromptParser.LastBracketedString(promptAndKeywords, (sbyte) 91, (sbyte) 93);
-      string str1 = EditorInput.PromptParser.LastBracketedString(promptAndKeywords, (sbyte) 60, (sbyte) 62);
-      if (input == null || input.Length == 0)
+      string keywordList = EditorInput.PromptParser.LastBracketedString(promptAndKeywords, (sbyte) 91, (sbyte) 93);
+      string defaultKeyword = EditorInput.PromptParser.LastBracketedString(promptAndKeywords, (sbyte) 60, (sbyte) 62);
+      if (keywordList == null || keywordList.Length == 0)
         throw new ArgumentException("No bracketed keyword list");
-      string[] strArray1 = EditorInput.PromptParser.SplitByWhitespace(globalKeywords);
-      string[] strArray2 = EditorInput.PromptParser.ParseLocalKeyword(input);
-      int length = strArray2.Length;
+      string[] globalNames = EditorInput.PromptParser.SplitByWhitespace(globalKeywords);
+      string[] displayNames = EditorInput.PromptParser.ParseLocalKeyword(keywordList);
+      int length = displayNames.Length;
       if (length <= 0)
         throw new ArgumentException("Bracketed keyword list is empty");
-      if (strArray1.Length != length)
+      if (globalNames.Length != length)
         throw new ArgumentException("Mismatched number of global and local keywords");
       this.mKeywords = new KeywordCollection();
-      for (int index = 0; index < strArray2.Length; ++index)
+      for (int index = 0; index < displayNames.Length; ++index)
       {
-        string local = EditorInput.PromptParser.LastBracketedString(strArray2[index], (sbyte) 40, (sbyte) 41);
+        string local = EditorInput.PromptParser.LastBracketedString(displayNames[index], (sbyte) 40, (sbyte) 41);
         if (local == null)
-          local = strArray2[index];
-        this.mKeywords.Add(strArray1[index], local, strArray2[index], true, true);
+          local = displayNames[index];
+        this.mKeywords.Add(globalNames[index], local, displayNames[index], true, true);
       }
-      if (str1 == null)
+      if (defaultKeyword == null)
         return;
-      for (int index = 0; index < strArray2.Length; ++index)
+      for (int index = 0; index < displayNames.Length; ++index)
       {
-        string str2 = EditorInput.PromptParser.LastBracketedString(strArray2[index], (sbyte) 40, (sbyte) 41);
-        if (str2 == null)
-          str2 = strArray2[index];
-        if (str1.Equals(str2))
+        string local = EditorInput.PromptParser.LastBracketedString(displayNames[index], (sbyte) 40, (sbyte) 41);
+        if (local == null)
+          local = displayNames[index];
+        if (defaultKeyword.Equals(local))
         {
           if (index >= 0)
           {
-            this.mKeywords.Default = strArray1[index];
+            this.mKeywords.Default = globalNames[index];
             break;
           }
           break;
@@ -88,22 +88,22 @@ namespace NordaRia.EditorInput
 
     protected static string LastBracketedString(string text, sbyte startChar, sbyte endChar)
     {
-      int num = -1;
       int startIndex = -1;
+      int endIndex = -1;
       for (int index = text.Length - 1; index >= 0; --index)
       {
         if ((int) text[index] == (int) endChar)
-          startIndex = startIndex == -1 ? index : startIndex;
-        if ((int) text[index] == (int) startChar && num == -1 && startIndex != -1)
-          num = index < startIndex ? index : num;
+          endIndex = endIndex == -1 ? index : endIndex;
+        if ((int) text[index] == (int) startChar && startIndex == -1 && endIndex != -1)
+          startIndex = index < endIndex ? index : startIndex;
       }
-      if (num != -1 && startIndex != -1)
+      if (startIndex != -1 && endIndex != -1)
       {
-        int length = startIndex - num;
+        int length = endIndex - startIndex;
         if (length >= 2)
-          return text.Substring(num + 1, length - 1);
+          return text.Substring(startIndex + 1, length - 1);
       }
-      return (string) null;
+      return null;
     }
 
     protected static string[] ParseLocalKeyword(string displayKeyword)
