@@ -88,8 +88,8 @@ namespace NordaRia.EditorInput
 
         protected internal string FormatPrompt()
         {
-            string str;
-            string str3 = this.mStringMsg.TrimEnd(new char[] { ' ', ':' });
+            string prompt;
+            string message = this.mStringMsg.TrimEnd(new char[] { ' ', ':' });
             bool useDefaultValue = this.UseDefaultValue;
             if (this.mCollKwords == null)
             {
@@ -98,30 +98,29 @@ namespace NordaRia.EditorInput
             string displayString = this.mCollKwords.GetDisplayString(useDefaultValue);
             if (this.mbAppendKwords && (displayString != null))
             {
-                str = string.Format("{0} {1}", str3, displayString);
+                prompt = string.Format("{0} {1}", message, displayString);
             }
             else
             {
-                str = str3;
+                prompt = message;
             }
             if (this.mDefaultValue != null)
             {
-                str = str + string.Format(" <{0}>", this.GetDefaultValueString());
+                prompt = prompt + string.Format(" <{0}>", this.GetDefaultValueString());
             }
-            str = str + ": ";
+            prompt = prompt + ": ";
             char[] trimChars = new char[] { ' ' };
-            str = str.TrimStart(trimChars);
-            return str;
+            prompt = prompt.TrimStart(trimChars);
+            return prompt;
         }
 
         protected internal virtual string GetDefaultValueString()
         {
-            object obj2 = this.mDefaultValue;
-            if (obj2 == null)
+            if (this.mDefaultValue == null)
             {
                 throw new NullReferenceException("DefaultValue is not set.");
             }
-            return obj2.ToString();
+            return this.mDefaultValue.ToString();
         }
 
         protected internal virtual PromptResult DoIt()
@@ -220,12 +219,11 @@ namespace NordaRia.EditorInput
         {
             get
             {
-                object obj2 = this.mDefaultValue;
-                if (obj2 == null)
+                if (this.mDefaultValue == null)
                 {
                     throw new NullReferenceException("DefaultValue is not set.");
                 }
-                return obj2;
+                return this.mDefaultValue;
             }
             set
             {
