@@ -29,15 +29,14 @@ namespace NordaRia.EditorInput
 
     unsafe protected object ApplyDefaults(int* retcode, string stringResult, object value)
     {
-      int num = *retcode;
       object result;
-      if (num != 5000)
+      if (*retcode != (int)Gcad.PromptStatus.None)
       {
         result = value;
       }
       else if (base.UseDefaultValue)
       {
-        *retcode = 5100;
+        *retcode = (int)Gcad.PromptStatus.OK;
         result = base.DefaultValueWorker;
       }
       else
@@ -46,7 +45,7 @@ namespace NordaRia.EditorInput
         if (base.HasDefaultKeyword)
         {
           string @default = base.Keywords.Default;
-          *retcode = -5005;
+          *retcode = (int)Gcad.PromptStatus.Keyword;
           result = @default;
         }
       }
@@ -84,13 +83,12 @@ namespace NordaRia.EditorInput
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            return ((((this.mnInitGet >> 1) & 1) == 0) ? 1 : 0) != 0;
+            return ((this.mnInitGet >> 1) & 1) == 0;
         }
         [param: MarshalAs(UnmanagedType.U1)]
         set
         {
-            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
-            if (num != 0)
+            if (!value)
             {
                 this.mnInitGet |= 2;
             }
@@ -106,13 +104,12 @@ namespace NordaRia.EditorInput
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            return (((this.mnInitGet & 1) == 0) ? 1 : 0) != 0;
+            return (this.mnInitGet & 1) == 0;
         }
         [param: MarshalAs(UnmanagedType.U1)]
         set
         {
-            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
-            if (num != 0)
+            if (!value)
             {
                 this.mnInitGet |= 1;
             }
@@ -128,13 +125,12 @@ namespace NordaRia.EditorInput
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            return ((((this.mnInitGet >> 2) & 1) == 0) ? 1 : 0) != 0;
+            return ((this.mnInitGet >> 2) & 1) == 0;
         }
         [param: MarshalAs(UnmanagedType.U1)]
         set
         {
-            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
-            if (num != 0)
+            if (!value)
             {
                 this.mnInitGet |= 4;
             }
@@ -150,13 +146,12 @@ namespace NordaRia.EditorInput
         [return: MarshalAs(UnmanagedType.U1)]
         get
         {
-            return ((((this.mnInitGet >> 3) & 1) == 0) ? 1 : 0) != 0;
+            return ((this.mnInitGet >> 3) & 1) == 0;
         }
         [param: MarshalAs(UnmanagedType.U1)]
         set
         {
-            sbyte num = value ? ((sbyte)0) : ((sbyte)1);
-            if (num != 0)
+            if (!value)
             {
                 this.mnInitGet |= 8;
             }
