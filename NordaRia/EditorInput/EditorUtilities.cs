@@ -45,31 +45,29 @@ namespace NordaRia.EditorInput
     unsafe public static NordaRia.Geometry.Matrix3d GeMatrixToMgd(GcGeMatrix3d* mat)
     {
       double[] array = new double[16];
-      int num1 = 0;
+      int rowStart = 0;
       int col1;
       int row;
       for (row = 0; row < 4; ++row)
       {
         for (col1 = 0; col1 < 4; ++col1)
-          array[num1 + col1] = Gcad.gmfpub.gmf(mat, (uint) row, (uint) col1);
-        num1 += 4;
+          array[rowStart + col1] = Gcad.gmfpub.gmf(mat, (uint) row, (uint) col1);
+        rowStart += 4;
       }
-      NordaRia.Geometry.Matrix3d matrix3d = new NordaRia.Geometry.Matrix3d(array);
-
-      return matrix3d;
+      return new NordaRia.Geometry.Matrix3d(array);
     }
 
     unsafe public static void MgdToGeMatrix(NordaRia.Geometry.Matrix3d mat, GcGeMatrix3d* @out)
     {
       double[] m = mat.ToArray();
-      int num1 = 0;
+      int rowStart = 0;
       int col1;
       int row;
       for (row = 0; row < 4; ++row)
       {
         for (col1 = 0; col1 < 4; ++col1)
-          *Gcad.gcgepub.kel(@out, (uint) row, (uint) col1) = m[num1 + col1];
-        num1 += 4;
+          *Gcad.gcgepub.kel(@out, (uint) row, (uint) col1) = m[rowStart + col1];
+        rowStart += 4;
       }
     }
 
