@@ -963,7 +963,7 @@ internal static unsafe partial class Module1
     {
         _bstr_t.Data_t* ptr;
         var ptr2 = (_bstr_t.Data_t*)@new(24ul);
-        bool flag = false;
+        bool constructed = false;
         try
         {
             if (ptr2 != null)
@@ -975,11 +975,11 @@ internal static unsafe partial class Module1
                 ptr = null;
             }
 
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
                 delete(ptr2, 24ul);
             }
@@ -1013,7 +1013,7 @@ internal static unsafe partial class Module1
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool BstrEquals(_bstr_t* self, _bstr_t* str)
     {
-        return (byte)(fxf(self, str) == 0 ? 1 : 0) != 0;
+        return fxf(self, str) == 0;
     }
 
     internal static unsafe void* AllocateBstrData(ulong sz)
