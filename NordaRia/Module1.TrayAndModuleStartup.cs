@@ -33,8 +33,7 @@ internal partial class Module1
 	internal unsafe static amr* InitTrayItemRoot(amr* root, amr* source)
 	{
 		IntPtr value = new IntPtr(*(long*)source);
-		long num = ((IntPtr)GCHandle.Alloc(((GCHandle)value).Target)).ToInt64();
-		*(long*)root = num;
+		*(long*)root = ((IntPtr)GCHandle.Alloc(((GCHandle)value).Target)).ToInt64();
 		return root;
 	}
 
@@ -53,8 +52,7 @@ internal partial class Module1
 	internal unsafe static ams* InitBubbleWindowRoot(ams* root, ams* source)
 	{
 		IntPtr value = new IntPtr(*(long*)source);
-		long num = ((IntPtr)GCHandle.Alloc(((GCHandle)value).Target)).ToInt64();
-		*(long*)root = num;
+		*(long*)root = ((IntPtr)GCHandle.Alloc(((GCHandle)value).Target)).ToInt64();
 		return root;
 	}
 
