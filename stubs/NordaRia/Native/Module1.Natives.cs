@@ -1,6 +1,6 @@
 // Stands in for the CAD host's native side (C++ runtime, Win32/OLE, host exports): declarations only, inferred from Module1's calls, and the native statics Module1 reads.
 using System.Runtime.InteropServices;
-using d;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {
@@ -9,11 +9,11 @@ internal partial class Module1
 	internal static uint __scrt_native_dllmain_reason;
 	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
 	internal static bool dwe, dwg, dwj, dwk, dwm;
-	internal static int dvz, dwh, dwi, dym;
+	internal static int dvz, dwh, dwi, __lock_ref_count;
 	internal static Progress dwb, dwd, dwl, dwn;
-	internal static long dyl;
-	internal static ulong dyk, __exit_list_size_app_domain;
-	internal static unsafe delegate*<void>* dyj, dyn, __onexitbegin_app_domain, __onexitend_app_domain;
+	internal static long __lock_handle;
+	internal static ulong __exit_list_size, __exit_list_size_app_domain;
+	internal static unsafe delegate*<void>* __onexitbegin_m, __onexitend_m, __onexitbegin_app_domain, __onexitend_app_domain;
 	internal static unsafe GcRxModule* cii;
 
 	[DllImport(Crt)] internal static unsafe extern void __ehvec_dtor(void* ptr, ulong size, ulong count, delegate*<void*, void> destructor);
@@ -94,7 +94,7 @@ internal partial class Module1
 	[DllImport(Host)] [return: MarshalAs(UnmanagedType.U1)] internal static unsafe extern bool gdq();
 	[DllImport(Host)] [return: MarshalAs(UnmanagedType.U1)] internal static unsafe extern bool gdr();
 	[DllImport(Host)] internal static unsafe extern void gdu();
-	[DllImport(Host)] internal static unsafe extern void gei(d.LanguageSupport* a0);
+	[DllImport(Host)] internal static unsafe extern void gei(CrtImplementationDetails.LanguageSupport* a0);
 	[DllImport(Host)] internal static unsafe extern void gel();
 	[DllImport(User)] internal static unsafe extern int GetClassNameW(HWND__* a0, char* a1, int a2);
 	[DllImport(Kernel)] internal static unsafe extern uint GetLastError();
