@@ -50,10 +50,10 @@ internal static unsafe GcPlDSDEntry* ewr(GcPlDSDEntry* _Arg)
 {
 return _Arg;
 }
-internal static unsafe void ews([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcPlDSDEntry* pDest,ulong nBufLen,GcPlDSDEntry* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcPlDSDEntry* pDest,ulong nBufLen,GcPlDSDEntry* pSource,ulong nCount)
 {
 }
-internal static unsafe void ewt([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcString* pDest,ulong nBufLen,GcString* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcString* pDest,ulong nBufLen,GcString* pSource,ulong nCount)
 {
 }
 internal static unsafe GcString* ewu(GcString* _Arg)
@@ -90,7 +90,7 @@ internal static unsafe char** exi(nx* a,int A_0)
 {
 return (char**)(A_0*8L+*(long*)a);
 }
-internal static unsafe void exl(char** pDest,ulong nBufLen,char** pSource,ulong nCount,[MarshalAs(UnmanagedType.U1)] bool bSameBuffer)
+internal static unsafe void CopyOrMoveElements(char** pDest,ulong nBufLen,char** pSource,ulong nCount,[MarshalAs(UnmanagedType.U1)] bool bSameBuffer)
 {
 if(nCount>0uL)
 {
@@ -104,7 +104,7 @@ exn(pDest,nBufLen*8uL,pSource,nCount*8uL);
 }
 }
 }
-internal static unsafe void exm([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,char** pDest,ulong nBufLen,char** pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,char** pDest,ulong nBufLen,char** pSource,ulong nCount)
 {
 }
 internal static unsafe int exo(void* _Destination,ulong _DestinationSize,void* _Source,ulong _SourceSize)
@@ -151,7 +151,7 @@ internal static unsafe GcPlPlotConfigInfo* exs(nz* a,int A_0)
 {
 return (GcPlPlotConfigInfo*)(A_0*16L+*(long*)a);
 }
-internal static unsafe void exw([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcPlPlotConfigInfo* pDest,ulong nBufLen,GcPlPlotConfigInfo* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcPlPlotConfigInfo* pDest,ulong nBufLen,GcPlPlotConfigInfo* pSource,ulong nCount)
 {
 }
 internal static unsafe GcPlPlotConfigInfo* exx(GcPlPlotConfigInfo* _Arg)
@@ -317,7 +317,7 @@ internal static unsafe int* ezg(oj* a,int A_0)
 {
 return (int*)(A_0*4L+*(long*)a);
 }
-internal static unsafe void ezj(int* pDest,ulong nBufLen,int* pSource,ulong nCount,[MarshalAs(UnmanagedType.U1)] bool bSameBuffer)
+internal static unsafe void CopyOrMoveElements(int* pDest,ulong nBufLen,int* pSource,ulong nCount,[MarshalAs(UnmanagedType.U1)] bool bSameBuffer)
 {
 if(nCount>0uL)
 {
@@ -331,14 +331,14 @@ fbx(pDest,nBufLen*4uL,pSource,nCount*4uL);
 }
 }
 }
-internal static unsafe void ezk(int* pDest,ulong nBufLen,int* pSource,ulong nCount)
+internal static unsafe void CopyElements(int* pDest,ulong nBufLen,int* pSource,ulong nCount)
 {
 if(nCount>0uL)
 {
 fbx(pDest,nBufLen*4uL,pSource,nCount*4uL);
 }
 }
-internal static unsafe void ezm([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,int* pDest,ulong nBufLen,int* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,int* pDest,ulong nBufLen,int* pSource,ulong nCount)
 {
 }
 internal static unsafe ol* ezo(ol* a)
@@ -351,7 +351,7 @@ internal static unsafe om* ezq(om* a)
 ezp(a,0);
 return a;
 }
-internal static unsafe void ezw([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMEPlotProperty* pDest,ulong nBufLen,GcDMMEPlotProperty* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMEPlotProperty* pDest,ulong nBufLen,GcDMMEPlotProperty* pSource,ulong nCount)
 {
 }
 internal static unsafe oo* faf(oo* a,oo* _)
@@ -366,7 +366,7 @@ internal static unsafe GcDMMEPlotProperty* fah(GcDMMEPlotProperty* _Arg)
 {
 return _Arg;
 }
-internal static unsafe void fak([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMXMLAttribute* pDest,ulong nBufLen,GcDMMXMLAttribute* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMXMLAttribute* pDest,ulong nBufLen,GcDMMXMLAttribute* pSource,ulong nCount)
 {
 }
 internal static unsafe char* fan(GcDMMXMLAttribute* a)
@@ -403,7 +403,7 @@ internal static unsafe void fbe(ol* a)
 {
 fbd(a,0);
 }
-internal static unsafe void fbh([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMWideString* pDest,ulong nBufLen,GcDMMWideString* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMWideString* pDest,ulong nBufLen,GcDMMWideString* pSource,ulong nCount)
 {
 }
 internal static unsafe GcDMMWideString* fbl(GcDMMWideString* _Arg)
@@ -539,7 +539,7 @@ internal static unsafe GcDMMResourceInfo* fdo(GcDMMResourceInfo* _Arg)
 {
 return _Arg;
 }
-internal static unsafe void fdp([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMResourceInfo* pDest,ulong nBufLen,GcDMMResourceInfo* pSource,ulong nCount)
+internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMResourceInfo* pDest,ulong nBufLen,GcDMMResourceInfo* pSource,ulong nCount)
 {
 }
 internal static unsafe GcadCertCRC* fea(GcadCertCRC* a)
@@ -606,7 +606,7 @@ internal static unsafe int fev(char* pszName,c.pc* buf)
 {
 return gcedFindFile(pszName,(char*)buf,1024uL);
 }
-internal static unsafe int fex(void* _Destination,ulong _DestinationSize,void* _Source,ulong _SourceSize)
+internal static unsafe int memmove_s(void* _Destination,ulong _DestinationSize,void* _Source,ulong _SourceSize)
 {
 if(_SourceSize==0uL)
 {

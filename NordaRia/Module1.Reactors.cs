@@ -1214,7 +1214,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void emd([MarshalAs(UnmanagedType.U1)] bool bSameBuffer, GcDbObjectId* pDest, ulong nBufLen, GcDbObjectId* pSource, ulong nCount)
+    internal unsafe static void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer, GcDbObjectId* pDest, ulong nBufLen, GcDbObjectId* pSource, ulong nCount)
     {
     }
 

@@ -631,7 +631,7 @@ internal static unsafe partial class Module1
         {
             if (bSameBuffer)
             {
-                fex(pDest, 8ul * nBufLen, pSource, 8ul * nCount);
+                memmove_s(pDest, 8ul * nBufLen, pSource, 8ul * nCount);
             }
             else
             {
@@ -655,7 +655,7 @@ internal static unsafe partial class Module1
         {
             if (bSameBuffer)
             {
-                fex(pDest, 8ul * nBufLen, pSource, 8ul * nCount);
+                memmove_s(pDest, 8ul * nBufLen, pSource, 8ul * nCount);
             }
             else
             {
