@@ -18,24 +18,24 @@ internal static unsafe GcDbObjectId* emc(GcDbObjectId* a,GcDbStub* A_0)
 *(long*)a=(long)A_0;
 return a;
 }
-internal static unsafe void ewb(nu* a)
+internal static unsafe void DestroyArray(nu* a)
 {
 ewj(a,0);
 }
-internal static unsafe GcString* ewc(nu* a,int A_0)
+internal static unsafe GcString* GetStringAt(nu* a,int index)
 {
-return (GcString*)(A_0*8L+*(long*)a);
+return (GcString*)(index*8L+*(long*)a);
 }
-internal static unsafe void ewg(hj* a)
+internal static unsafe void DestroyArray(hj* a)
 {
 ewl(a,0);
 }
-internal static unsafe void* ewm(GcString* a,uint A_0)
+internal static unsafe void* DeleteGcString(GcString* a,uint flags)
 {
 ggm(a);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
-if((A_0&4U)==0U)
+if((flags&4U)==0U)
 {
 gjr(a);
 }
@@ -64,31 +64,31 @@ internal static unsafe char* ewy(GcString* a)
 {
 return (char*)*(long*)a;
 }
-internal static unsafe void* ewz(hj* a,uint A_0)
+internal static unsafe void* DeleteArray(hj* a,uint flags)
 {
 ewl(a,0);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
 delete(a, 24uL);
 }
 return a;
 }
-internal static unsafe GcPlDSDEntry* exa(hj* a,int A_0)
+internal static unsafe GcPlDSDEntry* GetDSDEntryAt(hj* a,int index)
 {
-return (GcPlDSDEntry*)(A_0*16L+*(long*)a);
+return (GcPlDSDEntry*)(index*16L+*(long*)a);
 }
-internal static unsafe hj* exc(hj* a)
+internal static unsafe hj* InitArray(hj* a)
 {
 eww(a,0);
 return a;
 }
-internal static unsafe void exh(nx* a)
+internal static unsafe void DestroyArray(nx* a)
 {
 exk(a,0);
 }
-internal static unsafe char** exi(nx* a,int A_0)
+internal static unsafe char** GetCharPointerAt(nx* a,int index)
 {
-return (char**)(A_0*8L+*(long*)a);
+return (char**)(index*8L+*(long*)a);
 }
 internal static unsafe void CopyOrMoveElements(char** pDest,ulong nBufLen,char** pSource,ulong nCount,[MarshalAs(UnmanagedType.U1)] bool bSameBuffer)
 {
@@ -134,22 +134,22 @@ return 34;
 memmove(_Destination,_Source,_SourceSize);
 return 0;
 }
-internal static unsafe void* exp(nz* a,uint A_0)
+internal static unsafe void* DeleteArray(nz* a,uint flags)
 {
 exu(a,0);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
 delete(a, 24uL);
 }
 return a;
 }
-internal static unsafe void exr(nz* a)
+internal static unsafe void DestroyArray(nz* a)
 {
 exu(a,0);
 }
-internal static unsafe GcPlPlotConfigInfo* exs(nz* a,int A_0)
+internal static unsafe GcPlPlotConfigInfo* GetPlotConfigInfoAt(nz* a,int index)
 {
-return (GcPlPlotConfigInfo*)(A_0*16L+*(long*)a);
+return (GcPlPlotConfigInfo*)(index*16L+*(long*)a);
 }
 internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcPlPlotConfigInfo* pDest,ulong nBufLen,GcPlPlotConfigInfo* pSource,ulong nCount)
 {
@@ -300,22 +300,22 @@ internal static unsafe oe* eyz(oe* a,CPlotReactor* pObject,GcRxObjMod _)
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)pObject);
 return a;
 }
-internal static unsafe void* ezd(GcDMMEPlotProperties* a,uint A_0)
+internal static unsafe void* DeletePlotProperties(GcDMMEPlotProperties* a,uint flags)
 {
 ezr(a);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
 delete(a, 56uL);
 }
 return a;
 }
-internal static unsafe void ezf(oj* a)
+internal static unsafe void DestroyArray(oj* a)
 {
 ezh(a,0);
 }
-internal static unsafe int* ezg(oj* a,int A_0)
+internal static unsafe int* GetIntAt(oj* a,int index)
 {
-return (int*)(A_0*4L+*(long*)a);
+return (int*)(index*4L+*(long*)a);
 }
 internal static unsafe void CopyOrMoveElements(int* pDest,ulong nBufLen,int* pSource,ulong nCount,[MarshalAs(UnmanagedType.U1)] bool bSameBuffer)
 {
@@ -341,12 +341,12 @@ fbx(pDest,nBufLen*4uL,pSource,nCount*4uL);
 internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,int* pDest,ulong nBufLen,int* pSource,ulong nCount)
 {
 }
-internal static unsafe ol* ezo(ol* a)
+internal static unsafe ol* InitArray(ol* a)
 {
 ezn(a,0);
 return a;
 }
-internal static unsafe om* ezq(om* a)
+internal static unsafe om* InitArray(om* a)
 {
 ezp(a,0);
 return a;
@@ -354,7 +354,7 @@ return a;
 internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMEPlotProperty* pDest,ulong nBufLen,GcDMMEPlotProperty* pSource,ulong nCount)
 {
 }
-internal static unsafe oo* faf(oo* a,oo* _)
+internal static unsafe oo* AssignArray(oo* a,oo* _)
 {
 if(a!=_)
 {
@@ -377,29 +377,29 @@ internal static unsafe GcDMMXMLAttribute* fav(GcDMMXMLAttribute* _Arg)
 {
 return _Arg;
 }
-internal static unsafe void* fay(GcDMMXMLAttribute* a,uint A_0)
+internal static unsafe void* DeleteXmlAttribute(GcDMMXMLAttribute* a,uint flags)
 {
 fax(a);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
 delete(a, 32uL);
 }
 return a;
 }
-internal static unsafe void fba(oo* a)
+internal static unsafe void DestroyArray(oo* a)
 {
 faz(a,0);
 }
-internal static unsafe void* fbc(GcDMMEPlotProperty* a,uint A_0)
+internal static unsafe void* DeletePlotProperty(GcDMMEPlotProperty* a,uint flags)
 {
 fbb(a);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
 delete(a, 64uL);
 }
 return a;
 }
-internal static unsafe void fbe(ol* a)
+internal static unsafe void DestroyArray(ol* a)
 {
 fbd(a,0);
 }
@@ -417,7 +417,7 @@ if(pwsz!=null)
 gij(pwsz);
 }
 }
-internal static unsafe void fbs(om* a)
+internal static unsafe void DestroyArray(om* a)
 {
 fbr(a,0);
 }
@@ -522,14 +522,14 @@ internal static unsafe void fcy(GcDMMReactor* a,GcDMMEntityReactorInfo* pInfo)
 internal static unsafe void fcz(GcDMMReactor* a,GcDMMSheetReactorInfo* pInfo)
 {
 }
-internal static unsafe void fdc(oy* a)
+internal static unsafe void DestroyArray(oy* a)
 {
 fdf(a,0);
 }
-internal static unsafe void* fdi(GcDMMResourceInfo* a,uint A_0)
+internal static unsafe void* DeleteResourceInfo(GcDMMResourceInfo* a,uint flags)
 {
 fdv(a);
-if((A_0&1U)!=0U)
+if((flags&1U)!=0U)
 {
 delete(a, 24uL);
 }

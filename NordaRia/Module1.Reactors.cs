@@ -1164,7 +1164,7 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static GcDbObjectId* elr(dg* self, int _Pos)
+    internal unsafe static GcDbObjectId* GetObjectIdAt(dg* self, int _Pos)
     {
         // Ids are 8 bytes each, read from the buffer pointer in the first field. There is no
         // bounds check, so _Pos must already be in range.
@@ -1202,7 +1202,7 @@ internal partial class Module1
         return *(long*)self;
     }
 
-    internal unsafe static void emb(dg* self)
+    internal unsafe static void DestroyArray(dg* self)
     {
         // Clears through emh with zero.
         Module1.emh(self, 0);
