@@ -185,11 +185,11 @@ return 34;
 memmove(_Destination,_Source,_SourceSize);
 return 0;
 }
-internal static unsafe GcPlPlotPageInfo* eya(ob* a)
+internal static unsafe GcPlPlotPageInfo* GetPlotPageInfo(ob* a)
 {
 return (GcPlPlotPageInfo*)*(long*)a;
 }
-internal static unsafe void eyb(ob* a)
+internal static unsafe void ReleasePlotPageInfo(ob* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -198,7 +198,7 @@ gcrxRelease(nnn);
 *(long*)a=0L;
 }
 }
-internal static unsafe void eye(ob* a)
+internal static unsafe void ReleasePlotPageInfoAlt(ob* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -207,12 +207,12 @@ gcrxRelease(nnn);
 *(long*)a=0L;
 }
 }
-internal static unsafe ob* eyf(ob* a,GcPlPlotPageInfo* pObject,GcRxObjMod _)
+internal static unsafe ob* AssignPlotPageInfo(ob* a,GcPlPlotPageInfo* pObject,GcRxObjMod _)
 {
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)pObject);
 return a;
 }
-internal static unsafe void eyi(oc* a)
+internal static unsafe void DestroyPlotPageInfo(oc* a)
 {
 gop((GcPlPlotPageInfo*)a);
 }
@@ -271,13 +271,13 @@ EventArgs val = new EventArgs();
 PlotReactorManager val2 = new PlotReactorManager();
 val2.raise_PageCancelled(val2, val);
 }
-internal static unsafe CPlotReactor* eyu(oe* a)
+internal static unsafe CPlotReactor* DetachPlotReactor(oe* a)
 {
 CPlotReactor* result=(CPlotReactor*)*(long*)a;
 *(long*)a=0L;
 return result;
 }
-internal static unsafe void eyv(oe* a)
+internal static unsafe void ReleasePlotReactor(oe* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -286,7 +286,7 @@ gcrxRelease(nnn);
 *(long*)a=0L;
 }
 }
-internal static unsafe void eyy(oe* a)
+internal static unsafe void ReleasePlotReactorAlt(oe* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -295,7 +295,7 @@ gcrxRelease(nnn);
 *(long*)a=0L;
 }
 }
-internal static unsafe oe* eyz(oe* a,CPlotReactor* pObject,GcRxObjMod _)
+internal static unsafe oe* AssignPlotReactor(oe* a,CPlotReactor* pObject,GcRxObjMod _)
 {
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)pObject);
 return a;
@@ -452,13 +452,13 @@ return 34;
 memmove(_Destination,_Source,_SourceSize);
 return 0;
 }
-internal static unsafe MgDwfMetadataManagerReactor* fch(ot* a)
+internal static unsafe MgDwfMetadataManagerReactor* DetachMetadataManagerReactor(ot* a)
 {
 MgDwfMetadataManagerReactor* result=(MgDwfMetadataManagerReactor*)*(long*)a;
 *(long*)a=0L;
 return result;
 }
-internal static unsafe void fci(ot* a)
+internal static unsafe void ReleaseMetadataManagerReactor(ot* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -496,7 +496,7 @@ IntPtr val=(IntPtr)GCHandle.Alloc((object)t);
 *(long*)a=(long)val;
 return a;
 }
-internal static unsafe void fcp(ot* a)
+internal static unsafe void ReleaseMetadataManagerReactorAlt(ot* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -505,7 +505,7 @@ gcrxRelease(nnn);
 *(long*)a=0L;
 }
 }
-internal static unsafe ot* fcq(ot* a,MgDwfMetadataManagerReactor* pObject,GcRxObjMod _)
+internal static unsafe ot* AssignMetadataManagerReactor(ot* a,MgDwfMetadataManagerReactor* pObject,GcRxObjMod _)
 {
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)pObject);
 return a;
@@ -854,7 +854,7 @@ internal static unsafe lb* flu(lb* a,lb* _)
 return a;
 }
 [SpecialName]
-internal static unsafe GcRxObjectPtr* flv(GcRxObjectPtr* a,GcRxObjectPtr* pSource)
+internal static unsafe GcRxObjectPtr* AssignRxObject(GcRxObjectPtr* a,GcRxObjectPtr* pSource)
 {
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)(*(long*)pSource));
 ulong nnn=(ulong)(*(long*)a);
@@ -864,11 +864,11 @@ gcrxAddRef(nnn);
 }
 return a;
 }
-internal static unsafe GcRxObject* flw(GcRxObjectPtr* a)
+internal static unsafe GcRxObject* GetRxObject(GcRxObjectPtr* a)
 {
 return (GcRxObject*)*(long*)a;
 }
-internal static unsafe void flx(GcRxObjectPtr* a)
+internal static unsafe void AddRefRxObject(GcRxObjectPtr* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn!=0uL)
@@ -884,7 +884,7 @@ internal static unsafe void fmh(CBitBinaryData* a)
 flz((CBinaryData*)a);
 }
 [SpecialName]
-internal static unsafe GcDbDatabasePtr* fmi(GcDbDatabasePtr* a,GcDbDatabasePtr* pObject)
+internal static unsafe GcDbDatabasePtr* AssignDatabase(GcDbDatabasePtr* a,GcDbDatabasePtr* pObject)
 {
 long num=(long)(*(long*)pObject);
 *(long*)a=num;
@@ -894,7 +894,7 @@ gpl((GcDbDatabasePtr*)a,(GcDbDatabase*)num);
 }
 return a;
 }
-internal static unsafe GcDbDatabase* fmj(GcDbDatabasePtr* a)
+internal static unsafe GcDbDatabase* GetDatabase(GcDbDatabasePtr* a)
 {
 return (GcDbDatabase*)*(long*)a;
 }
@@ -934,7 +934,7 @@ internal static unsafe bool fnu(cc* a,cc* _Right)
 return *(long*)a==*(long*)_Right;
 }
 [SpecialName]
-internal static unsafe uj* fnz(uj* a,uj* pObject)
+internal static unsafe uj* AssignPointCloudFilter(uj* a,uj* pObject)
 {
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)(*(long*)pObject));
 ulong nnn=(ulong)(*(long*)a);

@@ -11,7 +11,7 @@ using System.Security;
 
 internal partial class Module1
 {
-    internal unsafe static CApplicationReactorImpl* dzx(dl* self)
+    internal unsafe static CApplicationReactorImpl* DetachApplicationReactor(dl* self)
     {
         // This detaches the pointer: the caller takes over the reference, and the holder is left
         // empty so its release does nothing.
@@ -20,7 +20,7 @@ internal partial class Module1
         return (CApplicationReactorImpl*)num;
     }
 
-    internal unsafe static void dzy(dl* self)
+    internal unsafe static void ReleaseApplicationReactor(dl* self)
     {
         ulong num = (ulong)(*(long*)self);
         // This releases only when non-null and then zeroes, so a second call does nothing.
@@ -31,14 +31,14 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static IGcadPreferences* eac(dn* self)
+    internal unsafe static IGcadPreferences* DetachGcadPreferences(dn* self)
     {
         long num = *(long*)self;
         *(long*)self = 0L;
         return (IGcadPreferences*)num;
     }
 
-    internal unsafe static dn* eae(dn* self, int @null)
+    internal unsafe static dn* InitGcadPreferencesPointer(dn* self, int @null)
     {
         *(long*)self = 0L;
         // Only a literal zero is accepted. The holder is emptied first, and any nonzero argument
@@ -50,14 +50,14 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static IGcadMenuGroups* eag(dp* self)
+    internal unsafe static IGcadMenuGroups* DetachGcadMenuGroups(dp* self)
     {
         long num = *(long*)self;
         *(long*)self = 0L;
         return (IGcadMenuGroups*)num;
     }
 
-    internal unsafe static dp* eai(dp* self, int @null)
+    internal unsafe static dp* InitGcadMenuGroupsPointer(dp* self, int @null)
     {
         *(long*)self = 0L;
         if (@null != 0)
@@ -67,14 +67,14 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static IGcadMenuBar* eak(dq* self)
+    internal unsafe static IGcadMenuBar* DetachGcadMenuBar(dq* self)
     {
         long num = *(long*)self;
         *(long*)self = 0L;
         return (IGcadMenuBar*)num;
     }
 
-    internal unsafe static dq* eam(dq* self, int @null)
+    internal unsafe static dq* InitGcadMenuBarPointer(dq* self, int @null)
     {
         *(long*)self = 0L;
         if (@null != 0)
@@ -84,7 +84,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static IGcadApplication* ean(dr* self)
+    internal unsafe static IGcadApplication* GetGcadApplication(dr* self)
     {
         ulong num = (ulong)(*(long*)self);
         // An empty holder raises a COM error here instead of handing null to the caller.
@@ -95,7 +95,7 @@ internal partial class Module1
         return (IGcadApplication*)num;
     }
 
-    internal unsafe static dr* eaq(dr* self, int @null)
+    internal unsafe static dr* InitGcadApplicationPointer(dr* self, int @null)
     {
         *(long*)self = 0L;
         if (@null != 0)
@@ -187,7 +187,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void eax(dl* self)
+    internal unsafe static void ReleaseApplicationReactorAlt(dl* self)
     {
         ulong num = (ulong)(*(long*)self);
         if (num != 0UL)
@@ -197,7 +197,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static dl* eay(dl* self, CApplicationReactorImpl* pObject, GcRxObjMod modifier)
+    internal unsafe static dl* AssignApplicationReactor(dl* self, CApplicationReactorImpl* pObject, GcRxObjMod modifier)
     {
         // Assignment goes through gfr, and no reference is added here.
         gfr((GcBaseObjectPtr*)self, (GcRxObject*)pObject);
@@ -394,14 +394,14 @@ internal partial class Module1
         return (UserConfigurationManager)gchandle.Target;
     }
 
-    internal unsafe static CDocumentReactor* edv(hu* self)
+    internal unsafe static CDocumentReactor* DetachDocumentReactor(hu* self)
     {
         long num = *(long*)self;
         *(long*)self = 0L;
         return (CDocumentReactor*)num;
     }
 
-    internal unsafe static void edw(hu* self)
+    internal unsafe static void ReleaseDocumentReactor(hu* self)
     {
         ulong num = (ulong)(*(long*)self);
         if (num != 0UL)
@@ -411,7 +411,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static IGcadDocument* edz(hw* self)
+    internal unsafe static IGcadDocument* GetGcadDocument(hw* self)
     {
         ulong num = (ulong)(*(long*)self);
         if (num == 0UL)
@@ -421,20 +421,20 @@ internal partial class Module1
         return (IGcadDocument*)num;
     }
 
-    internal unsafe static IGcadDocument* eeb(hw* self)
+    internal unsafe static IGcadDocument* DetachGcadDocument(hw* self)
     {
         long num = *(long*)self;
         *(long*)self = 0L;
         return (IGcadDocument*)num;
     }
 
-    internal unsafe static hw* eed(hw* self, void* pointer)
+    internal unsafe static hw* InitGcadDocumentPointer(hw* self, void* pointer)
     {
         *(long*)self = 0L;
         return self;
     }
 
-    internal unsafe static hw* eed(hw* self, int @null)
+    internal unsafe static hw* InitGcadDocumentPointer(hw* self, int @null)
     {
         *(long*)self = 0L;
         if (@null != 0)
@@ -481,7 +481,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void eeh(hu* self)
+    internal unsafe static void ReleaseDocumentReactorAlt(hu* self)
     {
         ulong num = (ulong)(*(long*)self);
         if (num != 0UL)
@@ -491,7 +491,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static hu* eei(hu* self, CDocumentReactor* pObject, GcRxObjMod modifier)
+    internal unsafe static hu* AssignDocumentReactor(hu* self, CDocumentReactor* pObject, GcRxObjMod modifier)
     {
         gfr((GcBaseObjectPtr*)self, (GcRxObject*)pObject);
         return self;
@@ -545,14 +545,14 @@ internal partial class Module1
         VariantClear((tagVARIANT*)self);
     }
 
-    internal unsafe static DocumentCollectionReactor* eey(ip* self)
+    internal unsafe static DocumentCollectionReactor* DetachDocumentCollectionReactor(ip* self)
     {
         long num = *(long*)self;
         *(long*)self = 0L;
         return (DocumentCollectionReactor*)num;
     }
 
-    internal unsafe static void eez(ip* self)
+    internal unsafe static void ReleaseDocumentCollectionReactor(ip* self)
     {
         ulong num = (ulong)(*(long*)self);
         if (num != 0UL)
@@ -599,7 +599,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void eff(ip* self)
+    internal unsafe static void ReleaseDocumentCollectionReactorAlt(ip* self)
     {
         ulong num = (ulong)(*(long*)self);
         if (num != 0UL)
@@ -609,7 +609,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static ip* efg(ip* self, DocumentCollectionReactor* pObject, GcRxObjMod modifier)
+    internal unsafe static ip* AssignDocumentCollectionReactor(ip* self, DocumentCollectionReactor* pObject, GcRxObjMod modifier)
     {
         gfr((GcBaseObjectPtr*)self, (GcRxObject*)pObject);
         return self;
@@ -657,7 +657,7 @@ internal partial class Module1
         return (Document)gchandle.Target;
     }
 
-    internal unsafe static void egy(iw* self)
+    internal unsafe static void AddRefEditorReactor(iw* self)
     {
         // Adds a reference only when the holder is non-empty.
         ulong num = (ulong)(*(long*)self);
@@ -668,7 +668,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static iw* egz(iw* self, iw* pObject)
+    internal unsafe static iw* AssignEditorReactor(iw* self, iw* pObject)
     {
         // gfr stores the pointer first. The extra reference then gives this holder its own count,
         // to balance its later release.
@@ -681,7 +681,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static GcEditorReactor* eha(iw* self)
+    internal unsafe static GcEditorReactor* GetEditorReactor(iw* self)
     {
         return (GcEditorReactor*)(*(long*)self);
     }
