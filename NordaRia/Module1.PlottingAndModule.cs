@@ -468,14 +468,14 @@ gcrxRelease(nnn);
 }
 }
 [SecuritySafeCritical]
-internal static unsafe Publisher fcl(ov* a)
+internal static unsafe Publisher GetPublisher(ov* a)
 {
 IntPtr value = new IntPtr(*(long*)a);
 GCHandle val = (GCHandle)value;
 return (Publisher)val.Target;
 }
 [SecurityCritical, DebuggerStepThrough]
-internal static unsafe ov* fcm(ov* a,Publisher t)
+internal static unsafe ov* AssignPublisher(ov* a,Publisher t)
 {
 IntPtr value = new IntPtr(*(long*)a);
 GCHandle val = (GCHandle)value;
@@ -483,14 +483,14 @@ val.Target = t;
 return a;
 }
 [SecurityCritical, DebuggerStepThrough]
-internal static unsafe void fcn(ov* a)
+internal static unsafe void FreePublisherHandle(ov* a)
 {
 IntPtr value = new IntPtr(*(long*)a);
 GCHandle val = (GCHandle)value;
 val.Free();
 *(long*)a=0L;
 }
-internal static unsafe ov* fco(ov* a,Publisher t)
+internal static unsafe ov* InitPublisherHandle(ov* a,Publisher t)
 {
 IntPtr val=(IntPtr)GCHandle.Alloc((object)t);
 *(long*)a=(long)val;

@@ -105,11 +105,11 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static dj* ear(dj* self, dj* other)
+    internal unsafe static dj* AssignApplication(dj* self, dj* other)
     {
         // This assigns a handle: the target is written into self's existing handle, so self must
         // already hold a live handle and nothing new is allocated.
-        Application application = Module1.ebe(other);
+        Application application = Module1.GetApplication(other);
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Target = application;
@@ -118,7 +118,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal unsafe static void eas(dj* self)
+    internal unsafe static void FreeApplicationHandle(dj* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -129,7 +129,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static dj* eat(dj* self, dj* other)
+    internal unsafe static dj* InitApplicationHandle(dj* self, dj* other)
     {
         IntPtr value = new IntPtr(*(long*)other);
         IntPtr intPtr;
@@ -141,7 +141,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static dj* eat(dj* self, Application t)
+    internal unsafe static dj* InitApplicationHandle(dj* self, Application t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(long*)self = (long)value.ToPointer();
@@ -150,7 +150,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void eau(dk* self)
+    internal unsafe static void FreeDropTargetHandle(dk* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -159,7 +159,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static dk* eav(dk* self, dk* other)
+    internal unsafe static dk* InitDropTargetHandle(dk* self, dk* other)
     {
         IntPtr value = new IntPtr(*(long*)other);
         IntPtr intPtr;
@@ -169,7 +169,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static dk* eav(dk* self, DropTarget t)
+    internal unsafe static dk* InitDropTargetHandle(dk* self, DropTarget t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(long*)self = (long)value.ToPointer();
@@ -177,7 +177,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static dw* eaw(dw* self, dw* other)
+    internal unsafe static dw* InitContextMenuExtensionHandle(dw* self, dw* other)
     {
         IntPtr value = new IntPtr(*(long*)other);
         IntPtr intPtr;
@@ -205,7 +205,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static Application ebe(dj* self)
+    internal unsafe static Application GetApplication(dj* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -219,7 +219,7 @@ internal partial class Module1
 
     [SecuritySafeCritical]
     [DebuggerStepThrough]
-    internal unsafe static dj* eat(dj* self)
+    internal unsafe static dj* InitApplicationHandle(dj* self)
     {
         // Allocates a handle with a null target so a later assignment has a live handle to write
         // into.
@@ -229,7 +229,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static dv* ebo(dv* self, dv* other)
+    internal unsafe static dv* InitMenuItemHandle(dv* self, dv* other)
     {
         IntPtr value = new IntPtr(*(long*)other);
         IntPtr intPtr;
@@ -387,7 +387,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static UserConfigurationManager edo(hm* self)
+    internal unsafe static UserConfigurationManager GetUserConfigurationManager(hm* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -444,9 +444,9 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static ht* eee(ht* self, ht* other)
+    internal unsafe static ht* AssignDocument(ht* self, ht* other)
     {
-        Document document = Module1.eel(other);
+        Document document = Module1.GetDocumentValue(other);
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Target = document;
@@ -455,7 +455,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void eef(ht* self)
+    internal unsafe static void FreeDocumentHandle(ht* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -464,7 +464,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static ht* eeg(ht* self, ht* other)
+    internal unsafe static ht* InitDocumentHandle(ht* self, ht* other)
     {
         IntPtr value = new IntPtr(*(long*)other);
         IntPtr intPtr;
@@ -474,7 +474,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static ht* eeg(ht* self, Document t)
+    internal unsafe static ht* InitDocumentHandle(ht* self, Document t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(long*)self = (long)value.ToPointer();
@@ -498,7 +498,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static Document eel(ht* self)
+    internal unsafe static Document GetDocumentValue(ht* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -562,9 +562,9 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static io* efc(io* self, io* other)
+    internal unsafe static io* AssignDocumentCollection(io* self, io* other)
     {
-        DocumentCollection documentCollection = Module1.efi(other);
+        DocumentCollection documentCollection = Module1.GetDocumentCollectionValue(other);
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
         gchandle.Target = documentCollection;
@@ -573,7 +573,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void efd(io* self)
+    internal unsafe static void FreeDocumentCollectionHandle(io* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -582,7 +582,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal unsafe static io* efe(io* self, io* other)
+    internal unsafe static io* InitDocumentCollectionHandle(io* self, io* other)
     {
         IntPtr value = new IntPtr(*(long*)other);
         IntPtr intPtr;
@@ -592,7 +592,7 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static io* efe(io* self, DocumentCollection t)
+    internal unsafe static io* InitDocumentCollectionHandle(io* self, DocumentCollection t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(long*)self = (long)value.ToPointer();
@@ -616,7 +616,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static DocumentCollection efi(io* self)
+    internal unsafe static DocumentCollection GetDocumentCollectionValue(io* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -625,7 +625,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal unsafe static io* efe(io* self)
+    internal unsafe static io* InitDocumentCollectionHandle(io* self)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(null);
         *(long*)self = (long)value.ToPointer();
@@ -642,7 +642,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static DocumentCollection ege(io* self)
+    internal unsafe static DocumentCollection GetDocumentCollection(io* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -650,7 +650,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static Document egx(ht* self)
+    internal unsafe static Document GetDocument(ht* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -721,7 +721,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static MenuItem ehr(dv* self)
+    internal unsafe static MenuItem GetMenuItem(dv* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -730,7 +730,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal unsafe static void ehs(dv* self)
+    internal unsafe static void FreeMenuItemHandle(dv* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -738,7 +738,7 @@ internal partial class Module1
         *(long*)self = 0L;
     }
 
-    internal unsafe static dv* ebo(dv* self, MenuItem t)
+    internal unsafe static dv* InitMenuItemHandle(dv* self, MenuItem t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(long*)self = (long)value.ToPointer();
@@ -746,7 +746,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static ContextMenuExtension eht(dw* self)
+    internal unsafe static ContextMenuExtension GetContextMenuExtension(dw* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -754,7 +754,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static ContextMenuExtension ehu(dw* self)
+    internal unsafe static ContextMenuExtension GetContextMenuExtensionValue(dw* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -763,7 +763,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal unsafe static void ehv(dw* self)
+    internal unsafe static void FreeContextMenuExtensionHandle(dw* self)
     {
         IntPtr value = new IntPtr(*(long*)self);
         GCHandle gchandle = (GCHandle)value;
@@ -771,7 +771,7 @@ internal partial class Module1
         *(long*)self = 0L;
     }
 
-    internal unsafe static dw* eaw(dw* self, ContextMenuExtension t)
+    internal unsafe static dw* InitContextMenuExtensionHandle(dw* self, ContextMenuExtension t)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(t);
         *(long*)self = (long)value.ToPointer();
