@@ -216,14 +216,14 @@ internal static unsafe void DestroyPlotPageInfo(oc* a)
 {
 gop((GcPlPlotPageInfo*)a);
 }
-internal static unsafe void eym(CPlotReactor* a,GcPlPlotProgress* pPlotProgress,GcPlPlotReactor.PlotType type)
+internal static unsafe void OnBeginPlot(CPlotReactor* a,GcPlPlotProgress* pPlotProgress,GcPlPlotReactor.PlotType type)
 {
 IntPtr obj = new IntPtr((void*)pPlotProgress);
 BeginPlotEventArgs val = new BeginPlotEventArgs(new PlotProgress(obj, false), (PlotType)type);
 PlotReactorManager val2 = new PlotReactorManager();
 val2.raise_BeginPlot(val2, val);
 }
-internal static unsafe void eyn(CPlotReactor* a,GcPlPlotInfo* plotInfo,char* pDocname,int nCopies,[MarshalAs(UnmanagedType.U1)] bool bPlotToFile,char* pFilename)
+internal static unsafe void OnBeginDocument(CPlotReactor* a,GcPlPlotInfo* plotInfo,char* pDocname,int nCopies,[MarshalAs(UnmanagedType.U1)] bool bPlotToFile,char* pFilename)
 {
 string docname = new string(pDocname);
 string filename = new string(pFilename);
@@ -232,7 +232,7 @@ BeginDocumentEventArgs val = new BeginDocumentEventArgs(new PlotInfo(obj, false)
 PlotReactorManager val2 = new PlotReactorManager();
 val2.raise_BeginDocument(val2, val);
 }
-internal static unsafe void eyo(CPlotReactor* a,GcPlPlotPageInfo* pageInfo,GcPlPlotInfo* plotInfo,[MarshalAs(UnmanagedType.U1)] bool bLastPage)
+internal static unsafe void OnBeginPage(CPlotReactor* a,GcPlPlotPageInfo* pageInfo,GcPlPlotInfo* plotInfo,[MarshalAs(UnmanagedType.U1)] bool bLastPage)
 {
 IntPtr obj = new IntPtr((void*)plotInfo);
 PlotInfo val = new PlotInfo(obj, false);
@@ -241,31 +241,31 @@ BeginPageEventArgs val2 = new BeginPageEventArgs(new PlotPageInfo(obj2, false), 
 PlotReactorManager val3 = new PlotReactorManager();
 val3.raise_BeginPage(val3, val2);
 }
-internal static unsafe void eyp(CPlotReactor* a,GcPlPlotProgress.SheetCancelStatus status)
+internal static unsafe void OnEndPage(CPlotReactor* a,GcPlPlotProgress.SheetCancelStatus status)
 {
 EndPageEventArgs val = new EndPageEventArgs((SheetCancelStatus)status);
 PlotReactorManager val2 = new PlotReactorManager();
 val2.raise_EndPage(val2, val);
 }
-internal static unsafe void eyq(CPlotReactor* a,GcPlPlotProgress.PlotCancelStatus status)
+internal static unsafe void OnEndDocument(CPlotReactor* a,GcPlPlotProgress.PlotCancelStatus status)
 {
 EndDocumentEventArgs val = new EndDocumentEventArgs((PlotCancelStatus)status);
 PlotReactorManager val2 = new PlotReactorManager();
 val2.raise_EndDocument(val2, val);
 }
-internal static unsafe void eyr(CPlotReactor* a,GcPlPlotProgress.PlotCancelStatus status)
+internal static unsafe void OnEndPlot(CPlotReactor* a,GcPlPlotProgress.PlotCancelStatus status)
 {
 PlotReactorManager val = new PlotReactorManager();
 EndPlotEventArgs val2 = new EndPlotEventArgs((PlotCancelStatus)status);
 val.raise_EndPlot(val, val2);
 }
-internal static unsafe void eys(CPlotReactor* a)
+internal static unsafe void OnPlotCancelled(CPlotReactor* a)
 {
 EventArgs val = new EventArgs();
 PlotReactorManager val2 = new PlotReactorManager();
 val2.raise_PlotCancelled(val2, val);
 }
-internal static unsafe void eyt(CPlotReactor* a)
+internal static unsafe void OnPageCancelled(CPlotReactor* a)
 {
 EventArgs val = new EventArgs();
 PlotReactorManager val2 = new PlotReactorManager();
@@ -510,16 +510,16 @@ internal static unsafe ot* AssignMetadataManagerReactor(ot* a,MgDwfMetadataManag
 gfr((GcBaseObjectPtr*)a,(GcRxObject*)pObject);
 return a;
 }
-internal static unsafe void fcw(GcDMMReactor* a,GcDMMSheetReactorInfo* pInfo)
+internal static unsafe void OnDMMReactorDefault(GcDMMReactor* a,GcDMMSheetReactorInfo* pInfo)
 {
 }
-internal static unsafe void fcx(GcDMMReactor* a,GcDMMEntityReactorInfo* pInfo)
+internal static unsafe void OnDMMReactorDefault(GcDMMReactor* a,GcDMMEntityReactorInfo* pInfo)
 {
 }
-internal static unsafe void fcy(GcDMMReactor* a,GcDMMEntityReactorInfo* pInfo)
+internal static unsafe void OnDMMReactorDefaultAlt(GcDMMReactor* a,GcDMMEntityReactorInfo* pInfo)
 {
 }
-internal static unsafe void fcz(GcDMMReactor* a,GcDMMSheetReactorInfo* pInfo)
+internal static unsafe void OnDMMReactorDefaultAlt(GcDMMReactor* a,GcDMMSheetReactorInfo* pInfo)
 {
 }
 internal static unsafe void DestroyArray(oy* a)
@@ -547,17 +547,17 @@ internal static unsafe GcadCertCRC* fea(GcadCertCRC* a)
 fdz(a);
 return a;
 }
-internal static unsafe void fec(ApMgModule* a)
+internal static unsafe void InitializeModule(ApMgModule* a)
 {
 Application.Initialize();
 DotNetLoader.Initialize();
 }
-internal static unsafe void fed(ApMgModule* a)
+internal static unsafe void TerminateModule(ApMgModule* a)
 {
 DotNetLoader.Terminate();
 Application.CleanUp();
 }
-internal static unsafe GcRx.AppRetCode fee(ApMgModule* a,GcRx.AppMsgCode msg,void* pkt)
+internal static unsafe GcRx.AppRetCode OnModuleMessage(ApMgModule* a,GcRx.AppMsgCode msg,void* pkt)
 {
 return GcRx.AppRetCode.kRetOK;
 }
@@ -582,11 +582,11 @@ internal static unsafe void deleteModuleObject()
 {
 cii=null;
 }
-internal static unsafe void feo(pa* a)
+internal static unsafe void DestroyModule(pa* a)
 {
 gpb((GcRxExtendModule*)a);
 }
-internal static unsafe void feq(ApMgModule* a)
+internal static unsafe void DestroyModule(ApMgModule* a)
 {
 gpb((GcRxExtendModule*)a);
 }

@@ -212,7 +212,7 @@ internal partial class Module1
         return (Application)gchandle.Target;
     }
 
-    internal unsafe static void ebl(GcEditorReactorEx* self)
+    internal unsafe static void DestroyReactor(GcEditorReactorEx* self)
     {
         gih((GcRxObject*)self);
     }
@@ -242,20 +242,20 @@ internal partial class Module1
     /// <summary>
     /// Left empty: the notification is accepted and ignored.
     /// </summary>
-    internal unsafe static void ebp(GcEditorReactorEx* self)
+    internal unsafe static void OnEditorReactorExDefault(GcEditorReactorEx* self)
     {
     }
 
-    internal unsafe static void ebq(GcEditorReactorEx* self)
+    internal unsafe static void OnEditorReactorExDefaultAlt(GcEditorReactorEx* self)
     {
     }
 
-    internal unsafe static void ebt(GcRxEventReactor* self)
+    internal unsafe static void DestroyReactor(GcRxEventReactor* self)
     {
         gih((GcRxObject*)self);
     }
 
-    internal unsafe static void ebu(GcEditorReactor* self)
+    internal unsafe static void DestroyReactor(GcEditorReactor* self)
     {
         gih((GcRxObject*)self);
     }
@@ -264,63 +264,63 @@ internal partial class Module1
     /// These reactor callbacks accept their notifications and do nothing, so the host gets no side
     /// effects from them.
     /// </summary>
-    internal unsafe static void ebw(GcRxEventReactor* self, GcDbDatabase* database, char* name)
+    internal unsafe static void OnEventReactorDefault(GcRxEventReactor* self, GcDbDatabase* database, char* name)
     {
     }
 
-    internal unsafe static void kdl(GcRxEventReactor* self, GcDbDatabase* database, char* name)
+    internal unsafe static void OnEventReactorDefaultAlt(GcRxEventReactor* self, GcDbDatabase* database, char* name)
     {
     }
 
-    internal unsafe static void ebx(GcEditorReactor* self, char* name)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, char* name)
     {
     }
 
-    internal unsafe static void kdm(GcEditorReactor* self, char* name)
+    internal unsafe static void OnEditorReactorDefaultAlt(GcEditorReactor* self, char* name)
     {
     }
 
-    internal unsafe static void eby(GcEditorReactor* self, GcDbDatabase* database, CGdUiPathname* pathname)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, GcDbDatabase* database, CGdUiPathname* pathname)
     {
     }
 
-    internal unsafe static void ebz(GcEditorReactor* self, GcDbDatabase* database, CGdUiPathname* pathname)
+    internal unsafe static void OnEditorReactorDefaultAlt(GcEditorReactor* self, GcDbDatabase* database, CGdUiPathname* pathname)
     {
     }
 
-    internal unsafe static void eca(GcEditorReactor* self, char* name, int value)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, char* name, int value)
     {
     }
 
-    internal unsafe static void ecb(GcEditorReactor* self, int first, int second)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, int first, int second)
     {
     }
 
-    internal unsafe static void ecc(GcEditorReactor* self, char* first, char* second)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, char* first, char* second)
     {
     }
 
-    internal unsafe static void ecd(GcEditorReactor* self, long value)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, long value)
     {
     }
 
-    internal unsafe static void ece(GcEditorReactor* self, GcDbDatabase* database, hl* data)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, GcDbDatabase* database, hl* data)
     {
     }
 
-    internal unsafe static void ecf(GcEditorReactor* self, int value)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, int value)
     {
     }
 
-    internal unsafe static void ecg(GcEditorReactor* self, int value)
+    internal unsafe static void OnEditorReactorDefaultAlt(GcEditorReactor* self, int value)
     {
     }
 
-    internal unsafe static void ech(GcEditorReactor* self, GcDbDatabase* database)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self, GcDbDatabase* database)
     {
     }
 
-    internal unsafe static void eci(GcEditorReactor* self, GcDbDatabase* database)
+    internal unsafe static void OnEditorReactorDefaultAlt(GcEditorReactor* self, GcDbDatabase* database)
     {
     }
 
@@ -328,7 +328,7 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static void eck(GcEditorReactor* self)
+    internal unsafe static void OnEditorReactorDefault(GcEditorReactor* self)
     {
     }
 
@@ -375,13 +375,13 @@ internal partial class Module1
         return gig();
     }
 
-    internal unsafe static void edc(CApplicationReactorImpl* self)
+    internal unsafe static void OnCustomizationModeOff(CApplicationReactorImpl* self)
     {
-        // The reactor switches the customization mode off here and on in edd.
+        // The reactor switches the customization mode off here and on in OnCustomizationModeOn.
         NordaRia.ApplicationServices.Application.OnCustomizationModeChange(false);
     }
 
-    internal unsafe static void edd(CApplicationReactorImpl* self)
+    internal unsafe static void OnCustomizationModeOn(CApplicationReactorImpl* self)
     {
         NordaRia.ApplicationServices.Application.OnCustomizationModeChange(true);
     }
@@ -632,11 +632,11 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void efo(GcApDocManagerReactor* self, GcApDocument* pDoc)
+    internal unsafe static void OnDocManagerReactorDefault(GcApDocManagerReactor* self, GcApDocument* pDoc)
     {
     }
 
-    internal unsafe static void efp(GcApDocManagerReactor* self)
+    internal unsafe static void DestroyReactor(GcApDocManagerReactor* self)
     {
         gih((GcRxObject*)self);
     }
