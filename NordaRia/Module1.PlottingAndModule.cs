@@ -929,7 +929,7 @@ _com_issue_error(num);
 return a;
 }
 [return: MarshalAs(UnmanagedType.U1)]
-internal static unsafe bool fnu(cc* a,cc* _Right)
+internal static unsafe bool IteratorsEqual(cc* a,cc* _Right)
 {
 return *(long*)a==*(long*)_Right;
 }

@@ -701,20 +701,20 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool ehl(de* self, de* _Right)
+    internal unsafe static bool IteratorsDiffer(de* self, de* _Right)
     {
         // This is "not equal": true when the two iterators hold different node pointers.
         return (byte)(((byte)((*(long*)self == *(long*)_Right) ? 1 : 0) == 0) ? 1 : 0) != 0;
     }
 
-    internal unsafe static dt* ehm(ds* self)
+    internal unsafe static dt* Dereference(ds* self)
     {
         // In a node, the stored value sits 32 bytes past the node start, and nodes are 48 bytes in
         // all.
         return (dt*)(*(long*)self + 32L);
     }
 
-    internal unsafe static ds* eho(du* self, ds* result)
+    internal unsafe static ds* CopyHeadToIterator(du* self, ds* result)
     {
         *(long*)result = *(long*)self;
         return result;
@@ -784,112 +784,112 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool ehx(de* self, de* _Right)
+    internal unsafe static bool IteratorsEqual(de* self, de* _Right)
     {
         // This is "equal" on the node pointers alone.
         return (byte)((*(long*)self == *(long*)_Right) ? 1 : 0) != 0;
     }
 
-    internal unsafe static dt* ehy(ds* self)
+    internal unsafe static dt* DereferenceConst(ds* self)
     {
         return (dt*)(*(long*)self + 32L);
     }
 
-    internal unsafe static ds* ehz(ds* self, eb* _Pnode, ec* _Plist)
+    internal unsafe static ds* InitTreeIterator(ds* self, eb* _Pnode, ec* _Plist)
     {
         *(long*)self = (long)_Pnode;
         return self;
     }
 
-    internal unsafe static ec* eia(ed* self)
+    internal unsafe static ec* GetTreeVal(ed* self)
     {
         return (ec*)self;
     }
 
-    internal unsafe static ee* eib(ed* self)
+    internal unsafe static ee* GetKeyCompare(ed* self)
     {
         return (ee*)self;
     }
 
-    internal unsafe static void eic(ed* self)
+    internal unsafe static void FreeHeadNode(ed* self)
     {
-        Module1.ejq((ei*)self, (eb*)(*(long*)self));
+        Module1.DeallocateNode((ei*)self, (eb*)(*(long*)self));
     }
 
     /// <summary>
     /// The result holds whatever node ejp found for the key.
     /// </summary>
-    internal unsafe static ds* eif(du* self, ds* result, uint* _Keyval)
+    internal unsafe static ds* Find(du* self, ds* result, uint* _Keyval)
     {
         *(long*)result = (long)Module1.ejp(self, _Keyval);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool eih(ee* self, uint* _Left, uint* _Right)
+    internal unsafe static bool KeyLess(ee* self, uint* _Left, uint* _Right)
     {
         // Keys are compared as unsigned. For example, a stored -1 (0xFFFFFFFF) orders after 1.
         return (byte)(((uint)(*(int*)_Left) < (uint)(*(int*)_Right)) ? 1 : 0) != 0;
     }
 
-    internal unsafe static eg* eii(ef* self)
+    internal unsafe static eg* GetTreeStorage(ef* self)
     {
         return (eg*)self;
     }
 
-    internal unsafe static ee* eij(ef* self)
+    internal unsafe static ee* GetKeyCompare(ef* self)
     {
         return (ee*)self;
     }
 
-    internal unsafe static ec* eik(eg* self)
+    internal unsafe static ec* GetTreeVal(eg* self)
     {
         return (ec*)self;
     }
 
-    internal unsafe static dt* eil(de* self)
+    internal unsafe static dt* Dereference(de* self)
     {
         return (dt*)(*(long*)self + 32L);
     }
 
-    internal unsafe static de* eim(de* self, eb* _Pnode, ec* _Plist)
+    internal unsafe static de* InitTreeIterator(de* self, eb* _Pnode, ec* _Plist)
     {
         *(long*)self = (long)_Pnode;
         return self;
     }
 
-    internal unsafe static void ein(ed* self, eb* _Pnode)
+    internal unsafe static void FreeNode(ed* self, eb* _Pnode)
     {
-        Module1.ejq((ei*)self, _Pnode);
+        Module1.DeallocateNode((ei*)self, _Pnode);
     }
 
-    internal unsafe static uint* eip(du* self, dt* _Val)
+    internal unsafe static uint* GetKey(du* self, dt* _Val)
     {
         return (uint*)_Val;
     }
 
-    internal unsafe static eh* eis(eh* self, eb* _Pnode, ec* _Plist)
+    internal unsafe static eh* InitTreeIterator(eh* self, eb* _Pnode, ec* _Plist)
     {
         *(long*)self = (long)_Pnode;
         return self;
     }
 
-    internal unsafe static eb** eiu(ec* self)
+    internal unsafe static eb** GetHeadLeft(ec* self)
     {
         return (eb**)(*(long*)self);
     }
 
-    internal unsafe static ei* eiv(ed* self)
+    internal unsafe static ei* GetNodeAllocator(ed* self)
     {
         return (ei*)self;
     }
 
-    internal unsafe static void eiw(ed* self)
+    internal unsafe static void CreateHeadNode(ed* self)
     {
         *(long*)self = (long)Module1.ejc(self);
     }
 
-    internal unsafe static ei* eiy(eg* self)
+    internal unsafe static ei* GetNodeAllocator(eg* self)
     {
         return (ei*)self;
     }
@@ -900,18 +900,18 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static eb** eja(ec* self)
+    internal unsafe static eb** GetHeadRight(ec* self)
     {
         // The pointer fields of the head node are read at offsets 0, 8 and 16 from its start.
         return (eb**)(*(long*)self + 16L);
     }
 
-    internal unsafe static eb** ejb(ec* self)
+    internal unsafe static eb** GetHeadParent(ec* self)
     {
         return (eb**)(*(long*)self + 8L);
     }
 
-    internal unsafe static eb* ejj(ei* self, ulong _Count)
+    internal unsafe static eb* AllocateNodes(ei* self, ulong _Count)
     {
         ulong num = _Count * 48UL;
         void* ptr;
@@ -949,13 +949,13 @@ internal partial class Module1
         return _Val;
     }
 
-    internal unsafe static void ejq(ei* _Al, eb* _Ptr)
+    internal unsafe static void DeallocateNode(ei* _Al, eb* _Ptr)
     {
         // Nodes are freed with the same 48-byte size used when they were allocated.
         Module1.delete((void*)_Ptr, 48UL);
     }
 
-    internal unsafe static uint* ejs(dt* _Val)
+    internal unsafe static uint* GetKey(dt* _Val)
     {
         return (uint*)_Val;
     }
@@ -965,39 +965,39 @@ internal partial class Module1
         return _Val;
     }
 
-    internal unsafe static void ejv(ei* allocator, eb** _Ptr, eb** _Newptr)
+    internal unsafe static void ConstructValue(ei* allocator, eb** _Ptr, eb** _Newptr)
     {
         *(long*)_Ptr = *(long*)_Newptr;
     }
 
-    internal unsafe static ec* kdn(ed* self)
+    internal unsafe static ec* GetTreeValConst(ed* self)
     {
         return (ec*)self;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool ejz(du* self, uint* _Left, uint* _Right)
+    internal unsafe static bool KeyLess(du* self, uint* _Left, uint* _Right)
     {
-        // Same unsigned ordering as eih, so both comparisons must stay in step.
+        // Same unsigned ordering as KeyLess on ee, so both comparisons must stay in step.
         return (byte)(((uint)(*(int*)_Left) < (uint)(*(int*)_Right)) ? 1 : 0) != 0;
     }
 
-    internal unsafe static eg* kdp(ef* self)
+    internal unsafe static eg* GetTreeStorageConst(ef* self)
     {
         return (eg*)self;
     }
 
-    internal unsafe static ec* kdr(eg* self)
+    internal unsafe static ec* GetTreeValConst(eg* self)
     {
         return (ec*)self;
     }
 
-    internal unsafe static ee* kdo(ed* self)
+    internal unsafe static ee* GetKeyCompareConst(ed* self)
     {
         return (ee*)self;
     }
 
-    internal unsafe static ee* kdq(ef* self)
+    internal unsafe static ee* GetKeyCompareConst(ef* self)
     {
         return (ee*)self;
     }
@@ -1017,7 +1017,7 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static void ekf(ei* allocator, eb** _Ptr)
+    internal unsafe static void DestroyValue(ei* allocator, eb** _Ptr)
     {
     }
 
@@ -1042,9 +1042,9 @@ internal partial class Module1
         return self;
     }
 
-    internal unsafe static void eko(ed* self, eb* _Pnode)
+    internal unsafe static void ReleaseNode(ed* self, eb* _Pnode)
     {
-        Module1.ejq((ei*)self, _Pnode);
+        Module1.DeallocateNode((ei*)self, _Pnode);
     }
 
     internal unsafe static de* ekr(de* self)
@@ -1058,22 +1058,22 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static ulong eky(du* self)
+    internal unsafe static ulong GetMaxSize(du* self)
     {
         return 384307168202282325UL;
     }
 
-    internal unsafe static ulong ekz(ei* _Al)
+    internal unsafe static ulong GetNodeAllocatorMaxSize(ei* _Al)
     {
         return 384307168202282325UL;
     }
 
-    internal unsafe static ei* kds(ed* self)
+    internal unsafe static ei* GetNodeAllocatorConst(ed* self)
     {
         return (ei*)self;
     }
 
-    internal unsafe static ei* kdt(eg* self)
+    internal unsafe static ei* GetNodeAllocatorConst(eg* self)
     {
         return (ei*)self;
     }
@@ -1121,7 +1121,7 @@ internal partial class Module1
     internal static ulong elk(ulong _Count)
     {
         ulong num = _Count * 48UL;
-        // Same 48-byte-per-node sizing as ejj, with the overflow clamp. For example, a count of 3
+        // Same 48-byte-per-node sizing as AllocateNodes, with the overflow clamp. For example, a count of 3
         // gives 144, and a count above 384307168202282325 gives ulong.MaxValue.
         num = ((384307168202282325UL >= _Count) ? num : ulong.MaxValue);
         return num;
@@ -1132,7 +1132,7 @@ internal partial class Module1
         return Module1.@new(_Bytes);
     }
 
-    internal unsafe static void* eln(ulong _Bytes)
+    internal unsafe static void* AllocateBytes(ulong _Bytes)
     {
         // A zero size returns null, so callers must not treat null as a failure when they asked
         // for nothing.
@@ -1152,7 +1152,7 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static void elp(sbyte* _Left, sbyte* _Right)
+    internal unsafe static void SwapChars(sbyte* _Left, sbyte* _Right)
     {
         // Swaps the two bytes in place.
         sbyte b = *_Left;
@@ -1176,7 +1176,7 @@ internal partial class Module1
         return _Arg;
     }
 
-    internal unsafe static int* elw(int* _Left, int* _Right)
+    internal unsafe static int* MaxOf(int* _Left, int* _Right)
     {
         int* result;
         // On a tie this returns _Left.
