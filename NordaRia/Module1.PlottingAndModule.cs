@@ -13,9 +13,9 @@ using std;
 
 internal partial class Module1
 {
-internal static unsafe GcDbObjectId* emc(GcDbObjectId* a,GcDbStub* A_0)
+internal static unsafe GcDbObjectId* InitObjectId(GcDbObjectId* a,GcDbStub* stub)
 {
-*(long*)a=(long)A_0;
+*(long*)a=(long)stub;
 return a;
 }
 internal static unsafe void DestroyArray(nu* a)
@@ -421,7 +421,7 @@ internal static unsafe void DestroyArray(om* a)
 {
 fbr(a,0);
 }
-internal static unsafe int fbu(GcDMMNode* a)
+internal static unsafe int GetNodeNumber(GcDMMNode* a)
 {
 return *(int*)a;
 }
@@ -590,19 +590,19 @@ internal static unsafe void DestroyModule(ApMgModule* a)
 {
 gpb((GcRxExtendModule*)a);
 }
-internal static unsafe int fes(double v,int unit,int prec,c.pc* buf)
+internal static unsafe int gcdbRToS(double v,int unit,int prec,c.pc* buf)
 {
 return gcdbRToS(v,unit,prec,(char*)buf,1024uL);
 }
-internal static unsafe int fet(double v,int unit,int prec,c.pc* buf)
+internal static unsafe int gcdbAngToS(double v,int unit,int prec,c.pc* buf)
 {
 return gcdbAngToS(v,unit,prec,(char*)buf,1024uL);
 }
-internal static unsafe int feu(double v,int unit,int prec,c.pc* buf)
+internal static unsafe int gcdbRawAngToS(double v,int unit,int prec,c.pc* buf)
 {
 return gcdbRawAngToS(v,unit,prec,(char*)buf,1024uL);
 }
-internal static unsafe int fev(char* pszName,c.pc* buf)
+internal static unsafe int gcedFindFile(char* pszName,c.pc* buf)
 {
 return gcedFindFile(pszName,(char*)buf,1024uL);
 }
@@ -637,7 +637,7 @@ internal static int HRESULT_FROM_WIN32(uint x)
 {
 return ((int)x>0) ? ((int)((x&0xFFFF)|0x80070000)) : ((int)x);
 }
-internal static unsafe int fey(uint* piResult,uint iLeft,uint iRight)
+internal static unsafe int MultiplyUInt32(uint* piResult,uint iLeft,uint iRight)
 {
 ulong num=iLeft*(ulong)iRight;
 if(num>4294967295uL)
@@ -647,14 +647,14 @@ return -2147024362;
 *piResult=(uint)num;
 return 0;
 }
-internal static unsafe void fez(uint dwExceptionCode,uint dwExceptionFlags)
+internal static unsafe void AtlRaiseException(uint dwExceptionCode,uint dwExceptionFlags)
 {
 RaiseException(dwExceptionCode,dwExceptionFlags,0U,null);
 }
 internal static unsafe void ffb(CComCriticalSection* a)
 {
 }
-internal static unsafe int ffc(CComCriticalSection* a)
+internal static unsafe int InitCriticalSection(CComCriticalSection* a)
 {
 int result=0;
 if(gpd((_RTL_CRITICAL_SECTION*)a,0U,0U)==0)
@@ -664,12 +664,12 @@ result=((int)num>0) ? ((int)(((int)num&0xFFFF)|-2147024896)) : ((int)num);
 }
 return result;
 }
-internal static unsafe int ffd(CComCriticalSection* a)
+internal static unsafe int TermCriticalSection(CComCriticalSection* a)
 {
 DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
 return 0;
 }
-internal static unsafe char* ffq(CComBSTR* a)
+internal static unsafe char* CopyBstr(CComBSTR* a)
 {
 ulong nnn=(ulong)(*(long*)a);
 if(nnn==0L)
@@ -683,20 +683,20 @@ return SysAllocStringByteLen(*(long*)a,SysStringByteLen(nnn));
 return SysAllocStringByteLen(null,0U);
 }
 [return: MarshalAs(UnmanagedType.U1)]
-internal static unsafe bool ffr(CComBSTR* a)
+internal static unsafe bool BstrIsNull(CComBSTR* a)
 {
 return *(long*)a==0L;
 }
-internal static unsafe int fgy(CComVariant* a,tagVARIANT* pSrc)
+internal static unsafe int CopyVariant(CComVariant* a,tagVARIANT* pSrc)
 {
 return VariantCopy((tagVARIANT*)a,pSrc);
 }
-internal static unsafe void fhc(CNilStringData* a,IAtlStringMgr* pMgr)
+internal static unsafe void SetStringManager(CNilStringData* a,IAtlStringMgr* pMgr)
 {
 *(long*)a=(long)pMgr;
 }
 [SpecialName]
-internal static unsafe CFileTimeSpan* fhd(CFileTimeSpan* a,CFileTimeSpan* span)
+internal static unsafe CFileTimeSpan* AssignFileTimeSpan(CFileTimeSpan* a,CFileTimeSpan* span)
 {
 *(long*)a=*(long*)span;
 return a;
@@ -725,7 +725,7 @@ internal static unsafe void fhj(CObject* a)
 internal static unsafe void fhk(CObject* a,CDumpContext* dc)
 {
 }
-internal static unsafe void fhn(CArchive* a,void* lpBuf,uint nCount)
+internal static unsafe void EnsureRead(CArchive* a,void* lpBuf,uint nCount)
 {
 if(gpm(a,lpBuf,nCount)!=nCount)
 {
@@ -733,23 +733,23 @@ AfxThrowArchiveException(3,null);
 }
 }
 [SpecialName]
-internal static unsafe CDumpContext* fho(CDumpContext* a,CDumpContext* dcSrc)
+internal static unsafe CDumpContext* AssignDumpContext(CDumpContext* a,CDumpContext* dcSrc)
 {
 return a;
 }
 [SpecialName]
-internal static unsafe CHandle* fhp(CHandle* a,CHandle* h)
+internal static unsafe CHandle* AssignHandle(CHandle* a,CHandle* h)
 {
 void* result=(void*)*(long*)h;
 *(long*)h=0L;
 *(long*)a=(long)result;
 return a;
 }
-internal static unsafe void fhq(CHandle* a,void* h)
+internal static unsafe void AttachHandle(CHandle* a,void* h)
 {
 *(long*)a=(long)h;
 }
-internal static unsafe void* fhr(CHandle* a)
+internal static unsafe void* DetachHandle(CHandle* a)
 {
 void* result=(void*)*(long*)a;
 *(long*)a=0L;
@@ -782,7 +782,7 @@ internal static unsafe void fiw()
 {
 fil();
 }
-internal static unsafe void fjg(GraphicsPath* a,GpPath* nativePath)
+internal static unsafe void SetNativePath(GraphicsPath* a,GpPath* nativePath)
 {
 *(long*)a=(long)nativePath;
 }
@@ -800,17 +800,17 @@ internal static long fjv()
 {
 return 9223372036854775807L;
 }
-internal static unsafe void fka(exception_ptr* a)
+internal static unsafe void DestroyExceptionPtr(exception_ptr* a)
 {
 __ExceptionPtrDestroy((exception_ptr*)a);
 }
 [SpecialName]
-internal static unsafe exception_ptr* fkb(exception_ptr* a,exception_ptr* _Rhs)
+internal static unsafe exception_ptr* AssignExceptionPtr(exception_ptr* a,exception_ptr* _Rhs)
 {
 __ExceptionPtrCopy((exception_ptr*)a,(exception_ptr*)_Rhs);
 return a;
 }
-internal static unsafe void fkd(sbyte* _Left,sbyte* _Right)
+internal static unsafe void AssignChar(sbyte* _Left,sbyte* _Right)
 {
 *_Left=*_Right;
 }
@@ -834,16 +834,16 @@ internal static ulong fkj(ulong _Count)
 {
 return _Count;
 }
-internal static unsafe GcDbDimension* fks(GcDbDimData* a)
+internal static unsafe GcDbDimension* GetDimension(GcDbDimData* a)
 {
 return (GcDbDimension*)*(long*)a;
 }
-internal static unsafe void fll(GcDMMNode* a,int number)
+internal static unsafe void SetNodeNumber(GcDMMNode* a,int number)
 {
 *(int*)a=number;
 }
 [SpecialName]
-internal static unsafe GcDMMXMLAttribute* faj(GcDMMXMLAttribute* a,GcDMMXMLAttribute* src)
+internal static unsafe GcDMMXMLAttribute* AssignXmlAttribute(GcDMMXMLAttribute* a,GcDMMXMLAttribute* src)
 {
 fau(a,src);
 return a;
@@ -906,11 +906,11 @@ if(nnn!=0uL)
 gpl((GcDbDatabasePtr*)a,(GcDbDatabase*)nnn);
 }
 }
-internal static unsafe GcGePoint3d* fmm(GcDbGripData* a)
+internal static unsafe GcGePoint3d* GetGripPoint(GcDbGripData* a)
 {
 return (GcGePoint3d*)a;
 }
-internal static void fnm(int hr)
+internal static void CheckError(int hr)
 {
 if(hr<0)
 {
@@ -918,7 +918,7 @@ _com_issue_error(hr);
 }
 }
 [SpecialName]
-internal static unsafe _variant_t* fnq(_variant_t* a,_variant_t* varSrc)
+internal static unsafe _variant_t* InitVariant(_variant_t* a,_variant_t* varSrc)
 {
 VariantInit((tagVARIANT*)a);
 int num=VariantCopy((tagVARIANT*)a,(tagVARIANT*)varSrc);

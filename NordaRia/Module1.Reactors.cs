@@ -336,25 +336,25 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static GcString* eco(GcString* self, dz* csw)
+    internal unsafe static GcString* InitGcString(GcString* self, dz* csw)
     {
         char* ptr = gfx((hb*)csw);
         return gfy(self, ptr);
     }
 
-    internal unsafe static char* ecs(GcString* self)
+    internal unsafe static char* GetChars(GcString* self)
     {
         // Returns the character pointer stored in the string's first field. It stays valid only
         // while the string is alive and unchanged.
         return (char*)(*(long*)self);
     }
 
-    internal unsafe static char* ect(GcString* self)
+    internal unsafe static char* GetCharsConst(GcString* self)
     {
         return (char*)(*(long*)self);
     }
 
-    internal unsafe static GcEditor* ecv(GcRxObject* inPtr)
+    internal unsafe static GcEditor* CastEditor(GcRxObject* inPtr)
     {
         GcEditor* ptr;
         // Returns null for null input and for objects that fail the ggq check against ggp().
@@ -505,18 +505,18 @@ internal partial class Module1
         return (Document)gchandle.Target;
     }
 
-    internal unsafe static void eep(CComVariant* self)
+    internal unsafe static void ClearVariantOrThrow(CComVariant* self)
     {
-        // A failing result turns into an exception through eeq. eet returns the code instead, and
-        // eeu discards it.
+        // A failing result turns into an exception through AtlThrow. ClearVariant returns the code
+        // instead, and ClearVariantIgnoringResult discards it.
         int num = VariantClear((tagVARIANT*)self);
         if (num < 0)
         {
-            Module1.eeq(num);
+            Module1.AtlThrow(num);
         }
     }
 
-    internal static void eeq(int hr)
+    internal static void AtlThrow(int hr)
     {
         // The one HRESULT checked here becomes a memory exception. Every other failure becomes an
         // OLE exception. AfxThrowMemoryException throws, so the second call is not reached after
@@ -528,19 +528,19 @@ internal partial class Module1
         AfxThrowOleException(hr);
     }
 
-    internal unsafe static CComVariant* ees(CComVariant* self, char* lpszSrc)
+    internal unsafe static CComVariant* InitVariant(CComVariant* self, char* lpszSrc)
     {
         *(short*)self = 0;
         eer(self, lpszSrc);
         return self;
     }
 
-    internal unsafe static int eet(CComVariant* self)
+    internal unsafe static int ClearVariant(CComVariant* self)
     {
         return VariantClear((tagVARIANT*)self);
     }
 
-    internal unsafe static void eeu(CComVariant* self)
+    internal unsafe static void ClearVariantIgnoringResult(CComVariant* self)
     {
         VariantClear((tagVARIANT*)self);
     }
@@ -686,7 +686,7 @@ internal partial class Module1
         return (GcEditorReactor*)(*(long*)self);
     }
 
-    internal static object ehk(Type type)
+    internal static object CreateInstance(Type type)
     {
         // Prefers a public static Create whose return type is exactly this type. A Create
         // returning a derived or base type is skipped. If there are several public static
@@ -1191,7 +1191,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static GcDbObjectId* ely(GcDbObjectId* self, GcDbObjectId* other)
+    internal unsafe static GcDbObjectId* AssignObjectId(GcDbObjectId* self, GcDbObjectId* other)
     {
         *(long*)self = *(long*)other;
         return self;
@@ -1208,7 +1208,7 @@ internal partial class Module1
         Module1.emh(self, 0);
     }
 
-    internal unsafe static GcDbObjectId* emc(GcDbObjectId* self)
+    internal unsafe static GcDbObjectId* InitObjectId(GcDbObjectId* self)
     {
         *(long*)self = 0L;
         return self;
