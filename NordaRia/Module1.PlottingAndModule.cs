@@ -46,7 +46,7 @@ delete(a, 8uL);
 }
 return a;
 }
-internal static unsafe GcPlDSDEntry* ewr(GcPlDSDEntry* _Arg)
+internal static unsafe GcPlDSDEntry* Forward(GcPlDSDEntry* _Arg)
 {
 return _Arg;
 }
@@ -56,7 +56,7 @@ internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameB
 internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcString* pDest,ulong nBufLen,GcString* pSource,ulong nCount)
 {
 }
-internal static unsafe GcString* ewu(GcString* _Arg)
+internal static unsafe GcString* Forward(GcString* _Arg)
 {
 return _Arg;
 }
@@ -154,7 +154,7 @@ return (GcPlPlotConfigInfo*)(index*16L+*(long*)a);
 internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcPlPlotConfigInfo* pDest,ulong nBufLen,GcPlPlotConfigInfo* pSource,ulong nCount)
 {
 }
-internal static unsafe GcPlPlotConfigInfo* exx(GcPlPlotConfigInfo* _Arg)
+internal static unsafe GcPlPlotConfigInfo* Forward(GcPlPlotConfigInfo* _Arg)
 {
 return _Arg;
 }
@@ -362,7 +362,7 @@ fae(a,_);
 }
 return a;
 }
-internal static unsafe GcDMMEPlotProperty* fah(GcDMMEPlotProperty* _Arg)
+internal static unsafe GcDMMEPlotProperty* Forward(GcDMMEPlotProperty* _Arg)
 {
 return _Arg;
 }
@@ -373,7 +373,7 @@ internal static unsafe char* fan(GcDMMXMLAttribute* a)
 {
 return (char*)*(long*)a;
 }
-internal static unsafe GcDMMXMLAttribute* fav(GcDMMXMLAttribute* _Arg)
+internal static unsafe GcDMMXMLAttribute* Forward(GcDMMXMLAttribute* _Arg)
 {
 return _Arg;
 }
@@ -406,7 +406,7 @@ fbd(a,0);
 internal static unsafe void VerifyCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer,GcDMMWideString* pDest,ulong nBufLen,GcDMMWideString* pSource,ulong nCount)
 {
 }
-internal static unsafe GcDMMWideString* fbl(GcDMMWideString* _Arg)
+internal static unsafe GcDMMWideString* Forward(GcDMMWideString* _Arg)
 {
 return _Arg;
 }
@@ -535,7 +535,7 @@ delete(a, 24uL);
 }
 return a;
 }
-internal static unsafe GcDMMResourceInfo* fdo(GcDMMResourceInfo* _Arg)
+internal static unsafe GcDMMResourceInfo* Forward(GcDMMResourceInfo* _Arg)
 {
 return _Arg;
 }
